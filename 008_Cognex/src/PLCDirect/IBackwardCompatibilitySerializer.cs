@@ -1,0 +1,9 @@
+using System.Xml;
+
+namespace Cognex.PLCDirect
+{
+    public interface IBackwardCompatibilitySerializer
+    {
+        void OnUnknownElementFound(string unknownName, XmlElement element);
+    }
+}

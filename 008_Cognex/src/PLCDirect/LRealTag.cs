@@ -1,0 +1,7 @@
+namespace Cognex.PLCDirect
+{
+    /// <summary>
+    /// Double-precision floating point tag.
+    /// </summary>
+    public class LRealTag : GenericNumericTag<double> { }
+}

@@ -1,0 +1,7 @@
+namespace Cognex.PLCDirect
+{
+    public enum MotoCommand
+    {
+        MutipleRegisterReadWrite = 0x0301
+    }
+}

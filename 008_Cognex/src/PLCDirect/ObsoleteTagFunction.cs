@@ -1,0 +1,7 @@
+namespace Cognex.PLCDirect
+{
+    public enum ObsoleteTagFunction
+    {
+        SettingsFileName, SettingsFileEcho, ImageFileName
+    }
+}

@@ -1,0 +1,7 @@
+namespace Cognex.PLCDirect
+{
+    public enum PLCColumnNames
+    {
+        PLCType, Name, Model, Address
+    }
+}

@@ -1,0 +1,7 @@
+namespace Cognex.PLCDirect
+{
+    public enum PacketDirection
+    {
+        Request, Answer
+    }
+}

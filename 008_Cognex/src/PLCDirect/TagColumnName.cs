@@ -1,0 +1,7 @@
+namespace Cognex.PLCDirect
+{
+    public enum TagColumnName
+    {
+        Function, Name, DataType, Elements, Address, Value
+    }
+}

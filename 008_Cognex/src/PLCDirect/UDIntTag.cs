@@ -1,0 +1,7 @@
+namespace Cognex.PLCDirect
+{
+    /// <summary>
+    /// Unsigned 32-bit tag, same behaviour as DWordTag.
+    /// </summary>
+    public class UDIntTag : DWordTag { }
+}
