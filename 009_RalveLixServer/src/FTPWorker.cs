@@ -10,16 +10,6 @@ using static RalveLix.GlobalConstants;
 
 namespace RalveLix.Server
 {
-    /// <summary>
-    /// Holds the most recent result file write time uploaded for one camera and job; newer result
-    /// files are uploaded, older or equal ones are skipped.
-    /// </summary>
-    public class LastSubmitted
-    {
-        public string CameraName;
-        public string JobName;
-        public DateTime LastSubmittedDate;
-    }
     public class FTPWorker : FileWorker
     {
         #region Private Members

@@ -9,6 +9,10 @@ using System.Threading;
 
 namespace RalveLix.Server
 {
+	/// <summary>
+	/// Holds the most recent result file write time uploaded for one camera and job; newer result
+	/// files are uploaded, older or equal ones are skipped.
+	/// </summary>
 	public class LastSubmitted
 	{
 		public string CameraName;

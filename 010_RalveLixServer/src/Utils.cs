@@ -14,9 +14,11 @@ namespace RalveLix.Server
     /// </summary>
     public enum DataSubmitResult
     {
+        Failure = -2,
         PermanentFailure = -1,
         Success = 0,
-        TemporaryFailure = 1
+        TemporaryFailure = 1,
+        Paused = 2
     }
 
     [ComVisible(false)]

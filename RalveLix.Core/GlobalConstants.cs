@@ -1,0 +1,60 @@
+using RalveLix.Configuration;
+using RalveLix.Configuration.ConfigItems;
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace RalveLix
+{
+    /// <summary>
+    /// Paths, formats and shared settings of the product, read by the inspection program, the server and its workers.
+    /// </summary>
+    public static class GlobalConstants
+    {
+        /// <summary>
+        /// The folder of the product's programs; the server finds RalveLix.exe and its workers here.
+        /// </summary>
+        public static string ExePath => Path.GetDirectoryName(typeof(GlobalConstants).Assembly.Location);
+
+        public static string CameraSettingsRoot => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Cognex\\RalveLix", "CameraSettings");
+
+        /// <summary>
+        /// Matches a worker executable, "Server.FTPWorker.exe", with the worker name "FTP" in group 1.
+        /// </summary>
+        public const string ServerWorkerFormat = @"^Server\.(\w+)Worker\.exe$";
+
+        public const string LogDateFormat = "yyyy-MM-dd HH:mm:ss.fff";
+        public const string FileStampFormat = "yyyy-MM-dd HH:mm:ss";
+
+        /// <summary>
+        /// Camera configuration files in CameraSettingsRoot: ".cam" for a camera, ".hyb" for a hybrid camera.
+        /// </summary>
+        public static readonly string[] CameraFileExtensionsUpper = { ".CAM", ".HYB" };
+
+        private static CommonConfiguration _common;
+
+        /// <summary>
+        /// The settings shared by every instance, loaded once from RalveLix.cfg in CameraSettingsRoot.
+        /// </summary>
+        public static CommonConfiguration Common => _common ??= ConfigBase.LoadFromFile<CommonConfiguration>(Path.Combine(CameraSettingsRoot, "RalveLix.cfg"), out _);
+
+        public static bool StartWithWindowsEnabled => Common.StartWithWindows;
+
+        /// <summary>
+        /// Encrypts a setting such as a password for this machine; the result is Base64 text.
+        /// </summary>
+        public static string Encrypt(string plainText)
+        {
+            var data = ProtectedData.Protect(Encoding.UTF8.GetBytes(plainText ?? string.Empty), null, DataProtectionScope.LocalMachine);
+            return Convert.ToBase64String(data);
+        }
+
+        public static string Decrypt(string encryptedText)
+        {
+            if (string.IsNullOrEmpty(encryptedText)) return string.Empty;
+            var data = ProtectedData.Unprotect(Convert.FromBase64String(encryptedText), null, DataProtectionScope.LocalMachine);
+            return Encoding.UTF8.GetString(data);
+        }
+    }
+}
