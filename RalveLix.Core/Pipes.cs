@@ -5,7 +5,6 @@ using System.IO;
 using System.IO.Pipes;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace RalveLix
 {
@@ -181,27 +180,22 @@ namespace RalveLix
         public static bool SendRequestEx(string pipeName, string request, int timeoutMilliseconds, out string response)
         {
             response = null;
-            var client = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut);
-            try
+            using (var client = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut))
+            // The exchange runs on the caller's thread; closing the pipe at the timeout ends a wait for the reply.
+            using (new Timer(_ => client.Dispose(), null, timeoutMilliseconds, Timeout.Infinite))
             {
-                var exchange = Task.Run(() =>
+                try
                 {
                     client.Connect(timeoutMilliseconds);
                     var ss = new StreamString(client);
                     ss.WriteString(request);
-                    return ss.ReadString();
-                });
-                if (!exchange.Wait(timeoutMilliseconds)) return false;
-                response = exchange.Result;
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-            finally
-            {
-                client.Dispose();
+                    response = ss.ReadString();
+                    return true;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
             }
         }
     }
