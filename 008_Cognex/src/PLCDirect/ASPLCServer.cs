@@ -43,7 +43,7 @@ namespace Cognex.PLCDirect
                 return false;
             }
 
-            if (ActivePLCTypeStorage.ActivePLCType == ASCommActivePLCType.NotSet)
+            if (ActivePLCTypeStorage.ActivePLCType == ASCommActivePLCType.None)
             {
                 ActivePLCTypeStorage.ActivePLCType = (ASCommActivePLCType)type;
                 return true;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 
 namespace Cognex.PLCDirect
@@ -115,6 +116,28 @@ namespace Cognex.PLCDirect
 
             // Write new array to this tag
             this.Value = newArray;
+        }
+
+        /// <summary>
+        /// True if any candidate is an array holding the same elements as the current value;
+        /// elements are converted to T before comparing.
+        /// </summary>
+        public override bool MatchesList(params object[] values)
+        {
+            try
+            {
+                foreach (object value in values)
+                {
+                    if (Value != null && value is Array candidate &&
+                        candidate.Cast<object>().Select(x => (T)Convert.ChangeType(x, typeof(T))).SequenceEqual(Value))
+                        return true;
+                }
+                return false;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         public override string GetValueString()

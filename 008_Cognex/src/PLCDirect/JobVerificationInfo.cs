@@ -1,5 +1,4 @@
 using Cognex.PLC;
-using self_communicate.Message;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -11,7 +11,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Serialization;
-using ASCommAPI.Base;
 using RalveLix;
 using log4net;
 

@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Threading;
 using System.Xml.Serialization;
 using AutomatedSolutions.Win.Comm;
-using Cognex.RalveLix.Security;
 using log4net;
 using Newtonsoft.Json;
 using TwinCAT.Ads;
@@ -468,7 +467,7 @@ namespace Cognex.PLCDirect
                 sw.Stop();
                 // For asynchronous writes this time covers only BeginWrite; completion is logged
                 // separately with 0 ms.
-                PLC.Server?.LogTagWrite(this, sw.ElapsedMilliseconds, doneAsync ? PLCServer.TagWriteState.AsyncStart : PLCServer.TagWriteState.Sync);
+                PLC.Server?.LogTagWrite(this, sw.ElapsedMilliseconds, doneAsync ? PLCServer.TagWriteState.AsyncStart : PLCServer.TagWriteState.Normal);
             }
 
             // Raised for output tags even when the write failed.

@@ -92,6 +92,11 @@ namespace RalveLix
         /// Bool editing. UI should contain a checkbox
         /// </summary>
         Bool,
+        CheckBox = Bool,
+        /// <summary>
+        /// Number editing. UI should contain an up-down box limited to MinRange..MaxRange
+        /// </summary>
+        UpDown,
         /// <summary>
         /// Simple text editing. UI should contain a string edit box
         /// </summary>
