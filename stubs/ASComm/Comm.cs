@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 namespace AutomatedSolutions.Win.Comm
 {
     /// <summary>
-    /// Quality of an item's values. The callers spell the good value both OK and Ok, so both name it.
+    /// Quality of an item's values.
     /// </summary>
     public enum Quality
     {
@@ -22,7 +22,6 @@ namespace AutomatedSolutions.Win.Comm
         /// The values are good.
         /// </summary>
         OK = 1,
-        Ok = OK,
     }
 
     /// <summary>

@@ -341,7 +341,7 @@ namespace Cognex.PLCDirect
                                     if (helper.ParseTagAddress(Address, out char type, out int file, out int register, out int bit, out int registerBase, out int bitBase))
                                     {
                                         ds.Read();
-                                        if (ds.Quality == Quality.Ok)
+                                        if (ds.Quality == Quality.OK)
                                         {
                                             //we have to read-modify the regargeted holding register indicated by the tag
                                             short plcValues = (short)((object[])ds.Values)[0];
@@ -489,7 +489,7 @@ namespace Cognex.PLCDirect
                 Item item = PLCTag as Item;
                 if (item != null)
                 {
-                    if (item.Quality == Quality.Ok)
+                    if (item.Quality == Quality.OK)
                         SetValue((object[])item.Values, -1);
                 }
                 else
