@@ -775,8 +775,9 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
                         dat = new ushort[2];
                         // Low word first, then high word, matching the two-word layout of 32-bit
                         // registers.
-                        dat[0] = (ushort)((int)value);
-                        dat[1] = (ushort)((int)value >> 16);
+                        uint dValue = unchecked((uint)Convert.ToInt64(value));
+                        dat[0] = (ushort)dValue;
+                        dat[1] = (ushort)(dValue >> 16);
                     }
                     break;
                 default:

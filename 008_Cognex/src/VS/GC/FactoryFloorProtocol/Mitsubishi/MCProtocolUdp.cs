@@ -18,8 +18,6 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi
         public McProtocolUdp(int iPortNumber)
             : this("", iPortNumber)
         {
-            // The base call already created a client on the same port; this one replaces it.
-            Client = new UdpClient(iPortNumber);
         }
 
         /// <summary>
