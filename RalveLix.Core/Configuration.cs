@@ -81,5 +81,13 @@ namespace RalveLix.Configuration.ConfigItems
         public bool StartWithWindows { get; set; } = true;
         public string DataStorageDir { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Cognex", "RalveLix", "DataStorage");
         public int DelayBetweenImageDeletesMilliseconds { get; set; } = 10;
+
+        /// <summary>
+        /// The ViDi runtime's settings: its debug log, how many processes it may run at once and the GPU memory
+        /// (MB) it sets aside for optimized tools.
+        /// </summary>
+        public bool ViDiDebugLogging { get; set; }
+        public int ViDiMaxProcessCount { get; set; } = 1;
+        public int ViDiOptmizedMemoryMB { get; set; }
     }
 }

@@ -1,7 +1,9 @@
 using RalveLix.Configuration;
 using RalveLix.Configuration.ConfigItems;
 using System;
+using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -40,6 +42,35 @@ namespace RalveLix
         public static CommonConfiguration Common => _common ??= ConfigBase.LoadFromFile<CommonConfiguration>(Path.Combine(CameraSettingsRoot, "RalveLix.cfg"), out _);
 
         public static bool StartWithWindowsEnabled => Common.StartWithWindows;
+
+        private static Font _defaultGraphicFont;
+
+        /// <summary>
+        /// The font of the text the jobs draw over their images.
+        /// </summary>
+        public static Font DefaultGraphicFont => _defaultGraphicFont ??= new Font(FontFamily.GenericSansSerif, 12f);
+
+        /// <summary>
+        /// The version of the ViDi runtime beside the programs (ViDi2.dll), as "major.minor.build.revision".
+        /// </summary>
+        public static string ViDiVersionNumber => AssemblyName.GetAssemblyName(Path.Combine(ExePath, "ViDi2.dll")).Version.ToString();
+
+        /// <summary>
+        /// The version of VisionPro beside the programs (Cognex.VisionPro.dll).
+        /// </summary>
+        public static (int MajorVersion, int MinorVersion) VisionProVersionObject
+        {
+            get
+            {
+                var version = AssemblyName.GetAssemblyName(Path.Combine(ExePath, "Cognex.VisionPro.dll")).Version;
+                return (version.Major, version.Minor);
+            }
+        }
+
+        /// <summary>
+        /// VisionPro's GPU supplement lets ViDi run on a GPU; the VisionPro these machines run (stubs/VisionPro) has none.
+        /// </summary>
+        public static bool VisionProGPUSupplementInstalled => false;
 
         /// <summary>
         /// Encrypts a setting such as a password for this machine; the result is Base64 text.

@@ -38,9 +38,26 @@ namespace RalveLix
         public string FileName { get; set; }
     }
 
+    public static class DataStorage
+    {
+        /// <summary>
+        /// The image files of one type that a result file names, with their full paths.
+        /// </summary>
+        public static List<FileInfo> GetImageNamesFromXml(FileInfo resultFile, FileType type)
+        {
+            var images = XDocument.Load(resultFile.FullName).Descendants("Image")
+                .Where(x => (string)x.Attribute("Type") == type.ToString());
+            return images.Select(x => new FileInfo(Path.Combine(resultFile.DirectoryName, x.Value))).ToList();
+        }
+    }
+}
+
+namespace RalveLix.Server
+{
     /// <summary>
     /// The result of one run of a job, stored as XML beside its images under
-    /// DataStorageDir\Camera\Images\Job\Date\Hour.
+    /// DataStorageDir\Camera\Images\Job\Date\Hour: the part the server reads. The inspection program's
+    /// RalveLix.JobResult (in RalveLix.exe, with the images, tool results and graphics of the run) derives from it.
     /// </summary>
     public class JobResult
     {
@@ -66,19 +83,6 @@ namespace RalveLix
             {
                 return null;
             }
-        }
-    }
-
-    public static class DataStorage
-    {
-        /// <summary>
-        /// The image files of one type that a result file names, with their full paths.
-        /// </summary>
-        public static List<FileInfo> GetImageNamesFromXml(FileInfo resultFile, FileType type)
-        {
-            var images = XDocument.Load(resultFile.FullName).Descendants("Image")
-                .Where(x => (string)x.Attribute("Type") == type.ToString());
-            return images.Select(x => new FileInfo(Path.Combine(resultFile.DirectoryName, x.Value))).ToList();
         }
     }
 }

@@ -1,5 +1,5 @@
 using Cognex.VisionPro;
-using RalveLix.Security.Licensing;
+using static RalveLix.Security.Licensing;
 using Newtonsoft.Json;
 using System.Diagnostics.CodeAnalysis;
 using System.Xml.Serialization;

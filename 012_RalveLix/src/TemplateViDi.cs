@@ -9,7 +9,6 @@ using Cognex.VisionPro.Implementation;
 using Cognex.VisionPro.Implementation.Internal;
 using Cognex.VisionPro.ToolBlock;
 using Cognex.VisionPro.ToolGroup;
-using RalveLix.Image;
 using ViDi2;
 
 namespace RalveLix
@@ -249,7 +248,7 @@ namespace RalveLix
             return new Size(s.Width * val, s.Height * val);
         }
 
-        public static bool LoadViDiWorkspaces(JobContainer job)
+        public static bool LoadViDiWorkspaces(this JobContainer job)
         {
             // Returns false when there are no tool blocks or the first one is null. Later null
             // blocks are skipped instead.
@@ -281,7 +280,7 @@ namespace RalveLix
             }
             return true;
         }
-        public static bool CheckViDiWorkspacesLoaded(JobContainer job, out string message)
+        public static bool CheckViDiWorkspacesLoaded(this JobContainer job, out string message)
         {
             foreach (var tb in job.ToolBlocks)
             {

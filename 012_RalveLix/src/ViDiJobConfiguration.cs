@@ -1,6 +1,5 @@
 using Cognex.VisionPro;
 using Cognex.VisionPro.ToolBlock;
-using RalveLix.Communication;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -244,7 +243,7 @@ namespace RalveLix
                     // ignored.
                     foreach (var outputTerminal in postToolBlock.Outputs)
                     {
-                        if (outputTerminal.ValueType.IsSubclassOf(typeof(ICogImage)))
+                        if (typeof(ICogImage).IsAssignableFrom(outputTerminal.ValueType))
                         {
                             postTerminal = outputTerminal;
                             break;
@@ -304,9 +303,11 @@ namespace RalveLix
         /// </summary>
         public void CreateOrUpdatePostProcessingTerminals(JobResult jobResult, CogToolBlock block, ITool tool, IView view = null)
         {
-            if (tool is IRedTool && ViDiTool.RedToolResults is not null && ViDiTool.RedToolResults.ContainsKey(tool.Name))
+            // A tool with several views stores its results as "ToolName_0", "ToolName_1", ...; its terminals take the first view's.
+            string key = ViDiTool.GetAllToolResults().Any(r => r.ToolName == tool.Name) ? tool.Name : tool.Name + "_0";
+            if (tool is IRedTool && ViDiTool.RedToolResults is not null && ViDiTool.RedToolResults.ContainsKey(key))
             {
-                var redToolResult = ViDiTool.RedToolResults[tool.Name];
+                var redToolResult = ViDiTool.RedToolResults[key];
 
                 // A missing result is treated as Unclassified with score 0 instead of failing.
                 var result = redToolResult?.Result ?? ViDiResult.Unclassified;
@@ -345,9 +346,9 @@ namespace RalveLix
 
                 return;
             }
-            if (tool is IGreenTool && ViDiTool.GreenToolResults is not null && ViDiTool.GreenToolResults.ContainsKey(tool.Name))
+            if (tool is IGreenTool && ViDiTool.GreenToolResults is not null && ViDiTool.GreenToolResults.ContainsKey(key))
             {
-                var greenToolResult = ViDiTool.GreenToolResults[tool.Name];
+                var greenToolResult = ViDiTool.GreenToolResults[key];
 
                 var bestName = tool.Name + "_BestTag_Name";
                 var bestColor = tool.Name + "_BestTag_Color";
@@ -381,9 +382,9 @@ namespace RalveLix
             }
             // Read and plain Blue tools share the _Matches names; only the read variant adds
             // FoundText.
-            if (tool.Type == ToolType.BlueRead && ViDiTool.BlueReadToolResults is not null && ViDiTool.BlueReadToolResults.ContainsKey(tool.Name))
+            if (tool.Type == ToolType.BlueRead && ViDiTool.BlueReadToolResults is not null && ViDiTool.BlueReadToolResults.ContainsKey(key))
             {
-                var matches = ViDiTool.BlueReadToolResults[tool.Name].Matches;
+                var matches = ViDiTool.BlueReadToolResults[key].Matches;
 
                 var count = matches is not null ? matches.Count() : 0;
                 CreateOrUpdateInputTerminal(block, tool.Name + "_Matches_Count", count);
@@ -415,9 +416,9 @@ namespace RalveLix
 
                 return;
             }
-            if (tool.Type == ToolType.Blue && ViDiTool.BlueToolResults is not null && ViDiTool.BlueToolResults.ContainsKey(tool.Name))
+            if (tool.Type == ToolType.Blue && ViDiTool.BlueToolResults is not null && ViDiTool.BlueToolResults.ContainsKey(key))
             {
-                var matches = ViDiTool.BlueToolResults[tool.Name].Matches;
+                var matches = ViDiTool.BlueToolResults[key].Matches;
 
                 var count = matches is not null ? matches.Count() : 0;
                 CreateOrUpdateInputTerminal(block, tool.Name + "_Matches_Count", count);
@@ -470,7 +471,7 @@ namespace RalveLix
             //clear out all non-image inputs
             foreach (var inputTerminal in block.Inputs)
             {
-                if (inputTerminal.ValueType != typeof(ICogImage) && !inputTerminal.ValueType.IsSubclassOf(typeof(ICogImage)))
+                if (!typeof(ICogImage).IsAssignableFrom(inputTerminal.ValueType))
                 {
                     inputTerminal.Value = null;
                 }
@@ -496,7 +497,7 @@ namespace RalveLix
             {
                 foreach (var resultKey in ViDiTool.RedToolResults.Keys)
                 {
-                    ViDiRedToolResult result = new ViDiRedToolResult(resultKey, display: false, runOrder: i++);
+                    ViDiRedToolResult result = new ViDiRedToolResult(resultKey, null, false, i++);
                     result.Process(ViDiTool, null, this, jobResult, resultKey);
 
                     jobResult.ToolResults.Add(result);
@@ -507,7 +508,7 @@ namespace RalveLix
             {
                 foreach (var resultKey in ViDiTool.GreenToolResults.Keys)
                 {
-                    ViDiGreenToolResult result = new ViDiGreenToolResult(resultKey, display: false, runOrder: i++);
+                    ViDiGreenToolResult result = new ViDiGreenToolResult(resultKey, null, false, i++);
                     result.Process(ViDiTool, null, this, jobResult, resultKey);
 
                     jobResult.ToolResults.Add(result);
@@ -518,7 +519,7 @@ namespace RalveLix
             {
                 foreach (var resultKey in ViDiTool.BlueToolResults.Keys)
                 {
-                    ViDiBlueToolResult result = new ViDiBlueToolResult(resultKey, display: false, runOrder: i++);
+                    ViDiBlueToolResult result = new ViDiBlueToolResult(resultKey, null, false, i++);
                     result.Process(ViDiTool, null, this, jobResult, resultKey);
 
                     jobResult.ToolResults.Add(result);
@@ -529,7 +530,7 @@ namespace RalveLix
             {
                 foreach (var resultKey in ViDiTool.BlueReadToolResults.Keys)
                 {
-                    ViDiBlueReadToolResult result = new ViDiBlueReadToolResult(resultKey, display: false, runOrder: i++);
+                    ViDiBlueReadToolResult result = new ViDiBlueReadToolResult(resultKey, null, false, i++);
                     result.Process(ViDiTool, null, this, jobResult, resultKey);
 
                     jobResult.ToolResults.Add(result);
@@ -588,7 +589,7 @@ namespace RalveLix
                     }
                 }
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 // Any error is logged and swallowed, so a job can end with only some of its
                 // graphics drawn.

@@ -2,7 +2,6 @@ using Cognex.VisionPro;
 using Cognex.VisionPro.Implementation;
 using Cognex.VisionPro.ToolGroup;
 using RalveLix.Configuration;
-using RalveLix.Core.Xml;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

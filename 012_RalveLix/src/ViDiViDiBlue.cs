@@ -1,5 +1,4 @@
 using Cognex.VisionPro;
-using ViDi.Extensions;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -137,7 +137,7 @@ namespace RalveLix
                         }
 
                     }
-                    catch ( Exception ex )
+                    catch ( System.Exception ex )
                     {
                         Log.Error( "Exception processing ViDi Stream [" + item.Stream.Name + "]: " + ex.Message, ex );
                     }
@@ -217,7 +217,7 @@ namespace RalveLix
                     return CogToolResultConstants.Error;
                 }
             }
-            catch ( Exception e )
+            catch ( System.Exception e )
             {
                 message = e.Message;
                 Log.Error( message );

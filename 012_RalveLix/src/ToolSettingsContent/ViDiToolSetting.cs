@@ -120,7 +120,7 @@ namespace RalveLix.ToolSettingsContent
                     // A collapsed panel skips the whole layout pass.
                     if (Panel?.Expanded == true)
                     {
-                        var inputImages = VisionProToolProperties.ToolProperties[vt.GetType()].Where(x => x.Direction == ToolPropertyDirection.Input && x.DisplayName != "InputImage" && x.Usage == PropertyUsage.ICogImage).ToList();
+                        var inputImages = VisionProToolProperties.ToolProperties[vt.GetType()].Where(x => x.Direction == ToolPropertyDirection.Input && x.DisplayName != "InputImage" && x.Usage == PropertyUsage.Image).ToList();
 
                         foreach (ToolPropertyInfo info in inputImages)
                         {
