@@ -103,7 +103,7 @@ namespace RalveLix
         /// Runs a tool block on the job's images (or on toolBlockImageInput): its image input terminals take the
         /// images in order and hand them on to the image inputs of its tools (VisionProToolProperties), a tool of
         /// EiToolBase taking the terminal its DataBindings name instead; with FilterConnectionMode.ON a tool input
-        /// only takes an image of a type it supports. Records the block's result, and on request a ToolResult for
+        /// only takes an image of a type it supports (and is left empty otherwise). Records the block's result, and on request a ToolResult for
         /// every tool, the tools' last-run records and the block's pass or fail in jobResult.Passed.
         /// </summary>
         protected void RunToolBlock(ref JobResult jobResult, CogToolBlock toolBlock, bool addToolResults = true, bool addRecords = true,
@@ -124,9 +124,10 @@ namespace RalveLix
                 for (int i = 0; i < imageInputs.Count; i++)
                 {
                     var terminal = tool is EiToolBase eiTool && eiTool.DataBindings.TryGetValue(imageInputs[i].Path, out string source) ? toolBlock.Inputs[source] : imageTerminals.ElementAtOrDefault(i);
-                    if (terminal != null && (filterConnections == VisionProToolProperties.FilterConnectionMode.OFF || VisionProToolProperties.Supports(imageInputs[i].SupportedImageTypes, terminal.Value as ICogImage)))
+                    if (terminal != null)
                     {
-                        tool.GetType().GetProperty(imageInputs[i].Path).SetValue(tool, terminal.Value);
+                        bool connected = filterConnections == VisionProToolProperties.FilterConnectionMode.OFF || VisionProToolProperties.Supports(imageInputs[i].SupportedImageTypes, terminal.Value as ICogImage);
+                        tool.GetType().GetProperty(imageInputs[i].Path).SetValue(tool, connected ? terminal.Value : null);
                     }
                 }
                 if (tool is ResultSorterTool sorter)
