@@ -143,10 +143,10 @@ namespace RalveLix.Tests
                 result.Value = 0xCAFEF00D;
                 Assert.Equal(new ushort[] { 0xF00D, 0xCAFE }, new[] { _plc.GetWord("D200"), _plc.GetWord("D201") });
 
-                // A write to a stopped PLC fails and takes the server down; it comes back once the PLC is up.
+                // A stopped PLC is seen at the next writes of an output (as of a heartbeat); the server comes
+                // back once the PLC is up.
                 _plc.Stop();
-                result.Value = 1;
-                Assert.False(server.Connected);
+                Assert.True(WaitFor(() => { result.Value++; return !server.Connected; }, 5), "disconnect not seen");
 
                 _plc.Start(Port);
                 server.TestAndReconnectComms();
