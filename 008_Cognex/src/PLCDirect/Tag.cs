@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Threading;
 using System.Xml.Serialization;
 using AutomatedSolutions.Win.Comm;
-using Cognex.RalveLix.Security;
 using log4net;
 using Newtonsoft.Json;
 using TwinCAT.Ads;
@@ -342,7 +341,7 @@ namespace Cognex.PLCDirect
                                     if (helper.ParseTagAddress(Address, out char type, out int file, out int register, out int bit, out int registerBase, out int bitBase))
                                     {
                                         ds.Read();
-                                        if (ds.Quality == Quality.Ok)
+                                        if (ds.Quality == Quality.OK)
                                         {
                                             //we have to read-modify the regargeted holding register indicated by the tag
                                             short plcValues = (short)((object[])ds.Values)[0];
@@ -468,7 +467,7 @@ namespace Cognex.PLCDirect
                 sw.Stop();
                 // For asynchronous writes this time covers only BeginWrite; completion is logged
                 // separately with 0 ms.
-                PLC.Server?.LogTagWrite(this, sw.ElapsedMilliseconds, doneAsync ? PLCServer.TagWriteState.AsyncStart : PLCServer.TagWriteState.Sync);
+                PLC.Server?.LogTagWrite(this, sw.ElapsedMilliseconds, doneAsync ? PLCServer.TagWriteState.AsyncStart : PLCServer.TagWriteState.Normal);
             }
 
             // Raised for output tags even when the write failed.
@@ -490,7 +489,7 @@ namespace Cognex.PLCDirect
                 Item item = PLCTag as Item;
                 if (item != null)
                 {
-                    if (item.Quality == Quality.Ok)
+                    if (item.Quality == Quality.OK)
                         SetValue((object[])item.Values, -1);
                 }
                 else
