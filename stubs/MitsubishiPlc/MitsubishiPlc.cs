@@ -62,6 +62,11 @@ namespace RalveLix.Stubs
         public void Start(int port)
         {
             Stop();
+            // A word read and a bit read of D0 and M0 on no connection, so the first real answer is not
+            // late while its code is compiled (the product's client waits 100 ms).
+            var route = new byte[] { 0x00, 0xFF, 0xFF, 0x03, 0x00, 0x0C, 0x00 };
+            Respond(false, new byte[0], route, new byte[] { 0x10, 0x00, 0x01, 0x04, 0x00, 0x00, 0x00, 0x00, 0x00, 0xA8, 0x01, 0x00 });
+            Respond(false, new byte[0], route, new byte[] { 0x10, 0x00, 0x01, 0x04, 0x01, 0x00, 0x00, 0x00, 0x00, 0x90, 0x01, 0x00 });
             _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             _listener.Start();
@@ -174,21 +179,8 @@ namespace RalveLix.Stubs
                     byte[] request = ReadExactly(stream, route[5] | route[6] << 8);
                     LastFrame = is4E ? "4E" : "3E";
 
-                    ushort endCode = Answer(request, out byte[] data);
-                    if (endCode != 0)
-                    {
-                        // Error information: the request's route, command and subcommand.
-                        data = route.Take(5).Concat(request.Skip(2).Take(4)).ToArray();
-                    }
-
-                    var response = new List<byte>();
-                    response.AddRange(is4E ? new byte[] { 0xD4, 0x00 } : new byte[] { 0xD0, 0x00 });
-                    response.AddRange(serial);
-                    response.AddRange(route.Take(5));
-                    response.AddRange(UInt16Bytes(2 + data.Length));
-                    response.AddRange(UInt16Bytes(endCode));
-                    response.AddRange(data);
-                    stream.Write(response.ToArray(), 0, response.Count);
+                    byte[] response = Respond(is4E, serial, route, request);
+                    stream.Write(response, 0, response.Length);
                 }
             }
             catch (Exception)
@@ -200,6 +192,29 @@ namespace RalveLix.Stubs
                 client.Close();
                 lock (_clients) _clients.Remove(client);
             }
+        }
+
+        /// <summary>
+        /// The response frame to one request: subheader (and serial number), the request's route, data
+        /// length, end code and data.
+        /// </summary>
+        byte[] Respond(bool is4E, byte[] serial, byte[] route, byte[] request)
+        {
+            ushort endCode = Answer(request, out byte[] data);
+            if (endCode != 0)
+            {
+                // Error information: the request's route, command and subcommand.
+                data = route.Take(5).Concat(request.Skip(2).Take(4)).ToArray();
+            }
+
+            var response = new List<byte>();
+            response.AddRange(is4E ? new byte[] { 0xD4, 0x00 } : new byte[] { 0xD0, 0x00 });
+            response.AddRange(serial);
+            response.AddRange(route.Take(5));
+            response.AddRange(UInt16Bytes(2 + data.Length));
+            response.AddRange(UInt16Bytes(endCode));
+            response.AddRange(data);
+            return response.ToArray();
         }
 
         static byte[] ReadExactly(Stream stream, int count)

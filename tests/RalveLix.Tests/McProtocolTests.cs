@@ -1,9 +1,10 @@
+using Cognex.PLC;
 using Cognex.PLCDirect;
 using Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi;
 using RalveLix.Stubs;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.ComponentModel;
 using Xunit;
 using static RalveLix.Tests.TestEnvironment;
 
@@ -119,18 +120,22 @@ namespace RalveLix.Tests
         public void SLMPPLCServerFollowsInputsWritesOutputsAndReconnectsAfterThePlcRestarts()
         {
             var server = new SLMPPLCServer { Name = "PLC", PLCModel = "MC4E", PLCAddress = $"127.0.0.1:{Port}" };
-            var client = new Client { Server = server };
+            var client = new PLCClient { Server = server };
             var count = new IntTag { Name = "Count", Address = "D100", Direction = TagDirection.Input };
             var ready = new BoolTag { Name = "Ready", Address = "M10", Direction = TagDirection.Input };
             var flag = new BoolTag { Name = "Flag", Address = "D101.3", Direction = TagDirection.Input };
             var code = new CharArrayTag { Name = "Code", Address = "D110", Elements = 8, Direction = TagDirection.Input };
             var result = new DWordTag { Name = "Result", Address = "D200", Direction = TagDirection.Output };
+            var changed = new ConcurrentDictionary<object, bool>();
+            client.InputChanged += (sender, e) => changed[sender] = true;
             try
             {
                 server.StartComms();
                 Assert.True(server.Connected);
+                foreach (var tag in new Tag[] { count, ready, flag, code }) client.Inputs.Add(tag);
+                client.Outputs.Add(result);
                 foreach (var tag in new Tag[] { count, ready, flag, code, result })
-                    Assert.True(server.CreateOrUpdateItem(client, tag, true), tag.Name);
+                    Assert.True(client.CreateOrUpdateItem(tag), tag.Name);
 
                 _plc.SetWord("D100", 1234);
                 _plc.SetBit("M10", true);
@@ -139,6 +144,7 @@ namespace RalveLix.Tests
                 _plc.SetWord("D111", 0x4443);   // "CD"
                 Assert.True(WaitFor(() => count.Value == 1234 && ready.Value && flag.Value && code.GetValueString() == "ABCD", 5),
                     $"inputs: {count.Value} {ready.Value} {flag.Value} {code.GetValueString()}");
+                Assert.True(changed.ContainsKey(count) && changed.ContainsKey(code));
 
                 result.Value = 0xCAFEF00D;
                 Assert.Equal(new ushort[] { 0xF00D, 0xCAFE }, new[] { _plc.GetWord("D200"), _plc.GetWord("D201") });
@@ -158,24 +164,6 @@ namespace RalveLix.Tests
             {
                 server.Dispose();
             }
-        }
-
-        /// <summary>
-        /// The PLC client side of the server: tags report their connection to it.
-        /// </summary>
-        class Client : IPLCClient
-        {
-            public PLCServer Server { get; set; }
-            public bool Connected => Server.Connected;
-            public void SetConnected(bool value, PLCDisconnectReason reason = PLCDisconnectReason.Unknown) => Server.SetConnected(value, reason);
-            public PLCTagHelper TagHelper => Server.TagHelper;
-            public PLCType PLCType => Server.PLCType;
-            public void OnInputChanged(object sender, EventArgs e) { }
-            public string ServerName => Server.Name;
-            public BindingList<Tag> Inputs { get; } = new BindingList<Tag>();
-            public BindingList<Tag> Outputs { get; } = new BindingList<Tag>();
-            public bool CreateOrUpdateItem(Tag tag) => Server.CreateOrUpdateItem(this, tag, true);
-            public bool DeleteItem(Tag tag) => Server.DeleteItem(this, tag);
         }
     }
 }
