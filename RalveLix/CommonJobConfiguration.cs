@@ -103,8 +103,9 @@ namespace RalveLix
         /// Runs a tool block on the job's images (or on toolBlockImageInput): its image input terminals take the
         /// images in order and hand them on to the image inputs of its tools (VisionProToolProperties), a tool of
         /// EiToolBase taking the terminal its DataBindings name instead; with FilterConnectionMode.ON a tool input
-        /// only takes an image of a type it supports (and is left empty otherwise). Records the block's result, and on request a ToolResult for
-        /// every tool, the tools' last-run records and the block's pass or fail in jobResult.Passed.
+        /// only takes an image of a type it supports (and is left empty otherwise). Records the block's result,
+        /// and on request a ToolResult for every tool, the tools' last-run records and the block's pass or fail in
+        /// jobResult.Passed.
         /// </summary>
         protected void RunToolBlock(ref JobResult jobResult, CogToolBlock toolBlock, bool addToolResults = true, bool addRecords = true,
             ICogImage toolBlockImageInput = null, VisionProToolProperties.FilterConnectionMode filterConnections = VisionProToolProperties.FilterConnectionMode.OFF,
@@ -136,6 +137,7 @@ namespace RalveLix
                 }
             }
 
+            // A tool that runs gets a new RunStatus.
             var lastRunStatus = toolBlock.Tools.ToDictionary(t => t, t => t.RunStatus);
             toolBlock.Run();
             jobResult.ToolBlockResults[toolBlock] = toolBlock.RunStatus.Result;

@@ -53,18 +53,18 @@ namespace RalveLix
         public SortKey SortBy { get; set; }
 
         [ToolPropertyInfo(DisplayName = "InputCollection", Path = "InputCollection", Direction = ToolPropertyDirection.Input, Required = true, ValueType = typeof(IList), Usage = PropertyUsage.ComplexType)]
-        public IList InputCollection { get => inputCollection; set => inputCollection = value; }
+        [field: NonSerialized]
+        public IList InputCollection { get; set; }
 
         [ToolPropertyInfo(DisplayName = "OutputCollection", Path = "OutputCollection", Direction = ToolPropertyDirection.Output, ValueType = typeof(IList), Usage = PropertyUsage.ComplexType)]
+        [field: NonSerialized]
         public IList OutputCollection { get; private set; }
 
         /// <summary>
         /// The configuration of the job whose tool block runs the sorter.
         /// </summary>
-        public CommonJobConfiguration JobConfiguration { get => jobConfiguration; set => jobConfiguration = value; }
-
-        [NonSerialized] private IList inputCollection;
-        [NonSerialized] private CommonJobConfiguration jobConfiguration;
+        [field: NonSerialized]
+        public CommonJobConfiguration JobConfiguration { get; set; }
 
         protected override CogToolResultConstants InternalRun(ref string message)
         {

@@ -153,8 +153,18 @@ namespace RalveLix.Tests
         }
 
         [Fact]
-        public void FilteredConnections_GiveAToolOnlyImagesOfATypeItSupports()
+        public void ToolInputs_TakeTheBlocksImagesByPositionOrBinding_AndWhenFilteredOnlyOfATypeTheySupport()
         {
+            var vidi = new ViDiTool();
+            vidi.DataBindings["InputImage"] = "Second";
+            var job = Job(new RalveLixJobConfiguration(), vidi, new CogBlobTool());
+            job.ToolBlocks[0].Inputs.Add(new CogToolBlockTerminal("Second", typeof(ICogImage)));
+            var first = Grey(8, 8);
+            var second = Grey(8, 8);
+            Run(job, first, second);
+            Assert.Same(second, vidi.InputImage);
+            Assert.Same(first, ((CogBlobTool)job.ToolBlocks[0].Tools[1]).InputImage);
+
             GlobalSettings.RegisterCustomTool(typeof(CogTrevistaTool), TrevistaJobConfiguration.GenerateTrevistaProperties());   // takes colour images
             var trevista = new CogTrevistaTool();
             var custom = new JobContainer(new CustomJobConfiguration(), Camera);   // filters connections
