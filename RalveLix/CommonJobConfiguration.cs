@@ -120,14 +120,18 @@ namespace RalveLix
 
             foreach (ICogTool tool in toolBlock.Tools)
             {
-                var imageInputs = VisionProToolProperties.ToolProperties[tool.GetType()].Where(p => (p.Direction == ToolPropertyDirection.Input || p.Direction == ToolPropertyDirection.SensorIn)
-                    && typeof(ICogImage).IsAssignableFrom(p.ValueType)).ToList();
+                var imageInputs = VisionProToolProperties.ToolProperties[tool.GetType()]
+                    .Where(p => (p.Direction == ToolPropertyDirection.Input || p.Direction == ToolPropertyDirection.SensorIn) && typeof(ICogImage).IsAssignableFrom(p.ValueType))
+                    .ToList();
                 for (int i = 0; i < imageInputs.Count; i++)
                 {
-                    var terminal = tool is EiToolBase eiTool && eiTool.DataBindings.TryGetValue(imageInputs[i].Path, out string source) ? toolBlock.Inputs[source] : imageTerminals.ElementAtOrDefault(i);
+                    var terminal = tool is EiToolBase eiTool && eiTool.DataBindings.TryGetValue(imageInputs[i].Path, out string source)
+                        ? toolBlock.Inputs[source]
+                        : imageTerminals.ElementAtOrDefault(i);
                     if (terminal != null)
                     {
-                        bool connected = filterConnections == VisionProToolProperties.FilterConnectionMode.OFF || VisionProToolProperties.Supports(imageInputs[i].SupportedImageTypes, terminal.Value as ICogImage);
+                        bool connected = filterConnections == VisionProToolProperties.FilterConnectionMode.OFF
+                            || VisionProToolProperties.Supports(imageInputs[i].SupportedImageTypes, terminal.Value as ICogImage);
                         tool.GetType().GetProperty(imageInputs[i].Path).SetValue(tool, connected ? terminal.Value : null);
                     }
                 }

@@ -73,7 +73,13 @@ namespace RalveLix
                 message = "No input collection specified";
                 return CogToolResultConstants.Error;
             }
-            var sorted = JobConfiguration.CreateResultPointMap(this).OrderBy(p => SortBy == SortKey.X ? p.Value.X : SortBy == SortKey.Y ? p.Value.Y : SortBy == SortKey.Rotation ? p.Value.Rotation : p.Value.Value);
+            var sorted = JobConfiguration.CreateResultPointMap(this).OrderBy(p => SortBy switch
+            {
+                SortKey.X => p.Value.X,
+                SortKey.Y => p.Value.Y,
+                SortKey.Rotation => p.Value.Rotation,
+                _ => p.Value.Value
+            });
             OutputCollection = JobConfiguration.BuildResultSorterOutput(this, sorted.ToDictionary(p => p.Key, p => p.Value));
             return CogToolResultConstants.Accept;
         }

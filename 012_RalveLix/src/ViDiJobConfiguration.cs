@@ -303,7 +303,8 @@ namespace RalveLix
         /// </summary>
         public void CreateOrUpdatePostProcessingTerminals(JobResult jobResult, CogToolBlock block, ITool tool, IView view = null)
         {
-            // A tool with several views stores its results as "ToolName_0", "ToolName_1", ...; its terminals take the first view's.
+            // A tool with several views stores its results as "ToolName_0", "ToolName_1", ...; its
+            // terminals take the first view's.
             string key = ViDiTool.GetAllToolResults().Any(r => r.ToolName == tool.Name) ? tool.Name : tool.Name + "_0";
             if (tool is IRedTool && ViDiTool.RedToolResults is not null && ViDiTool.RedToolResults.ContainsKey(key))
             {
