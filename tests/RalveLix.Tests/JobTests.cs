@@ -212,7 +212,9 @@ namespace RalveLix.Tests
 
             var results = jobResult.ToolResults.ToDictionary(r => r.ToolName);
             Assert.All(results.Values, r => Assert.True(r.Passed));
+            var region = ((ViDiRedToolResult)results["Analyze"]).Regions.Single();
             Assert.Equal(ViDiResult.Pass, ((ViDiRedToolResult)results["Analyze"]).Result);
+            Assert.Equal(4, Utils.CogObjectFromString<CogPolygon>(region.OuterBase64).NumVertices);   // as a result's XML keeps it
             Assert.Equal("Dark", results["Classify"].Features.Single(f => f.Name == "Class").ValueText);
             Assert.Equal(1, results["Locate"].Features.Single(f => f.Name == "MatchCount").Value);
             Assert.Equal("AB12", results["Read"].Features.Single(f => f.Name == "FoundText").ValueText);
