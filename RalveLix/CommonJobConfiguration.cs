@@ -30,6 +30,22 @@ namespace RalveLix
 
         public abstract string TemplateName { get; set; }
 
+        public string JobName { get; set; } = "Job1";
+
+        /// <summary>
+        /// The job runs on range images (its screen adds the 3D panels).
+        /// </summary>
+        public bool IsJob3D { get; set; }
+
+        /// <summary>
+        /// Tools take the block's images by position only: no image choice on the screen.
+        /// </summary>
+        public bool UseStrictToolLinkage { get; set; }
+
+        [JsonIgnore]
+        [XmlIgnore]
+        public string JobNameAnnotated => $"{JobName} ({TemplateName})";
+
         /// <summary>
         /// False when the template needs a licence this machine lacks: a job of it is then neither created nor
         /// opened (JobContainer) nor put online (OkToGoOnline).

@@ -1,7 +1,10 @@
+using Cognex.VisionPro;
 using Cognex.VisionPro.ToolBlock;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 
 namespace RalveLix
@@ -27,6 +30,94 @@ namespace RalveLix
         public CameraConfig Camera { get; }
         public List<CogToolBlock> ToolBlocks { get; } = new List<CogToolBlock>();
         public List<AdditionalFileInfo> AdditionalFiles { get; } = new List<AdditionalFileInfo>();
+        public JobResult LastResult { get; private set; }
+
+        private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, Formatting = Formatting.Indented };
+
+        /// <summary>
+        /// A new job of the template: licence checked (see the constructor), then initialized.
+        /// </summary>
+        public static JobContainer Create(CommonJobConfiguration jobConfiguration, CameraConfig camera)
+        {
+            var job = new JobContainer(jobConfiguration, camera);
+            jobConfiguration.Initialize();
+            return job;
+        }
+
+        /// <summary>
+        /// Runs the job on an image, then its script; the result is kept as LastResult and saved to data storage.
+        /// </summary>
+        public JobResult Run(ICogImage image)
+        {
+            var result = new JobResult { CameraName = Camera.Name, JobName = JobConfiguration.JobName, TimeStamp = DateTime.Now };
+            result.Images.Add(image);
+            JobConfiguration.RunJob(result);
+            JobConfiguration.Scripts.Run(result, this);
+            LastResult = result;
+            result.Save();
+            return result;
+        }
+
+        /// <summary>
+        /// Saves the job as a zip: its configuration as job.json, each tool block as ToolBlockN.vpp (CogSerializer;
+        /// an empty entry for a slot left null) and its additional files under their names.
+        /// </summary>
+        public void Save(string path)
+        {
+            File.Delete(path);
+            using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
+            {
+                using (var writer = new StreamWriter(zip.CreateEntry("job.json").Open()))
+                {
+                    writer.Write(JsonConvert.SerializeObject(JobConfiguration, typeof(CommonJobConfiguration), JsonSettings));
+                }
+                for (int i = 0; i < ToolBlocks.Count; i++)
+                {
+                    using (var stream = zip.CreateEntry($"ToolBlock{i}.vpp").Open())
+                    {
+                        if (ToolBlocks[i] != null) CogSerializer.SaveObjectToStream(ToolBlocks[i], stream);
+                    }
+                }
+                foreach (var file in AdditionalFiles)
+                {
+                    using (var stream = zip.CreateEntry(file.FileNameInZip).Open())
+                    {
+                        GetAdditionalFileStream(file, stream);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Opens a job saved by Save (refused when its template is not licensed); its additional files are
+        /// unpacked into a folder of their own.
+        /// </summary>
+        public static JobContainer Open(string path, CameraConfig camera)
+        {
+            using (var zip = ZipFile.OpenRead(path))
+            {
+                string json = new StreamReader(zip.GetEntry("job.json").Open()).ReadToEnd();
+                var job = new JobContainer(JsonConvert.DeserializeObject<CommonJobConfiguration>(json, JsonSettings), camera);
+                string folder = Path.Combine(Path.GetTempPath(), "RalveLix", Guid.NewGuid().ToString());
+                Directory.CreateDirectory(folder);
+                foreach (var entry in zip.Entries.Where(e => e.Name != "job.json"))
+                {
+                    using (var stream = entry.Open())
+                    {
+                        if (entry.Name.StartsWith("ToolBlock") && entry.Name.EndsWith(".vpp"))
+                        {
+                            job.ToolBlocks.Add(entry.Length == 0 ? null : (CogToolBlock)CogSerializer.LoadObjectFromStream(stream));
+                            continue;
+                        }
+                        string file = Path.Combine(folder, entry.Name);
+                        using (var copy = File.Create(file)) stream.CopyTo(copy);
+                        job.AddOrUpdateFilePath(entry.Name, file);
+                    }
+                }
+                job.JobConfiguration.Initialize();
+                return job;
+            }
+        }
 
         /// <summary>
         /// Copies the content of one of the job's files into stream; false when the file is gone.
@@ -76,6 +167,12 @@ namespace RalveLix
     public class CameraConfig
     {
         public string Name { get; set; } = string.Empty;
+
+        /// <summary>
+        /// The camera the job's images come from, and its mode.
+        /// </summary>
+        public FileCamera Device { get; } = new FileCamera();
+        public CameraMode Mode { get => Device.Mode; set => Device.Mode = value; }
 
         /// <summary>
         /// Every message is prefixed with the camera name, e.g. "Camera [Cam1] loading...".

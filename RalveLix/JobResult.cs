@@ -1,6 +1,12 @@
 using Cognex.VisionPro;
 using Cognex.VisionPro.ToolBlock;
+using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
 
 namespace RalveLix
 {
@@ -43,6 +49,88 @@ namespace RalveLix
 
         public void AddStaticGraphic(IEnumerable<ICogGraphic> graphics, string name, GraphicType type, bool interactive = false, object tool = null) =>
             GraphicCollections.Add(new GraphicCollection { Name = name, Type = type, Interactive = interactive, Tool = tool, Graphics = new List<ICogGraphic>(graphics) });
+
+        /// <summary>
+        /// Saves the result where the server's workers read it, DataStorageDir\Camera\Images\Job\yyyy-MM-dd\HH\:
+        /// each image as it was acquired (ACQ, bmp) and with the result's graphics (AFF, jpg), and the result XML
+        /// naming them. Returns the XML file.
+        /// </summary>
+        public string Save()
+        {
+            string folder = Path.Combine(GlobalConstants.Common.DataStorageDir, CameraName, "Images", JobName, TimeStamp.ToString("yyyy-MM-dd"), TimeStamp.ToString("HH"));
+            Directory.CreateDirectory(folder);
+            string name = $"{TimeStamp:HHmmss_fff}_{(Passed ? "PASS" : "FAIL")}";
+            var saved = new Server.JobResult { CameraName = CameraName, JobName = JobName, TimeStamp = TimeStamp, Passed = Passed };
+            for (int i = 0; i < Images.Count; i++)
+            {
+                using (var acquired = Images[i].ToBitmap())
+                using (var affected = ResultGraphics.Draw(this, Images[i]))
+                {
+                    acquired.Save(Path.Combine(folder, $"{name}_{i}_ACQ.bmp"), ImageFormat.Bmp);
+                    affected.Save(Path.Combine(folder, $"{name}_{i}_AFF.jpg"), ImageFormat.Jpeg);
+                }
+                saved.ImageFiles.Add(new ResultImageFile { Type = FileType.ACQ, FileName = $"{name}_{i}_ACQ.bmp" });
+                saved.ImageFiles.Add(new ResultImageFile { Type = FileType.AFF, FileName = $"{name}_{i}_AFF.jpg" });
+            }
+            string xml = Path.Combine(folder, name + ".xml");
+            using (var stream = File.Create(xml))
+            {
+                new XmlSerializer(typeof(Server.JobResult)).Serialize(stream, saved);
+            }
+            return xml;
+        }
+    }
+
+    /// <summary>
+    /// Draws a result over its image: its rectangles, circles, line segments and labels (in the image's pixel
+    /// space), and the verdict in the corner; without a result, the image alone.
+    /// </summary>
+    public static class ResultGraphics
+    {
+        public static Bitmap Draw(JobResult result, ICogImage image)
+        {
+            var bitmap = new Bitmap(image.Width, image.Height, PixelFormat.Format24bppRgb);
+            using (var g = Graphics.FromImage(bitmap))
+            using (var source = image.ToBitmap())
+            {
+                g.DrawImage(source, 0, 0, image.Width, image.Height);
+                foreach (var graphic in result?.GraphicCollections.SelectMany(c => c.Graphics) ?? Enumerable.Empty<ICogGraphic>())
+                {
+                    Draw(g, image, graphic);
+                }
+                if (result != null) g.DrawString(result.Passed ? "PASS" : "FAIL", new Font(FontFamily.GenericSansSerif, 16, FontStyle.Bold),
+                    result.Passed ? Brushes.LimeGreen : Brushes.Red, 4, 4);
+            }
+            return bitmap;
+        }
+
+        public static void Draw(Graphics g, ICogImage image, ICogGraphic graphic)
+        {
+            var toPixels = image.GetTransform("#", graphic.SelectedSpaceName == "." ? image.SelectedSpaceName : graphic.SelectedSpaceName);
+            PointF Map(double x, double y)
+            {
+                toPixels.MapPoint(x, y, out double px, out double py);
+                return new PointF((float)px, (float)py);
+            }
+            var pen = new Pen(Color.FromArgb(255, Color.FromArgb((int)graphic.Color)), graphic.LineWidthInScreenPixels);
+            switch (graphic)
+            {
+                case CogRectangle r:
+                    g.DrawPolygon(pen, new[] { Map(r.X, r.Y), Map(r.X + r.Width, r.Y), Map(r.X + r.Width, r.Y + r.Height), Map(r.X, r.Y + r.Height) });
+                    break;
+                case CogCircle c:
+                    PointF center = Map(c.CenterX, c.CenterY), edge = Map(c.CenterX + c.Radius, c.CenterY);
+                    float radius = (float)Math.Sqrt(Math.Pow(edge.X - center.X, 2) + Math.Pow(edge.Y - center.Y, 2));
+                    g.DrawEllipse(pen, center.X - radius, center.Y - radius, 2 * radius, 2 * radius);
+                    break;
+                case CogLineSegment l:
+                    g.DrawLine(pen, Map(l.StartX, l.StartY), Map(l.EndX, l.EndY));
+                    break;
+                case CogGraphicLabel t:
+                    g.DrawString(t.Text, t.Font ?? GlobalConstants.DefaultGraphicFont, pen.Brush, Map(t.X, t.Y));
+                    break;
+            }
+        }
     }
 
     /// <summary>

@@ -1,6 +1,22 @@
-// The screen types the jobs name, in their plainest form; the program's screens come with its start.
+// The program's screens: a template's settings screen of tool panels, the tool settings, the small controls and
+// dialogs the panels use, each in its plainest form.
+using Cognex.VisionPro;
+using Cognex.VisionPro.CalibFix;
+using Cognex.VisionPro.Implementation;
+using Cognex.VisionPro.ImageProcessing;
+using Cognex.VisionPro.ToolBlock;
+using log4net;
+using RalveLix.DisplayControls;
+using RalveLix.Settings.InspectionSettingPanels;
+using RalveLix.ToolSettingsContent;
 using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 
 namespace RalveLix
@@ -14,6 +30,8 @@ namespace RalveLix
         /// Runs work on the program's main thread, the one its windows live on.
         /// </summary>
         public static MainThreadInvoker MainThread { get; set; } = new MainThreadInvoker(SynchronizationContext.Current);
+
+        public static MainForm mainForm { get; set; }
     }
 
     /// <summary>
@@ -65,5 +83,570 @@ namespace RalveLix
     /// </summary>
     public class ViDiToolEdit : Control
     {
+    }
+
+    /// <summary>
+    /// A template's settings screen: the panels of its tools (LoadToolSettings) and the panel of its script.
+    /// </summary>
+    public class CommonTemplateDisplay : UserControl
+    {
+        protected JobContainer m_jobContainer;
+
+        public CommonTemplateDisplay()
+        {
+            InspectionSettingsDisplay = new InspectionSettingsDisplay { Dock = DockStyle.Fill };
+            Controls.Add(InspectionSettingsDisplay);
+        }
+
+        public InspectionSettingsDisplay InspectionSettingsDisplay { get; }
+
+        public JobContainer JobContainer
+        {
+            get => m_jobContainer;
+            set
+            {
+                m_jobContainer = value;
+                LoadToolSettings();
+                AddScriptSettingPanel(value.JobConfiguration.Scripts, "Scripting", "");
+            }
+        }
+
+        protected virtual void LoadToolSettings()
+        {
+        }
+
+        /// <summary>
+        /// A panel of the tools of type T in the tool block, each shown by the setting whose constructor takes a T
+        /// (else a plain ImageToolSetting); the panel's Add button puts a new T into the block.
+        /// </summary>
+        protected ToolSettingPanel AddToolSettingPanel<T>(CogToolBlock toolBlock, string title, string prefix = "", bool expanded = false, bool enableImageSelection = true) where T : ICogTool
+        {
+            var panel = new ToolSettingPanel(JobContainer, prefix + title, expanded, enableImageSelection) { ToolType = typeof(T), ToolBlock = toolBlock };
+            foreach (T tool in toolBlock.Tools.OfType<T>())
+            {
+                panel.Add(ToolSettingContent.Create(tool, toolBlock, JobContainer), true);
+            }
+            InspectionSettingsDisplay.ToolSettingsGroup.Add(panel);
+            return panel;
+        }
+
+        protected ToolSettingPanel AddToolBlockSettingPanel(CogToolBlock toolBlock, JobContainer job, string title, EventHandler edited, bool allowCreateDelete, bool expanded, bool enableImageSelection)
+        {
+            var panel = new ToolSettingPanel(job, title, expanded, enableImageSelection);
+            var setting = new ToolBlockSetting(toolBlock, null, job) { AllowCreateDelete = allowCreateDelete };
+            if (edited != null)
+            {
+                setting.ToolBlockEdited += edited;
+            }
+            panel.Add(setting, true);
+            InspectionSettingsDisplay.ToolSettingsGroup.Add(panel);
+            return panel;
+        }
+
+        /// <summary>
+        /// The panel of the block's calibration (fixture) tools.
+        /// </summary>
+        protected ToolSettingPanel AddCalibratePanel(CommonJobConfiguration config, CogToolBlock toolBlock, string prefix) =>
+            AddToolSettingPanel<CogFixtureTool>(toolBlock, "Calibration", prefix);
+
+        /// <summary>
+        /// The panel of the block's image filter tools; edited is raised when one of them has been edited.
+        /// </summary>
+        protected ToolSettingPanel AddFilterPanel(CogToolBlock toolBlock, string title, EventHandler edited)
+        {
+            var panel = AddToolSettingPanel<CogIPOneImageTool>(toolBlock, title);
+            panel.ToolEdited += edited;
+            return panel;
+        }
+
+        /// <summary>
+        /// The panel of the tool blocks the block holds.
+        /// </summary>
+        protected ToolSettingPanel AddCustomToolBlockPanel(CogToolBlock toolBlock, string title) => AddToolSettingPanel<CogToolBlock>(toolBlock, title);
+
+        protected ToolSettingPanel AddScriptSettingPanel(CSharpScriptDefinition scripts, string title, string prefix)
+        {
+            var panel = new ToolSettingPanel(JobContainer, prefix + title, false, false);
+            panel.Add(new ScriptSetting(scripts), false);
+            InspectionSettingsDisplay.ToolSettingsGroup.Add(panel);
+            return panel;
+        }
+
+        /// <summary>
+        /// The job runs the edited block, linked to the job's image.
+        /// </summary>
+        protected void TbSetting_ToolBlockEdited(object sender, EventArgs e)
+        {
+            var toolBlock = ((ToolBlockSetting)sender).ToolBlock;
+            VisionProToolProperties.UpdateLinks(toolBlock);
+            JobContainer.ToolBlocks[0] = toolBlock;
+        }
+
+        protected void FilterSetting_ToolBlockEdited(object sender, EventArgs e) => VisionProToolProperties.UpdateLinks(JobContainer.ToolBlocks[0]);
+    }
+
+    /// <summary>
+    /// Chooses the tool block input terminal an image input of a tool (its DestinationPath) takes.
+    /// </summary>
+    public class InputSelectorControl : ComboBox
+    {
+        public ICogTool Tool { get; set; }
+        public CogToolBlock ToolBlock { get; set; }
+        public PropertyUsage LinkType { get; set; }
+        public string DestinationPath { get; set; }
+        public bool AutoSizeDropDownWidth { get; set; }
+
+        public void UpdateDisplay()
+        {
+            Items.Clear();
+            if (ToolBlock == null)
+            {
+                return;
+            }
+            Items.AddRange(ToolBlock.Inputs.Where(t => typeof(ICogImage).IsAssignableFrom(t.ValueType)).Select(t => (object)t.Name).ToArray());
+            DropDownWidth = AutoSizeDropDownWidth ? Math.Max(Width, Items.Cast<string>().Select(i => TextRenderer.MeasureText(i, Font).Width).DefaultIfEmpty().Max()) : Width;
+            SelectedItem = Tool is EiToolBase tool && DestinationPath != null && tool.DataBindings.TryGetValue(DestinationPath, out string source) ? source : null;
+        }
+    }
+
+    /// <summary>
+    /// A number box of double values.
+    /// </summary>
+    public class EiUpDown : NumericUpDown
+    {
+        public string FormatString { get; set; }
+        public bool MaximumInclusive { get; set; } = true;
+        public new double Maximum { get => (double)base.Maximum - (MaximumInclusive ? 0 : 1); set => base.Maximum = (decimal)value - (MaximumInclusive ? 0 : 1); }
+        public new double Minimum { get => (double)base.Minimum; set => base.Minimum = (decimal)value; }
+        public new double Value { get => (double)base.Value; set => base.Value = (decimal)value; }
+    }
+
+    /// <summary>
+    /// A titled panel of settings: its header shows or hides them; Add makes a new tool of its ToolType.
+    /// </summary>
+    public class ToolSettingPanel : Panel
+    {
+        private const int HeaderHeight = 26;
+        private readonly Button header = new Button { Dock = DockStyle.Top, Height = HeaderHeight, TextAlign = ContentAlignment.MiddleLeft };
+        private readonly Button add = new Button { Text = "Add", Width = 50, Height = HeaderHeight - 4 };
+        private readonly List<ToolSettingContent> contents = new List<ToolSettingContent>();
+
+        public ToolSettingPanel(JobContainer job, string title, bool expanded, bool enableImageSelection)
+        {
+            Job = job;
+            Width = 240;
+            BorderStyle = BorderStyle.FixedSingle;
+            EnableImageSelection = enableImageSelection;
+            header.Text = title;
+            header.Click += (s, e) => Expand(!Expanded);
+            add.Click += (s, e) => AddTool();
+            Controls.Add(header);
+            header.Controls.Add(add);
+            add.Left = Width - add.Width - 8;
+            Expand(expanded);
+        }
+
+        public JobContainer Job { get; }
+        public bool Expanded { get; private set; }
+        public bool EnableImageSelection { get; set; }
+        public Type ToolType { get; set; }
+        public CogToolBlock ToolBlock { get; set; }
+        public IReadOnlyList<ToolSettingContent> Contents => contents;
+
+        /// <summary>
+        /// Raised when a tool of the panel has been edited in its editor.
+        /// </summary>
+        public event EventHandler ToolEdited;
+
+        public void Add(ToolSettingContent content, bool attachEvents)
+        {
+            content.Panel = this;
+            content.Top = HeaderHeight + contents.Sum(c => c.Height);
+            contents.Add(content);
+            Controls.Add(content);
+            content.AttachSubject();
+            if (attachEvents)
+            {
+                content.AttachEvents();
+            }
+            Expand(Expanded);
+        }
+
+        public void Expand(bool expand)
+        {
+            Expanded = expand;
+            add.Visible = ToolType != null;
+            Height = HeaderHeight + (expand ? contents.Sum(c => c.Height) + 4 : 0);
+            if (expand)
+            {
+                contents.ForEach(c => c.UpdateDisplay());
+            }
+        }
+
+        private void AddTool()
+        {
+            ICogTool tool = (ICogTool)Activator.CreateInstance(ToolType);
+            ToolBlock.Tools.Add(tool);
+            Add(ToolSettingContent.Create(tool, ToolBlock, Job), true);
+            Expand(true);
+        }
+
+        /// <summary>
+        /// Opens the editor of the panel's (first) tool; ToolEdited follows its close.
+        /// </summary>
+        public void EditTool()
+        {
+            var content = contents.FirstOrDefault();
+            if (content?.Tool == null)
+            {
+                return;
+            }
+            var display = (ToolEditDisplay)CloseableDisplay.CreateOrActivateCloseableDisplay(typeof(ToolEditDisplay));
+            display.Edit(content.Tool, () =>
+            {
+                content.OnToolEdited();
+                ToolEdited?.Invoke(content, EventArgs.Empty);
+                content.UpdateDisplay();
+            });
+        }
+    }
+
+    /// <summary>
+    /// The marks of a pass and a fail in the screens' texts.
+    /// </summary>
+    public static class Strings
+    {
+        public const string PassSymbol = " \u2714";
+        public const string FailSymbol = " \u2718";
+    }
+
+    public class EiComboBox : ComboBox
+    {
+    }
+
+    /// <summary>
+    /// A heading between the panels of a settings screen.
+    /// </summary>
+    public class ToolSettingBanner : Label
+    {
+        public ToolSettingBanner()
+        {
+            Font = new Font(Font, FontStyle.Bold);
+            Height = 24;
+        }
+
+        public string Title { get => Text; set => Text = value; }
+    }
+
+    /// <summary>
+    /// The program's own tools the panels show; each runs on its input image.
+    /// </summary>
+    [Serializable] public class ImageMaskTool : CogImageToolBase { public ImageMaskTool() { } protected ImageMaskTool(SerializationInfo i, StreamingContext c) : base(i, c) { } }
+    [Serializable] public class PointFeaturesFinderTool : CogImageToolBase { public PointFeaturesFinderTool() { } protected PointFeaturesFinderTool(SerializationInfo i, StreamingContext c) : base(i, c) { } }
+    [Serializable] public class PoseComputeTool : CogImageToolBase { public PoseComputeTool() { } protected PoseComputeTool(SerializationInfo i, StreamingContext c) : base(i, c) { } }
+    [Serializable] public class Geometry2DTool : CogImageToolBase { public Geometry2DTool() { } protected Geometry2DTool(SerializationInfo i, StreamingContext c) : base(i, c) { } }
+    [Serializable] public class CrossSectionTool : CogImageToolBase { public CrossSectionTool() { } protected CrossSectionTool(SerializationInfo i, StreamingContext c) : base(i, c) { } }
+    [Serializable] public class EiCopyRegionTool : CogImageToolBase { public EiCopyRegionTool() { } protected EiCopyRegionTool(SerializationInfo i, StreamingContext c) : base(i, c) { } }
+    [Serializable] public class ParallelTool : CogImageToolBase { public ParallelTool() { } protected ParallelTool(SerializationInfo i, StreamingContext c) : base(i, c) { } }
+    [Serializable] public class Fixture3DTool : CogImageToolBase { public Fixture3DTool() { } protected Fixture3DTool(SerializationInfo i, StreamingContext c) : base(i, c) { } }
+    [Serializable] public class Geometry3DTool : CogImageToolBase { public Geometry3DTool() { } protected Geometry3DTool(SerializationInfo i, StreamingContext c) : base(i, c) { } }
+    [Serializable] public class PlaneFixture3DTool : CogImageToolBase { public PlaneFixture3DTool() { } protected PlaneFixture3DTool(SerializationInfo i, StreamingContext c) : base(i, c) { } }
+    [Serializable] public class RangeImageSliceTool : CogImageToolBase { public RangeImageSliceTool() { } protected RangeImageSliceTool(SerializationInfo i, StreamingContext c) : base(i, c) { } }
+    [Serializable] public class PlaneFlatnessTool : CogImageToolBase { public PlaneFlatnessTool() { } protected PlaneFlatnessTool(SerializationInfo i, StreamingContext c) : base(i, c) { } }
+}
+
+namespace RalveLix.Settings.InspectionSettingPanels
+{
+    /// <summary>
+    /// The scrolling column of a settings screen's panels.
+    /// </summary>
+    public class InspectionSettingsDisplay : FlowLayoutPanel
+    {
+        public InspectionSettingsDisplay()
+        {
+            FlowDirection = FlowDirection.TopDown;
+            WrapContents = false;
+            AutoScroll = true;
+        }
+
+        public ControlCollection ToolSettingsGroup => Controls;
+    }
+}
+
+namespace RalveLix.ToolSettingsContent
+{
+    public enum SourceType
+    {
+        CogTool
+    }
+
+    /// <summary>
+    /// The settings of one tool in a panel.
+    /// </summary>
+    public class ToolSettingContent : UserControl
+    {
+        protected static readonly ILog Log = LogManager.GetLogger(typeof(ToolSettingContent));
+
+        protected Type m_toolType;
+        protected ICogTool m_tool;
+        protected ICogTool m_parent;
+        protected JobContainer m_job;
+        protected ToolResult m_result;
+        private readonly List<(PropertyInfo Property, Control Control, bool Refresh)> bindings = new List<(PropertyInfo, Control, bool)>();
+
+        public ToolSettingPanel Panel { get; set; }
+        public ICogTool Tool => m_tool;
+        public bool EnableImageSelection => Panel?.EnableImageSelection ?? true;
+
+        /// <summary>
+        /// The setting of the tool's type: the setting class whose constructor takes (tool, parent, job).
+        /// </summary>
+        public static ToolSettingContent Create(ICogTool tool, ICogTool parent, JobContainer job)
+        {
+            var type = typeof(ToolSettingContent).Assembly.GetTypes().FirstOrDefault(t => typeof(ToolSettingContent).IsAssignableFrom(t)
+                && t.GetConstructor(new[] { tool.GetType(), typeof(ICogTool), typeof(JobContainer) }) != null);
+            return type != null ? (ToolSettingContent)Activator.CreateInstance(type, tool, parent, job) : new ImageToolSetting(tool, parent, job);
+        }
+
+        /// <summary>
+        /// The tool's result in the job's last run.
+        /// </summary>
+        protected T CastToolResult<T>(JobResult jobResult = null) where T : ToolResult
+        {
+            m_result ??= (jobResult ?? m_job?.LastResult)?.ToolResults.FirstOrDefault(r => r.Tool == m_tool);
+            return m_result as T;
+        }
+
+        public virtual void UpdateDisplay()
+        {
+            foreach (var (property, control, _) in bindings.Where(b => m_tool != null))
+            {
+                object value = property.GetValue(m_tool);
+                if (control is CheckBox check) check.Checked = (bool)value;
+                if (control is EiUpDown upDown) upDown.Value = Convert.ToDouble(value);
+            }
+        }
+
+        public virtual ICogTool CreateTool(ICogTool tool, Type toolType = null) => (ICogTool)Activator.CreateInstance(toolType ?? m_toolType);
+
+        public virtual void AttachEvents()
+        {
+        }
+
+        public virtual void DetachEvents()
+        {
+        }
+
+        public virtual void AttachSubject()
+        {
+        }
+
+        public virtual void OnToolEdited()
+        {
+        }
+
+        /// <summary>
+        /// Binds a property of the tool to a check box or number box (within minimum and maximum when given):
+        /// a change of the control sets it, with refresh the display is brought up to date after.
+        /// </summary>
+        protected void AddPropertyBinding1Limit(SourceType source, PropertyInfo property, Control control, object minimum = null, object maximum = null, bool refresh = false)
+        {
+            bindings.Add((property, control, refresh));
+            if (control is CheckBox check) check.CheckedChanged += (s, e) => SetBound(property, check.Checked, refresh);
+            if (control is EiUpDown upDown)
+            {
+                if (minimum != null) upDown.Minimum = Convert.ToDouble(minimum);
+                if (maximum != null) upDown.Maximum = Convert.ToDouble(maximum);
+                upDown.ValueChanged += (s, e) => SetBound(property, Convert.ChangeType(upDown.Value, property.PropertyType), refresh);
+            }
+        }
+
+        private void SetBound(PropertyInfo property, object value, bool refresh)
+        {
+            if (m_tool == null || Equals(property.GetValue(m_tool), value)) return;
+            property.SetValue(m_tool, value);
+            if (refresh) UpdateDisplay();
+        }
+    }
+
+    /// <summary>
+    /// The settings of a tool that runs on an image: its name and the block input its image comes from.
+    /// </summary>
+    public class ImageToolSetting : ToolSettingContent
+    {
+        protected Label lblNote = new Label { Location = new Point(3, 3), Size = new Size(100, 17) };
+        protected InputSelectorControl cmbInputImage = new InputSelectorControl { Location = new Point(105, 0), Width = 100, DropDownStyle = ComboBoxStyle.DropDownList };
+
+        public ImageToolSetting()
+        {
+            Size = new Size(209, 24);
+            Controls.Add(lblNote);
+            Controls.Add(cmbInputImage);
+            cmbInputImage.SelectionChangeCommitted += InputImage_SelectionChangeCommitted;
+        }
+
+        public ImageToolSetting(ICogTool tool, ICogTool parent, JobContainer job) : this()
+        {
+            m_toolType = tool.GetType();
+            m_tool = tool;
+            m_parent = parent;
+            m_job = job;
+            lblNote.Text = tool.Name;
+        }
+
+        public override void UpdateDisplay()
+        {
+            base.UpdateDisplay();
+            cmbInputImage.Visible = EnableImageSelection && m_tool is EiToolBase;
+            cmbInputImage.Tool = m_tool;
+            cmbInputImage.ToolBlock = m_parent as CogToolBlock;
+            cmbInputImage.DestinationPath ??= "InputImage";
+            cmbInputImage.UpdateDisplay();
+        }
+
+        /// <summary>
+        /// The tool's image input takes the chosen block input.
+        /// </summary>
+        protected void InputImage_SelectionChangeCommitted(object sender, EventArgs e)
+        {
+            var selector = (InputSelectorControl)sender;
+            if (selector.Tool is EiToolBase tool && selector.SelectedItem != null)
+            {
+                tool.DataBindings[selector.DestinationPath] = (string)selector.SelectedItem;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A tool block of the job: edit it, and with AllowCreateDelete make a new one or remove it.
+    /// </summary>
+    public class ToolBlockSetting : ToolSettingContent
+    {
+        private readonly Button create = new Button { Text = "Create", Location = new Point(80, 3) };
+        private readonly Button delete = new Button { Text = "Delete", Location = new Point(155, 3), Width = 50 };
+
+        public ToolBlockSetting(CogToolBlock toolBlock, ICogTool parent, JobContainer job)
+        {
+            m_toolType = typeof(CogToolBlock);
+            m_tool = toolBlock;
+            m_parent = parent;
+            m_job = job;
+            Size = new Size(209, 30);
+            var edit = new Button { Text = "Edit...", Location = new Point(3, 3) };
+            edit.Click += (s, e) => Panel.EditTool();
+            create.Click += (s, e) =>
+            {
+                m_tool = CreateTool(null);
+                ToolBlockCreated?.Invoke(this, EventArgs.Empty);
+            };
+            delete.Click += (s, e) =>
+            {
+                m_tool = null;
+                ToolBlockDeleted?.Invoke(this, EventArgs.Empty);
+            };
+            Controls.AddRange(new Control[] { edit, create, delete });
+        }
+
+        public event EventHandler ToolBlockCreated;
+        public event EventHandler ToolBlockDeleted;
+        public event EventHandler ToolBlockEdited;
+
+        public CogToolBlock ToolBlock => (CogToolBlock)m_tool;
+        public bool AllowCreateDelete { get; set; }
+
+        public override void UpdateDisplay()
+        {
+            create.Visible = delete.Visible = AllowCreateDelete;
+        }
+
+        public override void OnToolEdited() => ToolBlockEdited?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// The job's C# script: the body of its Run, with the script object's members (Passed, JobResult,
+    /// JobContainer) at hand.
+    /// </summary>
+    public class ScriptSetting : ToolSettingContent
+    {
+        public ScriptSetting(CSharpScriptDefinition scripts)
+        {
+            Size = new Size(230, 160);
+            var code = new TextBox { Multiline = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both, Font = new Font(FontFamily.GenericMonospace, 9), Text = scripts.Code };
+            code.TextChanged += (s, e) => scripts.Code = code.Text;
+            Controls.Add(code);
+        }
+    }
+}
+
+namespace RalveLix.DisplayControls
+{
+    /// <summary>
+    /// A window of which the program shows one of each kind.
+    /// </summary>
+    public class CloseableDisplay : Form
+    {
+        public static List<CloseableDisplay> VisibleDisplays { get; } = new List<CloseableDisplay>();
+
+        public static bool DisplayVisible(Type type) => VisibleDisplays.Any(d => d.GetType() == type);
+
+        public static CloseableDisplay CreateOrActivateCloseableDisplay(Type type)
+        {
+            var display = VisibleDisplays.FirstOrDefault(d => d.GetType() == type) ?? (CloseableDisplay)Activator.CreateInstance(type);
+            VisibleDisplays.Remove(display);
+            VisibleDisplays.Add(display);
+            return display;
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            VisibleDisplays.Remove(this);
+            base.OnFormClosed(e);
+        }
+    }
+
+    /// <summary>
+    /// Edits one tool: in its own editor when it names one, else in a property grid.
+    /// </summary>
+    public class ToolEditDisplay : CloseableDisplay
+    {
+        public Control EditControl { get; private set; }
+
+        public void Edit(ICogTool tool, Action closed)
+        {
+            Controls.Clear();
+            var editorType = tool is EiToolBase eiTool ? eiTool.EditControl : null;
+            EditControl = editorType != null ? (Control)Activator.CreateInstance(editorType) : new PropertyGrid { SelectedObject = tool };
+            EditControl.Dock = DockStyle.Fill;
+            Controls.Add(EditControl);
+            Text = tool.Name;
+            FormClosed += (s, e) => closed();
+            Show();
+        }
+    }
+
+    /// <summary>
+    /// Asks for a line of text.
+    /// </summary>
+    public class TextInputDialog : CloseableDisplay
+    {
+        private readonly TextBox text = new TextBox { Dock = DockStyle.Top };
+        private readonly Label prompt = new Label { Dock = DockStyle.Top };
+
+        public TextInputDialog()
+        {
+            Size = new Size(320, 120);
+            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
+            Controls.AddRange(new Control[] { ok, text, prompt });
+            AcceptButton = ok;
+        }
+
+        public string Input => text.Text;
+
+        public Task<DialogResult> GetTextInputAsync(string message, string title)
+        {
+            prompt.Text = message;
+            Text = title;
+            return Task.FromResult(ShowDialog());
+        }
     }
 }

@@ -44,7 +44,8 @@ namespace RalveLix
         Result3 = 1 << 12,
         Result4 = 1 << 13,
         ComplexType = 1 << 14,
-        Other = 1 << 15
+        Other = 1 << 15,
+        CogImage8Grey = 1 << 16
     }
 
     /// <summary>
@@ -133,14 +134,44 @@ namespace RalveLix
             supported == ImageTypes.None || (image is ICogImage24PlanarColorData ? supported.HasFlag(ImageTypes.Color) : image is ICogImage8GreyData && supported.HasFlag(ImageTypes.Grey));
 
         /// <summary>
-        /// Gives a tool block the image input terminal that links the job's image to its tools.
+        /// Gives a tool block (with recursive also the blocks it holds) the image input terminal that links the job's
+        /// image to its tools.
         /// </summary>
-        public static void UpdateLinks(CogToolBlock toolBlock)
+        public static void UpdateLinks(CogToolBlock toolBlock, bool recursive = false)
         {
+            foreach (var inner in recursive ? toolBlock.Tools.OfType<CogToolBlock>() : Enumerable.Empty<CogToolBlock>())
+            {
+                UpdateLinks(inner, true);
+            }
             if (!toolBlock.Inputs.Any(t => typeof(ICogImage).IsAssignableFrom(t.ValueType)))
             {
                 toolBlock.Inputs.Add(new CogToolBlockTerminal("InputImage", typeof(ICogImage)));
             }
+        }
+
+        /// <summary>
+        /// A pre-processing block takes the job's image: it gets the image input terminal.
+        /// </summary>
+        public static void ValidatePreProcessingToolBlock(CogToolBlock toolBlock) => UpdateLinks(toolBlock);
+
+        /// <summary>
+        /// A new shape of the kind chosen in an edit (null for a kind not offered here), in the space of the shape
+        /// it replaces.
+        /// </summary>
+        public static ICogGraphicInteractive CreateGraphic(CogRegionEditAllowedShapeConstants shape, ICogGraphicInteractive replaced)
+        {
+            ICogGraphicInteractive graphic = shape switch
+            {
+                CogRegionEditAllowedShapeConstants.Line => new CogLineSegment { StartX = 10, StartY = 50, EndX = 110, EndY = 50 },
+                CogRegionEditAllowedShapeConstants.Rectangle => new CogRectangle { X = 10, Y = 10, Width = 100, Height = 100 },
+                CogRegionEditAllowedShapeConstants.Circle => new CogCircle { CenterX = 60, CenterY = 60, Radius = 50 },
+                _ => null
+            };
+            if (graphic != null)
+            {
+                graphic.SelectedSpaceName = replaced.SelectedSpaceName;
+            }
+            return graphic;
         }
 
         /// <summary>
@@ -168,6 +199,11 @@ namespace RalveLix
     public static class GlobalSettings
     {
         public const string AppName = "RalveLix";
+
+        /// <summary>
+        /// Whether the user may use the expert settings.
+        /// </summary>
+        public static bool EngineerLevel { get; set; }
 
         /// <summary>
         /// Distance between lines of text drawn in an image's corner, in pixels.

@@ -1,6 +1,6 @@
 /*
- * Stand-in for the Windows API entry points (kernel32, advapi32, wtsapi32, userenv) that the
- * server calls through P/Invoke. Mono maps those DLL names to this library (<dllmap> in the exes'
+ * Stand-in for the Windows API entry points (kernel32, advapi32, wtsapi32, userenv, user32) that the
+ * server and the inspection program call through P/Invoke. Mono maps those DLL names to this library (<dllmap> in the exes'
  * .config files); each function does the plain local equivalent on Linux: one active console
  * session owned by the current user, a process handle or token is the process id, and
  * CreateProcessAsUser starts the command line as a new process (a .exe through mono).
@@ -228,4 +228,10 @@ BOOL CreateProcessAsUser(void *token, const WCHAR *application, const WCHAR *com
     info->processId = pid;
     info->threadId = 0;
     return 1;
+}
+
+/* user32: Mono's windows take no Win32 messages, so a message sent to one is left unhandled (0). */
+int32_t SendMessage(void *hwnd, int msg, void *wparam, const char *lparam)
+{
+    return 0;
 }

@@ -1,0 +1,327 @@
+// The program's start and main window: a job of one camera, its template's settings screen beside the result display.
+using Cognex.VisionPro;
+using log4net;
+using RalveLix.DisplayControls;
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace RalveLix
+{
+    public static class Program
+    {
+        private static readonly ILog Log = LogManager.GetLogger(typeof(Program));
+
+        /// <summary>
+        /// RalveLix.exe --source=Registry --instance=N: instance N of the program, answering VERSION on its pipe
+        /// (EI-N); a deliberate exit tells the server (CLEAN_SHUTDOWN,N; to EI-SERVICE).
+        /// </summary>
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            log4net.Config.XmlConfigurator.Configure();
+            string instanceArg = args.FirstOrDefault(a => a.StartsWith("--instance="));
+            int instance = instanceArg == null ? 1 : int.Parse(instanceArg.Substring("--instance=".Length));
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            var pipe = StartPipe(instance);
+            Application.Run(new MainForm(instance));
+            pipe.Stop();
+        }
+
+        public static PipeServer StartPipe(int instance)
+        {
+            var pipe = new PipeServer { Instance = instance };
+            pipe.Actions.Add("VERSION", (ss, log, args) => ss.WriteString(Assembly.GetExecutingAssembly().GetName().Version.ToString()));
+            pipe.Start();
+            Log.Info($"Instance {instance} answers on pipe {pipe.PipeName}");
+            return pipe;
+        }
+    }
+
+    /// <summary>
+    /// The main window: the Job menu creates a job of a template, opens and saves jobs, loads the camera's image
+    /// files, runs the job once or puts it online; the job's settings screen is on the left, its result on the right.
+    /// </summary>
+    public class MainForm : Form
+    {
+        private readonly int instance;
+        private readonly SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 270 };
+        private readonly ToolStripMenuItem online = new ToolStripMenuItem("Online") { CheckOnClick = true };
+
+        public MainForm(int instance)
+        {
+            this.instance = instance;
+            EiService.mainForm = this;
+            EiService.MainThread = new MainThreadInvoker(new WindowsFormsSynchronizationContext());
+            Text = $"RalveLix - instance {instance}";
+            Size = new Size(1100, 800);
+            var menu = new MenuStrip();
+            var job = new ToolStripMenuItem("Job");
+            var create = new ToolStripMenuItem("New");
+            foreach (var type in typeof(CommonJobConfiguration).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(CommonJobConfiguration)) && !t.IsAbstract))
+            {
+                create.DropDownItems.Add(((CommonJobConfiguration)Activator.CreateInstance(type)).TemplateName, null, (s, e) => Guard(() => NewJob(type)));
+            }
+            online.CheckedChanged += (s, e) => Guard(() => GoOnline(online.Checked));
+            job.DropDownItems.AddRange(new ToolStripItem[] { create,
+                new ToolStripMenuItem("Open...", null, (s, e) => Guard(() => Ask(new OpenFileDialog(), f => SetJob(JobContainer.Open(f, Camera))))),
+                new ToolStripMenuItem("Save...", null, (s, e) => Guard(() => Ask(new SaveFileDialog(), f => Job.Save(f)))),
+                new ToolStripMenuItem("Load Images...", null, (s, e) => Guard(() => LoadImages())),
+                new ToolStripMenuItem("Run", null, (s, e) => Guard(() => Run(Camera.Device.Acquire()))),
+                online,
+                new ToolStripMenuItem("Exit", null, (s, e) => Close()) });
+            menu.Items.Add(job);
+            split.Panel2.Controls.Add(ResultDisplay);
+            Controls.Add(split);
+            Controls.Add(menu);
+            Camera.Device.ImageAcquired += (s, image) => BeginInvoke((Action)(() => Guard(() => Run(image))));
+        }
+
+        public CameraConfig Camera { get; } = new CameraConfig { Name = "Cam1" };
+        public JobContainer Job { get; private set; }
+        public ImageResultDisplay ResultDisplay { get; } = new ImageResultDisplay { Dock = DockStyle.Fill };
+
+        public ImageResultDisplay GetResultDisplay(CameraConfig camera) => ResultDisplay;
+
+        /// <summary>
+        /// A new job of the template (refused when it is not licensed).
+        /// </summary>
+        public void NewJob(Type template) => SetJob(JobContainer.Create((CommonJobConfiguration)Activator.CreateInstance(template), Camera));
+
+        /// <summary>
+        /// Shows the job's settings screen: the template display named after its configuration or one it derives from.
+        /// </summary>
+        public void SetJob(JobContainer job)
+        {
+            var type = job.JobConfiguration.GetType();
+            Type display;
+            while ((display = type.Assembly.GetType(type.FullName.Replace("JobConfiguration", "TemplateDisplay"))) == null)
+            {
+                type = type.BaseType;
+            }
+            online.Checked = false;
+            Job = job;
+            split.Panel1.Controls.Clear();
+            split.Panel1.Controls.Add(new Label { Text = job.JobConfiguration.JobNameAnnotated, Dock = DockStyle.Top });
+            var templateDisplay = (CommonTemplateDisplay)Activator.CreateInstance(display);
+            templateDisplay.Dock = DockStyle.Fill;
+            split.Panel1.Controls.Add(templateDisplay);
+            templateDisplay.BringToFront();
+            templateDisplay.JobContainer = job;
+        }
+
+        public void LoadImages()
+        {
+            using (var dialog = new OpenFileDialog { Multiselect = true, Filter = "Images|*.bmp;*.png;*.jpg;*.tif|All files|*.*" })
+            {
+                if (dialog.ShowDialog() == DialogResult.OK)
+                {
+                    Camera.Device.Files.Clear();
+                    Camera.Device.Files.AddRange(dialog.FileNames);
+                    ResultDisplay.ShowImage(Camera.Device.Acquire());
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs the job on an image and shows its result; Live only shows the image.
+        /// </summary>
+        public JobResult Run(ICogImage image)
+        {
+            if (image == null || Job == null || Camera.Mode == CameraMode.Live)
+            {
+                ResultDisplay.ShowImage(image);
+                return null;
+            }
+            var result = Job.Run(image);
+            ResultDisplay.ShowResult(result);
+            return result;
+        }
+
+        /// <summary>
+        /// Online the camera acquires on its own and the job runs on each image; refused when the job is not ready.
+        /// </summary>
+        public void GoOnline(bool go)
+        {
+            string message = "No job";
+            if (go && (Job == null || !Job.JobConfiguration.OkToGoOnline(out message)))
+            {
+                online.Checked = false;
+                throw new InvalidOperationException(message);
+            }
+            Camera.Mode = go ? CameraMode.Online : CameraMode.Offline;
+        }
+
+        /// <summary>
+        /// Tells the server this instance closes on purpose.
+        /// </summary>
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            Camera.Mode = CameraMode.Offline;
+            PipeClient.SendRequestEx("EI-SERVICE", $"CLEAN_SHUTDOWN,{instance};", 2000, out _);
+            base.OnFormClosed(e);
+        }
+
+        private static void Ask(FileDialog dialog, Action<string> use)
+        {
+            dialog.Filter = "RalveLix job|*.job|All files|*.*";
+            if (dialog.ShowDialog() == DialogResult.OK)
+            {
+                use(dialog.FileName);
+            }
+        }
+
+        private static void Guard(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                LogManager.GetLogger(typeof(MainForm)).Error(ex.Message, ex);
+                MessageBox.Show(ex.Message, GlobalSettings.AppName);
+            }
+        }
+    }
+}
+
+namespace RalveLix.DisplayControls
+{
+    /// <summary>
+    /// Shows an image or a job result: the image with the result's graphics, the verdict, and the result of each
+    /// tool with its features. A shape is edited on it (BeginEditAsync): dragged with the mouse, or replaced by a
+    /// shape of another allowed kind, until Accept or Cancel.
+    /// </summary>
+    public class ImageResultDisplay : UserControl
+    {
+        private readonly PictureBox picture = new PictureBox { Dock = DockStyle.Fill, SizeMode = PictureBoxSizeMode.Zoom, BackColor = Color.Black };
+        private readonly ListBox tools = new ListBox { Dock = DockStyle.Bottom, Height = 160 };
+        private readonly FlowLayoutPanel editBar = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 30, Visible = false };
+        private readonly ComboBox shapes = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+        private ICogImage image;
+        private ICogGraphicInteractive editShape, editExtra;
+        private System.Threading.Tasks.TaskCompletionSource<bool> edit;
+        private Func<CogRegionEditAllowedShapeConstants, ICogGraphicInteractive> createShape;
+        private Point? dragFrom;
+        private double movedX, movedY;
+
+        public ImageResultDisplay()
+        {
+            var accept = new Button { Text = "Accept", BackColor = Color.LightGreen };
+            var cancel = new Button { Text = "Cancel", BackColor = Color.LightPink };
+            accept.Click += (s, e) => EndEdit(true);
+            cancel.Click += (s, e) => EndEdit(false);
+            shapes.SelectionChangeCommitted += (s, e) =>
+            {
+                editShape = createShape((CogRegionEditAllowedShapeConstants)shapes.SelectedItem) ?? editShape;
+                Redraw();
+            };
+            editBar.Controls.AddRange(new Control[] { accept, cancel, shapes });
+            Controls.AddRange(new Control[] { picture, tools, editBar });
+            picture.MouseDown += (s, e) => dragFrom = e.Location;
+            picture.MouseUp += (s, e) => dragFrom = null;
+            picture.MouseMove += (s, e) => Drag(e.Location);
+        }
+
+        public JobResult DisplayedResult { get; private set; }
+
+        public void ShowImage(ICogImage image)
+        {
+            this.image = image;
+            DisplayedResult = null;
+            tools.Items.Clear();
+            Redraw();
+        }
+
+        public void ShowResult(JobResult result)
+        {
+            ShowImage(result.Images.FirstOrDefault());
+            DisplayedResult = result;
+            tools.Items.Add($"{result.JobName}: {(result.Passed ? "PASS" : "FAIL")}");
+            foreach (var tool in result.ToolResults)
+            {
+                tools.Items.Add($"  {tool.ToolName}: {(tool.Passed ? "PASS" : "FAIL")}");
+                tools.Items.AddRange(tool.Features.Select(f => (object)$"    {f.Name} = {f.ValueText ?? f.Value.ToString()}").ToArray());
+            }
+            Redraw();
+        }
+
+        /// <summary>
+        /// Edits region in place over image (with a further graphic, e.g. a direction): true when the user
+        /// accepts, false on cancel (which moves it back). Choosing another allowed kind of shape replaces the
+        /// edited one by createShape's; on accept the caller takes region or the shape createShape made.
+        /// </summary>
+        public System.Threading.Tasks.Task<bool> BeginEditAsync(ICogImage image, ICogRegion region, ICogGraphicInteractive extra,
+            Func<CogRegionEditAllowedShapeConstants, ICogGraphicInteractive> createShape, CogRegionEditAllowedShapeConstants allowed)
+        {
+            this.image = image;
+            editShape = region;
+            editExtra = extra;
+            this.createShape = createShape;
+            movedX = movedY = 0;
+            shapes.Items.Clear();
+            shapes.Items.AddRange(Enum.GetValues(typeof(CogRegionEditAllowedShapeConstants)).Cast<CogRegionEditAllowedShapeConstants>()
+                .Where(k => k != CogRegionEditAllowedShapeConstants.All && allowed.HasFlag(k)).Cast<object>().ToArray());
+            editBar.Visible = true;
+            edit = new System.Threading.Tasks.TaskCompletionSource<bool>();
+            Redraw();
+            return edit.Task;
+        }
+
+        public void EndEdit(bool accept)
+        {
+            editBar.Visible = false;
+            if (!accept) Move(-movedX, -movedY);
+            editShape = editExtra = null;
+            edit?.TrySetResult(accept);
+            Redraw();
+        }
+
+        /// <summary>
+        /// Moves the edited shape by the mouse's move, in the shape's own space.
+        /// </summary>
+        private void Drag(Point to)
+        {
+            if (dragFrom == null || editShape == null || image == null) return;
+            double scale = Math.Min((double)picture.Width / image.Width, (double)picture.Height / image.Height);
+            var toShape = image.GetTransform(editShape.SelectedSpaceName == "." ? image.SelectedSpaceName : editShape.SelectedSpaceName, "#");
+            toShape.MapPoint(dragFrom.Value.X / scale, dragFrom.Value.Y / scale, out double x0, out double y0);
+            toShape.MapPoint(to.X / scale, to.Y / scale, out double x1, out double y1);
+            Move(x1 - x0, y1 - y0);
+            dragFrom = to;
+            Redraw();
+        }
+
+        public void Move(double dx, double dy)
+        {
+            switch (editShape)
+            {
+                case CogRectangle r: r.X += dx; r.Y += dy; break;
+                case CogCircle c: c.CenterX += dx; c.CenterY += dy; break;
+                case CogLineSegment l: l.StartX += dx; l.StartY += dy; l.EndX += dx; l.EndY += dy; break;
+            }
+            movedX += dx;
+            movedY += dy;
+        }
+
+        private void Redraw()
+        {
+            var old = picture.Image;
+            picture.Image = image == null ? null : ResultGraphics.Draw(DisplayedResult, image);
+            if (picture.Image != null && editShape != null)
+            {
+                using (var g = Graphics.FromImage(picture.Image))
+                {
+                    ResultGraphics.Draw(g, image, editShape);
+                    if (editExtra is CogCompositeShape extra) ResultGraphics.Draw(g, image, extra.EnclosingRectangle(CogCopyShapeConstants.GeometryOnly));
+                }
+            }
+            old?.Dispose();
+        }
+    }
+}
