@@ -1,47 +1,14 @@
-// The program's start and main window: a job of one camera, its template's settings screen beside the result display.
+// The program's main window: a job of one camera, its template's settings screen beside the result display.
 using Cognex.VisionPro;
 using log4net;
 using RalveLix.DisplayControls;
 using System;
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 
 namespace RalveLix
 {
-    public static class Program
-    {
-        private static readonly ILog Log = LogManager.GetLogger(typeof(Program));
-
-        /// <summary>
-        /// RalveLix.exe --source=Registry --instance=N: instance N of the program, answering VERSION on its pipe
-        /// (EI-N); a deliberate exit tells the server (CLEAN_SHUTDOWN,N; to EI-SERVICE).
-        /// </summary>
-        [STAThread]
-        public static void Main(string[] args)
-        {
-            log4net.Config.XmlConfigurator.Configure();
-            string instanceArg = args.FirstOrDefault(a => a.StartsWith("--instance="));
-            int instance = instanceArg == null ? 1 : int.Parse(instanceArg.Substring("--instance=".Length));
-            Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(false);
-            var pipe = StartPipe(instance);
-            Application.Run(new MainForm(instance));
-            pipe.Stop();
-        }
-
-        public static PipeServer StartPipe(int instance)
-        {
-            var pipe = new PipeServer { Instance = instance };
-            pipe.Actions.Add("VERSION", (ss, log, args) => ss.WriteString(Assembly.GetExecutingAssembly().GetName().Version.ToString()));
-            pipe.Start();
-            Log.Info($"Instance {instance} answers on pipe {pipe.PipeName}");
-            return pipe;
-        }
-    }
-
     /// <summary>
     /// The main window: the Job menu creates a job of a template, opens and saves jobs, loads the camera's image
     /// files, runs the job once or puts it online; the job's settings screen is on the left, its result on the right.

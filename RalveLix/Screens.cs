@@ -22,7 +22,7 @@ using System.Windows.Forms;
 namespace RalveLix
 {
     /// <summary>
-    /// The program as a whole.
+    /// The program as a whole: its start.
     /// </summary>
     public static class EiService
     {
@@ -32,6 +32,32 @@ namespace RalveLix
         public static MainThreadInvoker MainThread { get; set; } = new MainThreadInvoker(SynchronizationContext.Current);
 
         public static MainForm mainForm { get; set; }
+
+        /// <summary>
+        /// RalveLix.exe --source=Registry --instance=N: instance N of the program, answering VERSION on its pipe
+        /// (EI-N); a deliberate exit tells the server (CLEAN_SHUTDOWN,N; to EI-SERVICE).
+        /// </summary>
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            log4net.Config.XmlConfigurator.Configure();
+            string instanceArg = args.FirstOrDefault(a => a.StartsWith("--instance="));
+            int instance = instanceArg == null ? 1 : int.Parse(instanceArg.Substring("--instance=".Length));
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            var pipe = StartPipe(instance);
+            Application.Run(new MainForm(instance));
+            pipe.Stop();
+        }
+
+        public static PipeServer StartPipe(int instance)
+        {
+            var pipe = new PipeServer { Instance = instance };
+            pipe.Actions.Add("VERSION", (ss, log, args) => ss.WriteString(Assembly.GetExecutingAssembly().GetName().Version.ToString()));
+            pipe.Start();
+            LogManager.GetLogger(typeof(EiService)).Info($"Instance {instance} answers on pipe {pipe.PipeName}");
+            return pipe;
+        }
     }
 
     /// <summary>
