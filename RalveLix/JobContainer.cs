@@ -35,11 +35,14 @@ namespace RalveLix
         private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, Formatting = Formatting.Indented };
 
         /// <summary>
-        /// A new job of the template: licence checked (see the constructor), then initialized.
+        /// A new job of the template (licence checked, see the constructor) with an empty tool block (a ViDi job's
+        /// pre-processing block, its post-processing slot left empty), then initialized.
         /// </summary>
         public static JobContainer Create(CommonJobConfiguration jobConfiguration, CameraConfig camera)
         {
             var job = new JobContainer(jobConfiguration, camera);
+            job.ToolBlocks.Add(new CogToolBlock { Name = "ToolBlock" });
+            if (jobConfiguration is ViDiJobConfiguration) job.ToolBlocks.Add(null);
             jobConfiguration.Initialize();
             return job;
         }

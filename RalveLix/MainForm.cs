@@ -16,7 +16,7 @@ namespace RalveLix
     public class MainForm : Form
     {
         private readonly int instance;
-        private readonly SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 270 };
+        private readonly SplitContainer split = new SplitContainer { Dock = DockStyle.Fill };
         private readonly ToolStripMenuItem online = new ToolStripMenuItem("Online") { CheckOnClick = true };
 
         public MainForm(int instance)
@@ -45,6 +45,7 @@ namespace RalveLix
             split.Panel2.Controls.Add(ResultDisplay);
             Controls.Add(split);
             Controls.Add(menu);
+            split.SplitterDistance = 300;
             Camera.Device.ImageAcquired += (s, image) => BeginInvoke((Action)(() => Guard(() => Run(image))));
         }
 

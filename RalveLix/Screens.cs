@@ -152,6 +152,7 @@ namespace RalveLix
             {
                 panel.Add(ToolSettingContent.Create(tool, toolBlock, JobContainer), true);
             }
+            panel.Expand(expanded);
             InspectionSettingsDisplay.ToolSettingsGroup.Add(panel);
             return panel;
         }
