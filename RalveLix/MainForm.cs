@@ -184,11 +184,7 @@ namespace RalveLix.DisplayControls
             var cancel = new Button { Text = "Cancel", BackColor = Color.LightPink };
             accept.Click += (s, e) => EndEdit(true);
             cancel.Click += (s, e) => EndEdit(false);
-            shapes.SelectionChangeCommitted += (s, e) =>
-            {
-                editShape = createShape((CogRegionEditAllowedShapeConstants)shapes.SelectedItem) ?? editShape;
-                Redraw();
-            };
+            shapes.SelectionChangeCommitted += (s, e) => ChooseShape((CogRegionEditAllowedShapeConstants)shapes.SelectedItem);
             editBar.Controls.AddRange(new Control[] { accept, cancel, shapes });
             Controls.AddRange(new Control[] { picture, tools, editBar });
             picture.MouseDown += (s, e) => dragFrom = e.Location;
@@ -239,6 +235,15 @@ namespace RalveLix.DisplayControls
             edit = new System.Threading.Tasks.TaskCompletionSource<bool>();
             Redraw();
             return edit.Task;
+        }
+
+        /// <summary>
+        /// The edited shape becomes a new one of the kind.
+        /// </summary>
+        public void ChooseShape(CogRegionEditAllowedShapeConstants kind)
+        {
+            editShape = createShape(kind) ?? editShape;
+            Redraw();
         }
 
         public void EndEdit(bool accept)

@@ -310,7 +310,7 @@ namespace RalveLix
             }
         }
 
-        private void AddTool()
+        public void AddTool()
         {
             ICogTool tool = (ICogTool)Activator.CreateInstance(ToolType);
             ToolBlock.Tools.Add(tool);
@@ -431,7 +431,7 @@ namespace RalveLix.ToolSettingsContent
         public static ToolSettingContent Create(ICogTool tool, ICogTool parent, JobContainer job)
         {
             var type = typeof(ToolSettingContent).Assembly.GetTypes().FirstOrDefault(t => typeof(ToolSettingContent).IsAssignableFrom(t)
-                && t.GetConstructor(new[] { tool.GetType(), typeof(ICogTool), typeof(JobContainer) }) != null);
+                && t.GetConstructors().Any(c => c.GetParameters().Length == 3 && c.GetParameters()[0].ParameterType == tool.GetType()));
             return type != null ? (ToolSettingContent)Activator.CreateInstance(type, tool, parent, job) : new ImageToolSetting(tool, parent, job);
         }
 

@@ -41,7 +41,7 @@ namespace RalveLix
                     + $"public class Script : {baseType} {{ public Script(RalveLix.JobResult r, RalveLix.JobContainer c) : base(r, c) {{ }}\n"
                     + $"public override void Run() {{\n{Code}\n}} }}";
                 var options = new CompilerParameters { GenerateInMemory = true };
-                options.ReferencedAssemblies.AddRange(new[] { "System.dll", "System.Core.dll", typeof(JobScriptObject).Assembly.Location, ScriptObjectBaseType.Assembly.Location });
+                options.ReferencedAssemblies.AddRange(new[] { "System.dll", "System.Core.dll", typeof(JobScriptObject).Assembly.Location, typeof(Server.JobResult).Assembly.Location, ScriptObjectBaseType.Assembly.Location });
                 options.ReferencedAssemblies.AddRange(Includes.Select(i => Path.Combine(GlobalConstants.ExePath, i.Assembly)).ToArray());
                 var compiled = new CSharpCodeProvider().CompileAssemblyFromSource(options, source);
                 if (compiled.Errors.HasErrors)

@@ -67,6 +67,9 @@ namespace RalveLix.Tests
                 Program.StopMonitorRalveLix();
                 instance.Stop();
                 key.DeleteValue("AutoRestartDelay");
+                // The monitor started the real program (instance 1).
+                Directory.GetDirectories("/proc").Select(d => Path.GetFileName(d)).Where(id => id.All(char.IsDigit) && File.ReadAllText($"/proc/{id}/cmdline").Contains("RalveLix.exe"))
+                    .ToList().ForEach(id => Process.GetProcessById(int.Parse(id)).Kill());
             }
         }
 

@@ -1,0 +1,321 @@
+using Cognex.Vision.ViDiEL;
+using Cognex.VisionPro;
+using Cognex.VisionPro.ViDiEL;
+using Cognex.VisionPro.ImageFile;
+using Cognex.VisionPro.SmartLine;
+using Cognex.VisionPro.ToolBlock;
+using Newtonsoft.Json;
+using RalveLix.Configuration;
+using RalveLix.Server;
+using RalveLix.ToolSettingsContent;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+using static RalveLix.Tests.TestEnvironment;
+
+namespace RalveLix.Tests
+{
+    /// <summary>
+    /// The program's main window (instance 5) on a thread of its own, as the program starts it.
+    /// </summary>
+    public sealed class ProgramWindow : IDisposable
+    {
+        public readonly MainForm Form;
+
+        public ProgramWindow()
+        {
+            var shown = new ManualResetEvent(false);
+            MainForm form = null;
+            var thread = new Thread(() =>
+            {
+                form = new MainForm(5);
+                form.Shown += (s, e) => shown.Set();
+                Application.Run(form);
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(shown.WaitOne(30000), "main window did not show");
+            Form = form;
+        }
+
+        public T On<T>(Func<T> action)
+        {
+            try
+            {
+                return (T)Form.Invoke(action);
+            }
+            catch (TargetInvocationException e)
+            {
+                throw e.InnerException;
+            }
+        }
+
+        public void Dispose() => Form.Invoke((Action)Form.Close);
+    }
+
+    /// <summary>
+    /// The inspection program's jobs, driven through the main window and the classes it joins.
+    /// </summary>
+    public class ProgramTests : IClassFixture<ProgramWindow>
+    {
+        readonly ProgramWindow window;
+        readonly MainForm form;
+
+        public ProgramTests(ProgramWindow window)
+        {
+            ResetFolders();
+            this.window = window;
+            form = window.Form;
+        }
+
+        /// <summary>
+        /// A grey image with a white square (straight left and right edges), also written to file.
+        /// </summary>
+        static CogImage8Grey Square(string file)
+        {
+            using (var bitmap = new Bitmap(40, 40))
+            using (var graphics = Graphics.FromImage(bitmap))
+            using (var image = new CogImageFile())
+            {
+                graphics.Clear(Color.Black);
+                graphics.FillRectangle(Brushes.White, 10, 10, 20, 20);
+                image.Open(file, CogImageFileModeConstants.Write);
+                image.Append(new CogImage8Grey(bitmap));
+                return new CogImage8Grey(bitmap);
+            }
+        }
+
+        /// <summary>
+        /// A new RalveLix job whose tool block finds the square's edges and classifies the image, run on the camera's
+        /// image.
+        /// </summary>
+        JobResult RunSmartLineJob(string script = "")
+        {
+            string file = Path.Combine(Path.GetTempPath(), "square.bmp");
+            var classify = new CogClassifyTool();
+            var pattern = classify.VisionInteropTool.Pattern;
+            pattern.AddClass("OK");
+            pattern.AddClass("NG");
+            pattern.AddTrainItem(pattern.AddImage(CogCoreConverters.MakeIImage(Square(file))), 0);
+            pattern.AddTrainItem(pattern.AddImage(CogCoreConverters.MakeIImage(new CogImage8Grey(40, 40))), 1);
+            pattern.Train();
+            return window.On(() =>
+            {
+                form.NewJob(typeof(RalveLixJobConfiguration));
+                form.Job.ToolBlocks[0].Tools.Add(new CogSmartLineTool());
+                form.Job.ToolBlocks[0].Tools.Add(classify);
+                form.Job.JobConfiguration.Scripts.Code = script;
+                form.Camera.Device.Files.Clear();
+                form.Camera.Device.Files.Add(file);
+                return form.Run(form.Camera.Device.Acquire());
+            });
+        }
+
+        static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(c => All(c).Prepend(c));
+
+        [Fact]
+        public void ProgramStartsAnswersVersionOnItsPipeAndTellsTheServiceWhenClosed()
+        {
+            var program = StartMono("RalveLix.exe", "--source=Registry --instance=5");
+            try
+            {
+                Assert.True(WaitFor(() => PipeClient.SendRequest(5, "VERSION;", 500, out var version) && version == "0.0.0.0", 30), "no VERSION answer");
+            }
+            finally
+            {
+                program.Kill();
+            }
+
+            var service = new ServicePipeServer();
+            service.Start();
+            try
+            {
+                window.On(() =>
+                {
+                    var second = new MainForm(5);
+                    second.Show();
+                    second.Close();
+                    return EiService.mainForm = form;
+                });
+                Assert.True(service.CleanShutdown[5]);
+            }
+            finally
+            {
+                service.Stop();
+            }
+        }
+
+        [Fact]
+        public void EachTemplateGetsItsSettingsScreen_UnlicensedOnesAreRefused()
+        {
+            foreach (var type in typeof(CommonJobConfiguration).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(CommonJobConfiguration)) && !t.IsAbstract))
+            {
+                var error = Record.Exception(() => window.On(() => { form.NewJob(type); return 0; }));
+                var config = (CommonJobConfiguration)Activator.CreateInstance(type);
+                if (!config.Licensed)
+                {
+                    Assert.Contains("is not licensed", error?.Message);
+                    continue;
+                }
+                Assert.Null(error);
+                var panels = window.On(() =>
+                {
+                    var all = All(form).OfType<CommonTemplateDisplay>().Single().InspectionSettingsDisplay.ToolSettingsGroup.OfType<ToolSettingPanel>().ToList();
+                    all.Where(p => p.ToolType != null).ToList().ForEach(p => p.AddTool());
+                    all.ForEach(p => p.Expand(true));
+                    return all;
+                });
+                Assert.Equal(type == typeof(CustomJobConfiguration) ? new[] { "Custom ToolBlock", "Scripting" } : new[] { "Edit ToolBlock", "Calibration", "Image Filtering" },
+                    panels.Take(type == typeof(CustomJobConfiguration) ? 2 : 3).Select(p => p.Controls[0].Text));
+                Assert.All(panels, p => Assert.True(p.Expanded && p.Contents.Count > 0));
+            }
+            Assert.Equal(new[] { "Custom", "RalveLix" }, typeof(CommonJobConfiguration).Assembly.GetTypes()
+                .Where(t => t.IsSubclassOf(typeof(CommonJobConfiguration)) && !t.IsAbstract)
+                .Select(t => (CommonJobConfiguration)Activator.CreateInstance(t)).Where(c => c.Licensed).Select(c => c.TemplateName).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void JobRunsOnTheCameraImage_ResultDisplayShowsIt_ASearchRegionIsEditedOnIt()
+        {
+            var result = RunSmartLineJob();
+
+            Assert.True(result.Passed);
+            Assert.Same(result, form.ResultDisplay.DisplayedResult);
+            Assert.Equal(new[] { "Left", "Right", "OK (1.00)" }, result.GraphicCollections.SelectMany(g => g.Graphics).OfType<CogGraphicLabel>().Select(l => l.Text));
+            Assert.Equal(new[] { "CogSmartLineTool", "CogClassifyTool" }, result.ToolResults.Select(r => r.ToolName));
+            Assert.Equal("OK", result.ToolResults[1].Features[0].ValueText);
+
+            var tool = (CogSmartLineTool)form.Job.ToolBlocks[0].Tools[0];
+            Assert.Null(tool.VisionInteropTool.Region);
+            window.On(() =>
+            {
+                var setting = ToolSettingContent.Create(tool, form.Job.ToolBlocks[0], form.Job);
+                typeof(SmartLineToolSetting).GetMethod("lblEditSearch_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(setting, new object[] { null, EventArgs.Empty });
+                form.ResultDisplay.ChooseShape(CogRegionEditAllowedShapeConstants.Line);
+                form.ResultDisplay.Move(5, 2);
+                form.ResultDisplay.EndEdit(true);
+                return 0;
+            });
+            Assert.True(WaitFor(() => window.On(() => (CogCoreConverters.MakeCogRegion(tool.VisionInteropTool.Region) as CogLineSegment)?.StartX == 15), 5), "edited region not accepted");
+        }
+
+        [Fact]
+        public void JobIsSavedAndOpenedWithItsSettingsToolBlocksAndFiles()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "saved.job"), notes = Path.Combine(Path.GetTempPath(), "notes.txt");
+            File.WriteAllText(notes, "workspace");
+            window.On(() =>
+            {
+                form.NewJob(typeof(RalveLixJobConfiguration));
+                form.Job.JobConfiguration.JobName = "Bottles";
+                form.Job.JobConfiguration.Scripts.Code = "Passed = true;";
+                form.Job.ToolBlocks[0].Tools.Add(new CogSmartLineTool { Name = "Edge" });
+                form.Job.AddOrUpdateFilePath("notes.txt", notes);
+                form.Job.Save(path);
+                form.SetJob(JobContainer.Open(path, form.Camera));
+                return 0;
+            });
+
+            var job = form.Job;
+            Assert.IsType<RalveLixJobConfiguration>(job.JobConfiguration);
+            Assert.Equal(new[] { "Bottles", "Passed = true;" }, new[] { job.JobConfiguration.JobName, job.JobConfiguration.Scripts.Code });
+            Assert.Equal("Edge", job.ToolBlocks[0].Tools.Single().Name);
+            Assert.Equal("workspace", File.ReadAllText(job.AdditionalFiles.Single().FilePath));
+
+            using (var zip = ZipFile.Open(path, ZipArchiveMode.Update))
+            {
+                zip.GetEntry("job.json").Delete();
+                using (var writer = new StreamWriter(zip.CreateEntry("job.json").Open()))
+                {
+                    writer.Write(JsonConvert.SerializeObject(new EdgeLearningJobConfiguration(), typeof(CommonJobConfiguration), new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto }));
+                }
+            }
+            Assert.Contains("not licensed", Assert.Throws<InvalidOperationException>(() => JobContainer.Open(path, form.Camera)).Message);
+        }
+
+        [Fact]
+        public void JobScriptReadsAndSetsThePassThroughItsScriptObject()
+        {
+            Assert.False(RunSmartLineJob("Passed = !Passed && JobResult.ToolResults.Count == 2;").Passed);
+            Assert.True(window.On(() => form.Run(form.Camera.Device.Acquire())).Passed == false);
+            window.On(() => form.Job.JobConfiguration.Scripts.Code = "Passed = undefinedName;");
+            Assert.Contains("Script:", Record.Exception(() => window.On(() => form.Run(form.Camera.Device.Acquire()))).Message);
+        }
+
+        [Fact]
+        public void ResultLandsInDataStorageAndTheFtpWorkerUploadsIt()
+        {
+            var result = RunSmartLineJob();
+
+            var xml = Directory.GetFiles(Path.Combine(GlobalConstants.Common.DataStorageDir, "Cam1", "Images", "Job1", result.TimeStamp.ToString("yyyy-MM-dd"), result.TimeStamp.ToString("HH")), "*.xml").Single();
+            using (var stream = File.OpenRead(xml))
+            {
+                var saved = Server.JobResult.LoadFromStream(stream);
+                Assert.Equal(new object[] { "Cam1", "Job1", true }, new object[] { saved.CameraName, saved.JobName, saved.Passed });
+            }
+            Assert.True(DataStorage.GetImageNamesFromXml(new FileInfo(xml), FileType.ACQ).Single().Exists);
+            var affected = DataStorage.GetImageNamesFromXml(new FileInfo(xml), FileType.AFF).Single();
+            using (var image = new Bitmap(affected.FullName))
+            {
+                Assert.Equal(new Size(40, 40), image.Size);
+            }
+
+            using (var ftp = new FtpServer())
+            {
+                WriteCamera("Cam1");
+                new FTPClientConfig { Server = "127.0.0.1", User = "user", Password = "secret", TargetSubdirectory = "results", FilePath = FTPWorker.FTPConfigFileName }.Save();
+                var worker = StartMono("Server.FTPWorker.exe");
+                try
+                {
+                    string uploaded = Path.Combine(ftp.Root, "results", xml.Substring(GlobalConstants.Common.DataStorageDir.Length + 1));
+                    Assert.True(WaitFor(() => File.Exists(uploaded) && File.Exists(Path.Combine(Path.GetDirectoryName(uploaded), affected.Name)), 30), "result not uploaded");
+                    Assert.True(new WorkerPipeClient("FTP").Shutdown());
+                    Assert.True(worker.WaitForExit(20000));
+                }
+                finally
+                {
+                    if (!worker.HasExited) worker.Kill();
+                }
+            }
+        }
+
+        [Fact]
+        public void OnlyAReadyJobGoesOnline_OnlineTheCameraRunsItOnEachImage()
+        {
+            RunSmartLineJob();
+            window.On(() => { form.Camera.Device.Interval = 200; form.GoOnline(true); return 0; });
+            var first = form.Job.LastResult;
+            Assert.True(WaitFor(() => form.Job.LastResult != first, 10), "no run online");
+            window.On(() => { form.GoOnline(false); return 0; });
+            Assert.Equal(CameraMode.Offline, form.Camera.Mode);
+
+            Assert.False(new EdgeLearningJobConfiguration().OkToGoOnline(out string message));
+            Assert.Contains("not licensed", message);
+        }
+
+        [Fact]
+        public void InputSelectorBindsAnOwnToolsImageToTheChosenBlockInput()
+        {
+            var block = new CogToolBlock();
+            block.Inputs.Add(new CogToolBlockTerminal("InputImage", typeof(ICogImage)));
+            block.Inputs.Add(new CogToolBlockTerminal("Second", typeof(ICogImage)));
+            var sorter = new ResultSorterTool();
+            block.Tools.Add(sorter);
+            var setting = (ImageToolSetting)ToolSettingContent.Create(sorter, block, null);
+            setting.UpdateDisplay();
+            var selector = setting.Controls.OfType<InputSelectorControl>().Single();
+            Assert.Equal(new object[] { "InputImage", "Second" }, selector.Items.Cast<object>());
+
+            selector.SelectedItem = "Second";
+            typeof(ImageToolSetting).GetMethod("InputImage_SelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(setting, new object[] { selector, EventArgs.Empty });
+            Assert.Equal("Second", sorter.DataBindings["InputImage"]);
+        }
+    }
+}
