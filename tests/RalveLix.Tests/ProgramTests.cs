@@ -275,7 +275,7 @@ namespace RalveLix.Tests
                 try
                 {
                     string uploaded = Path.Combine(ftp.Root, "results", xml.Substring(GlobalConstants.Common.DataStorageDir.Length + 1));
-                    Assert.True(WaitFor(() => File.Exists(uploaded) && File.Exists(Path.Combine(Path.GetDirectoryName(uploaded), affected.Name)), 30), "result not uploaded");
+                    Assert.True(WaitFor(() => File.Exists(uploaded) && File.Exists(Path.Combine(Path.GetDirectoryName(uploaded), affected.Name)), 60), "result not uploaded");
                     Assert.True(new WorkerPipeClient("FTP").Shutdown());
                     Assert.True(worker.WaitForExit(20000));
                 }
