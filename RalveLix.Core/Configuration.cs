@@ -1,5 +1,7 @@
 using Cognex.PLCDirect;
+using RalveLix.ConfigurationUtil.Model;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 
@@ -89,5 +91,27 @@ namespace RalveLix.Configuration.ConfigItems
         public bool ViDiDebugLogging { get; set; }
         public int ViDiMaxProcessCount { get; set; } = 1;
         public int ViDiOptmizedMemoryMB { get; set; }
+
+        /// <summary>
+        /// The network cards the cameras are on, set by the configuration utility.
+        /// </summary>
+        public List<NetworkInterfaceInfo> NetworkInterfaces { get; set; } = new List<NetworkInterfaceInfo>();
+    }
+}
+
+namespace RalveLix.ConfigurationUtil.Model
+{
+    /// <summary>
+    /// A network card: its address as the system reports it, or as the configuration keeps it with the instance
+    /// of the inspection program that uses its cameras.
+    /// </summary>
+    public class NetworkInterfaceInfo
+    {
+        public string InterfaceName { get; set; }
+        public string IP { get; set; }
+        public string Netmask { get; set; }
+        public string Gateway { get; set; }
+        public bool Ignore { get; set; }
+        public int InstanceNumber { get; set; }
     }
 }
