@@ -31,7 +31,7 @@ namespace RalveLix
         /// </summary>
         public static MainThreadInvoker MainThread { get; set; } = new MainThreadInvoker(SynchronizationContext.Current);
 
-        public static MainForm mainForm { get; set; }
+        public static MainWindow mainForm { get; set; }
 
         /// <summary>
         /// RalveLix.exe --source=Registry --instance=N: instance N of the program, answering VERSION on its pipe
@@ -46,7 +46,7 @@ namespace RalveLix
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             var pipe = StartPipe(instance);
-            Application.Run(new MainForm(instance));
+            Application.Run(new MainWindow(instance));
             pipe.Stop();
         }
 

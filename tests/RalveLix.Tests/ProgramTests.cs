@@ -27,15 +27,15 @@ namespace RalveLix.Tests
     /// </summary>
     public sealed class ProgramWindow : IDisposable
     {
-        public readonly MainForm Form;
+        public readonly MainWindow Form;
 
         public ProgramWindow()
         {
             var shown = new ManualResetEvent(false);
-            MainForm form = null;
+            MainWindow form = null;
             var thread = new Thread(() =>
             {
-                form = new MainForm(5);
+                form = new MainWindow(5);
                 form.Shown += (s, e) => shown.Set();
                 Application.Run(form);
             });
@@ -66,7 +66,7 @@ namespace RalveLix.Tests
     public class ProgramTests : IClassFixture<ProgramWindow>
     {
         readonly ProgramWindow window;
-        readonly MainForm form;
+        readonly MainWindow form;
 
         public ProgramTests(ProgramWindow window)
         {
@@ -139,7 +139,7 @@ namespace RalveLix.Tests
             {
                 window.On(() =>
                 {
-                    var second = new MainForm(5);
+                    var second = new MainWindow(5);
                     second.Show();
                     second.Close();
                     return EiService.mainForm = form;

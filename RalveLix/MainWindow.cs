@@ -13,13 +13,13 @@ namespace RalveLix
     /// The main window: the Job menu creates a job of a template, opens and saves jobs, loads the camera's image
     /// files, runs the job once or puts it online; the job's settings screen is on the left, its result on the right.
     /// </summary>
-    public class MainForm : Form
+    public class MainWindow : Form
     {
         private readonly int instance;
         private readonly SplitContainer split = new SplitContainer { Dock = DockStyle.Fill };
         private readonly ToolStripMenuItem online = new ToolStripMenuItem("Online") { CheckOnClick = true };
 
-        public MainForm(int instance)
+        public MainWindow(int instance)
         {
             this.instance = instance;
             EiService.mainForm = this;
@@ -151,7 +151,7 @@ namespace RalveLix
             }
             catch (Exception ex)
             {
-                LogManager.GetLogger(typeof(MainForm)).Error(ex.Message, ex);
+                LogManager.GetLogger(typeof(MainWindow)).Error(ex.Message, ex);
                 MessageBox.Show(ex.Message, GlobalSettings.AppName);
             }
         }
