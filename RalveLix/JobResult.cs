@@ -83,7 +83,7 @@ namespace RalveLix
 
     /// <summary>
     /// Draws a result over its image: its rectangles, circles, line segments and labels (in the image's pixel
-    /// space), and the verdict in the corner; without a result, the image alone.
+    /// space), and the verdict in the lower corner; without a result, the image alone.
     /// </summary>
     public static class ResultGraphics
     {
@@ -99,7 +99,7 @@ namespace RalveLix
                     Draw(g, image, graphic);
                 }
                 if (result != null) g.DrawString(result.Passed ? "PASS" : "FAIL", new Font(FontFamily.GenericSansSerif, 16, FontStyle.Bold),
-                    result.Passed ? Brushes.LimeGreen : Brushes.Red, 4, 4);
+                    result.Passed ? Brushes.LimeGreen : Brushes.Red, 4, image.Height - 30);
             }
             return bitmap;
         }

@@ -90,7 +90,6 @@ namespace RalveLix
                 {
                     Camera.Device.Files.Clear();
                     Camera.Device.Files.AddRange(dialog.FileNames);
-                    ResultDisplay.ShowImage(Camera.Device.Acquire());
                 }
             }
         }
