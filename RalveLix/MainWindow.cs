@@ -216,12 +216,14 @@ namespace RalveLix.DisplayControls
 
         /// <summary>
         /// Edits region in place over image (with a further graphic, e.g. a direction): true when the user
-        /// accepts, false on cancel (which moves it back). Choosing another allowed kind of shape replaces the
-        /// edited one by createShape's; on accept the caller takes region or the shape createShape made.
+        /// accepts, false on cancel (which moves it back) or when another edit begins. Choosing another allowed kind
+        /// of shape replaces the edited one by createShape's; on accept the caller takes region or the shape
+        /// createShape made.
         /// </summary>
         public System.Threading.Tasks.Task<bool> BeginEditAsync(ICogImage image, ICogRegion region, ICogGraphicInteractive extra,
             Func<CogRegionEditAllowedShapeConstants, ICogGraphicInteractive> createShape, CogRegionEditAllowedShapeConstants allowed)
         {
+            EndEdit(false);
             this.image = image;
             editShape = region;
             editExtra = extra;

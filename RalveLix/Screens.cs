@@ -237,15 +237,21 @@ namespace RalveLix
     }
 
     /// <summary>
-    /// A number box of double values.
+    /// A number box of double values shown in FormatString; without MaximumInclusive the values stay one step
+    /// below Maximum.
     /// </summary>
     public class EiUpDown : NumericUpDown
     {
+        private double maximum = 100;
+        private bool maximumInclusive = true;
+
         public string FormatString { get; set; }
-        public bool MaximumInclusive { get; set; } = true;
-        public new double Maximum { get => (double)base.Maximum - (MaximumInclusive ? 0 : 1); set => base.Maximum = (decimal)value - (MaximumInclusive ? 0 : 1); }
+        public bool MaximumInclusive { get => maximumInclusive; set { maximumInclusive = value; Maximum = maximum; } }
+        public new double Maximum { get => maximum; set { maximum = value; base.Maximum = (decimal)value - (maximumInclusive ? 0 : Increment); } }
         public new double Minimum { get => (double)base.Minimum; set => base.Minimum = (decimal)value; }
         public new double Value { get => (double)base.Value; set => base.Value = (decimal)value; }
+
+        protected override void UpdateEditText() => Text = Value.ToString(FormatString);
     }
 
     /// <summary>
@@ -636,17 +642,24 @@ namespace RalveLix.DisplayControls
     /// </summary>
     public class ToolEditDisplay : CloseableDisplay
     {
+        private Action closed;
+
+        public ToolEditDisplay()
+        {
+            FormClosed += (s, e) => closed();
+        }
+
         public Control EditControl { get; private set; }
 
         public void Edit(ICogTool tool, Action closed)
         {
+            this.closed = closed;
             Controls.Clear();
             var editorType = tool is EiToolBase eiTool ? eiTool.EditControl : null;
             EditControl = editorType != null ? (Control)Activator.CreateInstance(editorType) : new PropertyGrid { SelectedObject = tool };
             EditControl.Dock = DockStyle.Fill;
             Controls.Add(EditControl);
             Text = tool.Name;
-            FormClosed += (s, e) => closed();
             Show();
         }
     }
