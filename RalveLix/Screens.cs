@@ -318,7 +318,7 @@ namespace RalveLix
 
         public void AddTool()
         {
-            ICogTool tool = (ICogTool)Activator.CreateInstance(ToolType);
+            ICogTool tool = ToolSettingContent.Create(null, ToolBlock, Job, ToolType).CreateTool(null, ToolType);
             ToolBlock.Tools.Add(tool);
             Add(ToolSettingContent.Create(tool, ToolBlock, Job), true);
             Expand(true);
@@ -432,13 +432,15 @@ namespace RalveLix.ToolSettingsContent
         public bool EnableImageSelection => Panel?.EnableImageSelection ?? true;
 
         /// <summary>
-        /// The setting of the tool's type: the setting class whose constructor takes (tool, parent, job).
+        /// The setting of the tool's type (toolType without a tool): the setting class whose constructor takes (tool,
+        /// parent, job), else an ImageToolSetting.
         /// </summary>
-        public static ToolSettingContent Create(ICogTool tool, ICogTool parent, JobContainer job)
+        public static ToolSettingContent Create(ICogTool tool, ICogTool parent, JobContainer job, Type toolType = null)
         {
+            toolType ??= tool.GetType();
             var type = typeof(ToolSettingContent).Assembly.GetTypes().FirstOrDefault(t => typeof(ToolSettingContent).IsAssignableFrom(t)
-                && t.GetConstructors().Any(c => c.GetParameters().Length == 3 && c.GetParameters()[0].ParameterType == tool.GetType()));
-            return type != null ? (ToolSettingContent)Activator.CreateInstance(type, tool, parent, job) : new ImageToolSetting(tool, parent, job);
+                && t.GetConstructors().Any(c => c.GetParameters().Length == 3 && c.GetParameters()[0].ParameterType == toolType));
+            return type != null ? (ToolSettingContent)Activator.CreateInstance(type, tool, parent, job) : new ImageToolSetting(tool, parent, job) { m_toolType = toolType };
         }
 
         /// <summary>
@@ -520,11 +522,11 @@ namespace RalveLix.ToolSettingsContent
 
         public ImageToolSetting(ICogTool tool, ICogTool parent, JobContainer job) : this()
         {
-            m_toolType = tool.GetType();
+            m_toolType = tool?.GetType();
             m_tool = tool;
             m_parent = parent;
             m_job = job;
-            lblNote.Text = tool.Name;
+            lblNote.Text = tool?.Name;
         }
 
         public override void UpdateDisplay()

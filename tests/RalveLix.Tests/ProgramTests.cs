@@ -175,6 +175,7 @@ namespace RalveLix.Tests
                 Assert.Equal(type == typeof(CustomJobConfiguration) ? new[] { "Custom ToolBlock", "Scripting" } : new[] { "Edit ToolBlock", "Calibration", "Image Filtering" },
                     panels.Take(type == typeof(CustomJobConfiguration) ? 2 : 3).Select(p => p.Controls[0].Text));
                 Assert.All(panels, p => Assert.True(p.Expanded && p.Contents.Count > 0));
+                Assert.Equal(panels.Count(p => p.ToolType != null), form.Job.ToolBlocks[0].Tools.Count);
             }
             Assert.Equal(new[] { "Custom", "RalveLix" }, typeof(CommonJobConfiguration).Assembly.GetTypes()
                 .Where(t => t.IsSubclassOf(typeof(CommonJobConfiguration)) && !t.IsAbstract)
