@@ -268,7 +268,6 @@ namespace RalveLix.DisplayControls
             toShape.MapPoint(to.X / scale, to.Y / scale, out double x1, out double y1);
             Move(x1 - x0, y1 - y0);
             dragFrom = to;
-            Redraw();
         }
 
         public void Move(double dx, double dy)
@@ -281,6 +280,7 @@ namespace RalveLix.DisplayControls
             }
             movedX += dx;
             movedY += dy;
+            Redraw();
         }
 
         private void Redraw()
