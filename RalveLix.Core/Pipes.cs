@@ -102,22 +102,40 @@ namespace RalveLix
                 {
                     next ??= new NamedPipeServerStream(PipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
                     next.WaitForConnection();
-                    using (var pipe = next)
+                    var pipe = next;
+                    next = null;
+                    if (_stopping)
                     {
-                        // The next instance waits before this one closes, so a client is never refused.
-                        next = null;
-                        if (_stopping) break;
-                        next = new NamedPipeServerStream(PipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
-                        var ss = new StreamString(pipe);
-                        HandleRequest(ss, ss.ReadString());
+                        pipe.Dispose();
+                        break;
                     }
+                    // The next instance waits before this one closes, so a client is never refused, and each
+                    // request is answered on its own thread, so a slow one (PAUSE) holds up no other.
+                    next = new NamedPipeServerStream(PipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
+                    new Thread(() => Answer(pipe)) { IsBackground = true }.Start();
                 }
                 catch (Exception ex)
                 {
-                    Log.Error($"Pipe [{PipeName}] request failed: {ex.Message}", ex);
+                    Log.Error($"Pipe [{PipeName}] failed: {ex.Message}", ex);
                 }
             }
             next?.Dispose();
+        }
+
+        private void Answer(NamedPipeServerStream pipe)
+        {
+            try
+            {
+                using (pipe)
+                {
+                    var ss = new StreamString(pipe);
+                    HandleRequest(ss, ss.ReadString());
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error($"Pipe [{PipeName}] request failed: {ex.Message}", ex);
+            }
         }
 
         protected void HandleRequest(StreamString ss, string request)

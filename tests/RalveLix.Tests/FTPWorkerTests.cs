@@ -35,18 +35,19 @@ namespace RalveLix.Tests
                     Assert.True(worker.Running(), "a refused login stopped the worker");
                     Assert.False(File.Exists(Uploaded(ftp, "Cam1", "Job1", "r1.xml")));
 
+                    // A refused login leaves FluentFTP's connection to time out before the next connect (up to its 15 s timeouts).
                     Assert.True(worker.Pause());
                     config.Password = "secret";
                     config.Save();
                     Assert.True(worker.Resume());
-                    Assert.True(WaitFor(() => File.Exists(Uploaded(ftp, "Cam1", "Job1", "r1_AFF.jpg")), 20), "result not uploaded after resume");
+                    Assert.True(WaitFor(() => File.Exists(Uploaded(ftp, "Cam1", "Job1", "r1_AFF.jpg")), 60), "result not uploaded after resume");
                     Assert.True(File.Exists(Uploaded(ftp, "Cam1", "Job1", "r1.xml")) && File.Exists(Uploaded(ftp, "Cam1", "Job1", "r1_ACQ.bmp")));
                     Assert.True(WaitFor(() => !File.Exists(first), 5), "uploaded result not deleted");
 
                     System.Threading.Thread.Sleep(1100);
                     var second = WriteResult("Cam1", "Job1", "r2");
                     Assert.True(worker.CacheFile(second));
-                    Assert.True(WaitFor(() => File.Exists(Uploaded(ftp, "Cam1", "Job1", "r2_AFF.jpg")), 20), "cached result not uploaded");
+                    Assert.True(WaitFor(() => File.Exists(Uploaded(ftp, "Cam1", "Job1", "r2_AFF.jpg")), 60), "cached result not uploaded");
                     Assert.True(worker.UnCacheFile(second));
                     Assert.True(worker.RefreshCache());
                     Assert.True(worker.Shutdown());

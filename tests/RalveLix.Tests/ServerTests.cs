@@ -42,6 +42,9 @@ namespace RalveLix.Tests
         [Fact]
         public void MonitorRestartsOnlyAnInstanceThatDiedWithoutNotice()
         {
+            // Other tests change the shared settings of this process.
+            GlobalConstants.Common.DesiredInstances = 1;
+            GlobalConstants.Common.StartWithWindows = true;
             var key = Registry.LocalMachine.CreateSubKey(@"Software\Cognex\RalveLix");
             key.SetValue("AutoRestartDelay", 0);
             var instance = new PipeServer { Instance = 1 };
@@ -64,6 +67,8 @@ namespace RalveLix.Tests
             }
             finally
             {
+                // A check that is sleeping after the restart starts the timer again: keep it from restarting more.
+                GlobalConstants.Common.StartWithWindows = false;
                 Program.StopMonitorRalveLix();
                 instance.Stop();
                 key.DeleteValue("AutoRestartDelay");
