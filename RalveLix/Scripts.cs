@@ -57,5 +57,22 @@ namespace RalveLix
 
         public JobResult JobResult { get; }
         public JobContainer JobContainer { get; }
+
+        /// <summary>
+        /// Whether the job passes.
+        /// </summary>
+        public bool Passed
+        {
+            get => JobResult.Passed;
+            set => JobResult.Passed = value;
+        }
+
+        /// <summary>
+        /// Adds the members a script commonly uses to its function tree.
+        /// </summary>
+        public virtual void GetCommonFunctions(System.Windows.Forms.TreeNode commonFunctionNode, JobContainer job)
+        {
+            commonFunctionNode.Nodes.Add(new QuickAccessNode("bool " + nameof(Passed), nameof(Passed), Results.None));
+        }
     }
 }

@@ -44,7 +44,9 @@ namespace RalveLix
         Result3 = 1 << 12,
         Result4 = 1 << 13,
         ComplexType = 1 << 14,
-        Other = 1 << 15
+        Other = 1 << 15,
+        MenuAdvanced = 1 << 16,
+        CanBeExpression = 1 << 17
     }
 
     /// <summary>
@@ -86,7 +88,7 @@ namespace RalveLix
                 {
                     return registered;
                 }
-                var declared = toolType.GetProperties().SelectMany(p => p.GetCustomAttributes<ToolPropertyInfo>()).ToList();
+                var declared = toolType.GetToolProperties().ToList();
                 if (declared.Count == 0 && toolType.GetProperty("InputImage")?.PropertyType == typeof(ICogImage))
                 {
                     declared.Add(new ToolPropertyInfo { DisplayName = "InputImage", Path = "InputImage", Direction = ToolPropertyDirection.Input, Required = true, ValueType = typeof(ICogImage), Usage = PropertyUsage.Image });
@@ -112,7 +114,10 @@ namespace RalveLix
             GrayscaleImage = Grey,
             ColorOnly = Color,
             ColorAndGrayscale = Grey | Color,
-            MonoOrColorImages = Grey | Color
+            MonoOrColorImages = Grey | Color,
+            Monochrome8 = Grey,
+            Float = 1 << 2,
+            UInt16 = 1 << 3
         }
 
         /// <summary>
@@ -148,6 +153,12 @@ namespace RalveLix
         /// </summary>
         public static IEnumerable<T> GetToolsByType<T>(CogToolGroup toolGroup, bool recursive) =>
             toolGroup.Tools.OfType<T>().Concat(recursive ? toolGroup.Tools.OfType<CogToolGroup>().SelectMany(g => GetToolsByType<T>(g, true)) : Enumerable.Empty<T>());
+
+        /// <summary>
+        /// The inputs and outputs a tool type declares with ToolPropertyInfo attributes on its properties.
+        /// </summary>
+        public static IEnumerable<ToolPropertyInfo> GetToolProperties(this Type toolType) =>
+            toolType.GetProperties().SelectMany(p => p.GetCustomAttributes<ToolPropertyInfo>());
 
         /// <summary>
         /// The first member of a property path: "BlueToolResults" of "BlueToolResults.Item[@].Matches".

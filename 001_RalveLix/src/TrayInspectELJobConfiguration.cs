@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cognex.VisionPro;
 using Cognex.VisionPro.ViDiEL;
-using RalveLix.Security.Licensing;
+using static RalveLix.Security.Licensing;
 using System.Diagnostics.CodeAnalysis;
 
 namespace RalveLix

@@ -40,10 +40,10 @@ namespace TemplateTrayInspect
         /// Lists every type in this assembly that derives from TrayRegionBase and has the
         /// attribute; types without it never appear as options.
         /// </summary>
-        public static IEnumerable<RalveLix.Configuration.SelectableListItemInfo> GetOptions() => Assembly.GetExecutingAssembly().GetTypes()
+        public static IEnumerable<SelectableListItemInfo> GetOptions() => Assembly.GetExecutingAssembly().GetTypes()
             .Where(t => typeof(TrayRegionBase).IsAssignableFrom(t))
-            .Where(t => t.GetCustomAttribute<RalveLix.Configuration.SelectableListItemInfo>() != null)
-            .Select(t => t.GetCustomAttribute<RalveLix.Configuration.SelectableListItemInfo>());
+            .Where(t => t.GetCustomAttribute<SelectableListItemInfo>() != null)
+            .Select(t => t.GetCustomAttribute<SelectableListItemInfo>());
 
         [NonSerialized]
         protected StateFlagsCollection stateFlags_ = new StateFlagsCollection(typeof(TrayRegionBase));
@@ -53,7 +53,7 @@ namespace TemplateTrayInspect
     /// Circular region; width and height both report the diameter.
     /// </summary>
     [Serializable]
-    [RalveLix.Configuration.SelectableListItemInfo("Circle", typeof(TrayRegionCircle))]
+    [SelectableListItemInfo("Circle", typeof(TrayRegionCircle))]
     public class TrayRegionCircle : TrayRegionBase
     {
         [SizeProperty("Diameter")]
@@ -99,7 +99,7 @@ namespace TemplateTrayInspect
     /// Axis-aligned width and height, with rotation applied per region when the region is built.
     /// </summary>
     [Serializable]
-    [RalveLix.Configuration.SelectableListItemInfo("Rectangle", typeof(TrayRegionRectangle))]
+    [SelectableListItemInfo("Rectangle", typeof(TrayRegionRectangle))]
     public class TrayRegionRectangle : TrayRegionBase
     {
         [SizeProperty("Width")]
