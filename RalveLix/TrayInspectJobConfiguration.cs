@@ -78,6 +78,10 @@ namespace RalveLix
                 scripts.ScriptObjectBaseType = typeof(TrayScriptObject);
                 AddScriptIncludes(scripts);
             }
+            if (JobContainer == null)
+            {
+                return false;
+            }
             while (JobContainer.ToolBlocks.Count < TrayToolBlocks.NumRequiredBlocks)
             {
                 JobContainer.ToolBlocks.Add(new CogToolBlock { Name = BlockNames[JobContainer.ToolBlocks.Count] });
