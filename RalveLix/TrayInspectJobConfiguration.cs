@@ -12,11 +12,11 @@ using TemplateTrayInspect;
 namespace RalveLix
 {
     /// <summary>
-    /// Tray inspection on four tool blocks (TrayToolBlocks): the pre-processing block holds the trays (TrayTool), each
-    /// laying numbered pockets over its images; the image of each pocket runs through the pocket inspection block and,
-    /// as PartPresentCheckMode says, through the part-present block (Accept: a part is there). A pocket without its part
-    /// is missing; the job fails on a pocket whose part is there but fails inspection, or on more missing pockets than
-    /// AcceptableMissing.
+    /// Tray inspection on four tool blocks (TrayToolBlocks): the pre-processing block holds the trays (TrayTool, where
+    /// the Trays panel adds them), each laying numbered pockets over its images; the image of each pocket runs through
+    /// the pocket inspection block and, as PartPresentCheckMode says, through the part-present block (Accept: a part is
+    /// there). A pocket without its part is missing; the job fails on a pocket whose part is there but fails
+    /// inspection, or on more missing pockets than AcceptableMissing.
     /// </summary>
     public class TrayInspectJobConfiguration : CommonJobConfiguration
     {
@@ -106,14 +106,18 @@ namespace RalveLix
                         Tray = tray.Name, Region = regions[i], Image = tray.InspectionInputImage,
                         PartPresentRegion = partPresentRegions[i], PartPresentImage = tray.PartPresentInputImage
                     };
-                    // The pocket's script (InspectScripts) may change the verdict it reads here.
+                    // The pocket's verdict, as its script reads and sets it (TrayScriptObject.PocketPassed); running
+                    // job scripts comes with the program's script runner.
                     PocketPassedForScripts = RunPocketBlock(jobResult, TrayToolBlocks.PocketInspection, pocket.Image, regions[i]);
                     pocket.Passed = PocketPassedForScripts;
-                    if (PartPresentCheckMode == TrayPartPresentMode.All || (PartPresentCheckMode == TrayPartPresentMode.Normal && !pocket.Passed))
+                    if (PartPresentCheckMode == TrayPartPresentMode.All
+                        || (PartPresentCheckMode == TrayPartPresentMode.Normal && !pocket.Passed))
                     {
-                        pocket.Missing = !RunPocketBlock(jobResult, TrayToolBlocks.PartPresentCheck, pocket.PartPresentImage, pocket.PartPresentRegion);
+                        pocket.Missing = !RunPocketBlock(jobResult, TrayToolBlocks.PartPresentCheck,
+                            pocket.PartPresentImage, pocket.PartPresentRegion);
                     }
-                    jobResult.ToolResults.Add(new ToolResult($"{tray.Name}.{pocket.Region.Name}", tray.Name, pocket.Passed && !pocket.Missing, i));
+                    jobResult.ToolResults.Add(new ToolResult($"{tray.Name}.{pocket.Region.Name}", tray.Name,
+                        pocket.Passed && !pocket.Missing, i));
                     pockets.Add(pocket);
                 }
             }
@@ -150,7 +154,8 @@ namespace RalveLix
         {
             var pocket = pockets.FirstOrDefault(p => p.Tray == tray && p.Region.Name == regionID.ToString());
             var image = partPresent ? pocket?.PartPresentImage : pocket?.Image;
-            return image == null || DoNotExtractRegionImages ? null : RegionImage(image, (partPresent ? pocket.PartPresentRegion : pocket.Region).Region.Value);
+            return image == null || DoNotExtractRegionImages
+                ? null : RegionImage(image, (partPresent ? pocket.PartPresentRegion : pocket.Region).Region.Value);
         }
 
         /// <summary>
@@ -158,7 +163,8 @@ namespace RalveLix
         /// tray's InputLocationArray.
         /// </summary>
         public virtual IEnumerable<CogRegionAndLabel> GetRegionsForLocationArray(TrayTool t, TrayRegionBase shape) =>
-            t.InputLocationArray.OfType<CogTransform2DLinear>().Select((p, i) => GetRegionAtPosition(shape, i, p.TranslationX, p.TranslationY, p.Rotation));
+            t.InputLocationArray.OfType<CogTransform2DLinear>()
+                .Select((p, i) => GetRegionAtPosition(shape, i, p.TranslationX, p.TranslationY, p.Rotation));
 
         /// <summary>
         /// The pocket numbered index + 1: a region of the given shape centred at x, y and rotated by rotation.
@@ -214,7 +220,8 @@ namespace RalveLix
         /// </summary>
         private void DrawPockets(JobResult jobResult)
         {
-            foreach (var pocket in pockets.Where(p => selectedRegion == 0 || (p.Tray == selectedTray && p.Region.Name == selectedRegion.ToString())))
+            foreach (var pocket in pockets.Where(p =>
+                selectedRegion == 0 || (p.Tray == selectedTray && p.Region.Name == selectedRegion.ToString())))
             {
                 bool passed = pocket.Passed && !pocket.Missing;
                 if ((DisplayMode == TrayDisplayMode.PassOnly && !passed) || (DisplayMode == TrayDisplayMode.FailOnly && passed))
@@ -227,7 +234,8 @@ namespace RalveLix
                 {
                     graphics.Add(pocket.Region.Label.Value);
                 }
-                var type = DisplayMode == TrayDisplayMode.Normal ? (passed ? GraphicType.Accept : GraphicType.Reject) : GraphicType.ImageView;
+                var type = DisplayMode == TrayDisplayMode.Normal
+                    ? (passed ? GraphicType.Accept : GraphicType.Reject) : GraphicType.ImageView;
                 jobResult.AddStaticGraphic(graphics, PocketGraphics, type);
             }
         }

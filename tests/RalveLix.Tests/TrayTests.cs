@@ -78,7 +78,8 @@ namespace RalveLix.Tests
             var tray = new TrayTool
             {
                 Name = "Tray",
-                InspectionExtents = Extents("Grid", new CogRectangleAffine { CenterX = 40, CenterY = 25, SideXLength = 60, SideYLength = 10 }, ("# Cols", 4), ("# Rows", 1)),
+                InspectionExtents = Extents("Grid", new CogRectangleAffine { CenterX = 40, CenterY = 25, SideXLength = 60, SideYLength = 10 },
+                    ("# Cols", 4), ("# Rows", 1)),
                 InspectionRegionShape = new TrayRegionRectangle { Width = 16, Height = 16 }
             };
             job.ToolBlocks[0].Tools.Add(tray);
@@ -99,7 +100,8 @@ namespace RalveLix.Tests
         [Fact]
         public void TrayGeometry_AGridGivesItsNumberedPocketsWithTheChosenRegion()
         {
-            var grid = Extents("Grid", new CogRectangleAffine { CenterX = 30, CenterY = 20, SideXLength = 40, SideYLength = 20 }, ("# Cols", 3), ("# Rows", 2));
+            var outline = new CogRectangleAffine { CenterX = 30, CenterY = 20, SideXLength = 40, SideYLength = 20 };
+            var grid = Extents("Grid", outline, ("# Cols", 3), ("# Rows", 2));
             var pockets = grid.GetRegions(new TrayRegionCircle { Diameter = 8 }).ToList();
 
             Assert.Equal(new[] { "1", "2", "3", "4", "5", "6" }, pockets.Select(p => p.Name));
@@ -131,12 +133,14 @@ namespace RalveLix.Tests
             arc.GetOptionalProperties()["Rotate Rectangle Regions"].SetValue(arc, true);
             var rotated = arc.GetRegions(rectangle).Select(p => (CogRectangleAffine)p.Region.Value).ToList();
             Assert.Equal(new[] { -1.0, 0, 1 }, rotated.Select(r => QuarterTurns(r.Rotation)));
-            Assert.Equal((100.0, 150.0, 20.0, 10.0), (rotated[1].CenterX, Math.Round(rotated[1].CenterY, 9), rotated[1].SideXLength, rotated[1].SideYLength));
+            Assert.Equal((100.0, 150.0, 20.0, 10.0),
+                (rotated[1].CenterX, Math.Round(rotated[1].CenterY, 9), rotated[1].SideXLength, rotated[1].SideYLength));
 
             var annulus = new CogCircularAnnulusSection { Radius = 100, RadialScale = 0.5, AngleSpan = Math.PI / 2 };
             var arcGrid = Extents("Arc Grid", annulus, ("# Cols", 2), ("# Rows", 2), ("Rotate Rectangle Regions", true));
             Assert.Equal(new[] { (100.0, 0.0), (0.0, 100.0), (50.0, 0.0), (0.0, 50.0) }, arcGrid.GetRegions(rectangle).Select(Centre));
-            Assert.Equal(new[] { -1.0, 0, -1, 0 }, arcGrid.GetRegions(rectangle).Select(p => QuarterTurns(((CogRectangleAffine)p.Region.Value).Rotation)));
+            Assert.Equal(new[] { -1.0, 0, -1, 0 },
+                arcGrid.GetRegions(rectangle).Select(p => QuarterTurns(((CogRectangleAffine)p.Region.Value).Rotation)));
 
             var circle = Extents("Circle", new CogEllipse { RadiusX = 10, RadiusY = 10 }, ("Count", 4), ("Rotate Rectangle Regions", true));
             Assert.Equal(new[] { (10.0, 0.0), (0.0, 10.0), (-10.0, 0.0), (0.0, -10.0) }, circle.GetRegions(rectangle).Select(Centre));
@@ -159,7 +163,8 @@ namespace RalveLix.Tests
             var result = Run(job, Tray(new[] { 1, 2, 4 }), Tray(new[] { 1, 2, 4 }));
 
             Assert.True(result.Passed);
-            Assert.Equal(new[] { "Tray.1", "Tray.2", "Tray.3", "Tray.4" }, result.ToolResults.Where(r => r.ParentName == "Tray").Select(r => r.ToolName));
+            Assert.Equal(new[] { "Tray.1", "Tray.2", "Tray.3", "Tray.4" },
+                result.ToolResults.Where(r => r.ParentName == "Tray").Select(r => r.ToolName));
             Assert.Equal(new[] { true, true, false, true }, result.ToolResults.Where(r => r.ParentName == "Tray").Select(r => r.Passed));
             Assert.Equal(new List<string> { "Tray" }, config.TrayNames);
             Assert.Equal(4, config.RegionCounts["Tray"]);
@@ -262,13 +267,15 @@ namespace RalveLix.Tests
             tool.InputImage2 = Parts(new Rectangle(5, 20, 20, 20));
             tool.Run();
             var vidi = new TrayInspectViDiJobConfiguration();
-            var tray = new TrayTool { UseDynamicLocationArray = true, InputLocationArray = tool.BlueToolResults.SelectMany(r => r.Matches).ToList() };
+            var matches = tool.BlueToolResults.SelectMany(r => r.Matches).ToList();
+            var tray = new TrayTool { UseDynamicLocationArray = true, InputLocationArray = matches };
             var shape = new TrayRegionCircle { Diameter = 6 };
 
             var pockets = vidi.GetRegionsForLocationArray(tray, shape).ToList();
             Assert.Equal(tray.InputLocationArray.Count, pockets.Count);
             Assert.Equal((44.5, 9.5), Centre(pockets[0]));
-            Assert.Equal((44.5, 9.5, 3.0), (((CogCircle)pockets[0].Region.Value).CenterX, ((CogCircle)pockets[0].Region.Value).CenterY, ((CogCircle)pockets[0].Region.Value).Radius));
+            var circle = (CogCircle)pockets[0].Region.Value;
+            Assert.Equal((44.5, 9.5, 3.0), (circle.CenterX, circle.CenterY, circle.Radius));
 
             var regions = tool.RedToolResults.SelectMany(r => r.Regions).ToList();
             tray.InputLocationArray = regions;
