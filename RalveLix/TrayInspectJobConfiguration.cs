@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using System.Drawing;
 using System.Linq;
 using System.Xml.Serialization;
 using TemplateTrayInspect;
@@ -179,7 +180,8 @@ namespace RalveLix
                 Region = shape?.GetCogRegion(x, y, rotation),
                 Label = new Lazy<CogGraphicLabel>(() => new CogGraphicLabel
                 {
-                    Color = CogColorConstants.Blue, BackgroundColor = CogColorConstants.Black, Text = name, X = x, Y = y
+                    Color = CogColorConstants.Blue, BackgroundColor = CogColorConstants.Black, Text = name, X = x, Y = y,
+                    Font = new Font(GlobalConstants.DefaultGraphicFont, FontStyle.Bold)
                 })
             };
         }

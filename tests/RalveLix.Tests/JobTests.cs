@@ -41,7 +41,7 @@ namespace RalveLix.Tests
         /// <summary>
         /// A black image with white rectangles.
         /// </summary>
-        static CogImage8Grey Grey(int width, int height, params Rectangle[] bright)
+        internal static CogImage8Grey Grey(int width, int height, params Rectangle[] bright)
         {
             using (var bitmap = new Bitmap(width, height))
             using (var graphics = Graphics.FromImage(bitmap))

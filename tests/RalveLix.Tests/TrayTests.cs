@@ -263,8 +263,8 @@ namespace RalveLix.Tests
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes("<workspace name='Parts'><stream name='default'>" +
                 "<tool name='Analyze' type='Red' threshold='0.5'/><tool name='Locate' type='Blue' model='Part'/></stream></workspace>")))
                 Assert.True(tool.LoadWorkspaceFromStream("Parts", stream));
-            tool.InputImage = Parts(new Rectangle(40, 5, 10, 10));
-            tool.InputImage2 = Parts(new Rectangle(5, 20, 20, 20));
+            tool.InputImage = JobTests.Grey(64, 48, new Rectangle(40, 5, 10, 10));
+            tool.InputImage2 = JobTests.Grey(64, 48, new Rectangle(5, 20, 20, 20));
             tool.Run();
             var vidi = new TrayInspectViDiJobConfiguration();
             var matches = tool.BlueToolResults.SelectMany(r => r.Matches).ToList();
@@ -286,20 +286,6 @@ namespace RalveLix.Tests
 
             tray.InputLocationArray = new List<CogTransform2DLinear> { new CogTransform2DLinear { TranslationX = 7, TranslationY = 8 } };
             Assert.Equal((7.0, 8.0), Centre(vidi.GetRegionsForLocationArray(tray, shape).Single()));
-        }
-
-        /// <summary>
-        /// A black image with a white part, as a ViDi tool finds it.
-        /// </summary>
-        static CogImage8Grey Parts(Rectangle part)
-        {
-            using (var bitmap = new Bitmap(64, 48))
-            using (var graphics = Graphics.FromImage(bitmap))
-            {
-                graphics.Clear(Color.Black);
-                graphics.FillRectangle(Brushes.White, part);
-                return new CogImage8Grey(bitmap);
-            }
         }
     }
 }
