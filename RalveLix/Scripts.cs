@@ -110,5 +110,13 @@ namespace RalveLix
         public virtual void Run()
         {
         }
+
+        /// <summary>
+        /// Adds the members a script commonly uses to its function tree.
+        /// </summary>
+        public virtual void GetCommonFunctions(System.Windows.Forms.TreeNode commonFunctionNode, JobContainer job)
+        {
+            commonFunctionNode.Nodes.Add(new QuickAccessNode("bool " + nameof(Passed), nameof(Passed), Results.None));
+        }
     }
 }

@@ -45,7 +45,9 @@ namespace RalveLix
         Result4 = 1 << 13,
         ComplexType = 1 << 14,
         Other = 1 << 15,
-        CogImage8Grey = 1 << 16
+        CogImage8Grey = 1 << 16,
+        MenuAdvanced = 1 << 17,
+        CanBeExpression = 1 << 18
     }
 
     /// <summary>
@@ -87,7 +89,7 @@ namespace RalveLix
                 {
                     return registered;
                 }
-                var declared = toolType.GetProperties().SelectMany(p => p.GetCustomAttributes<ToolPropertyInfo>()).ToList();
+                var declared = toolType.GetToolProperties().ToList();
                 if (declared.Count == 0 && toolType.GetProperty("InputImage")?.PropertyType == typeof(ICogImage))
                 {
                     declared.Add(new ToolPropertyInfo { DisplayName = "InputImage", Path = "InputImage", Direction = ToolPropertyDirection.Input, Required = true, ValueType = typeof(ICogImage), Usage = PropertyUsage.Image });
@@ -113,7 +115,10 @@ namespace RalveLix
             GrayscaleImage = Grey,
             ColorOnly = Color,
             ColorAndGrayscale = Grey | Color,
-            MonoOrColorImages = Grey | Color
+            MonoOrColorImages = Grey | Color,
+            Monochrome8 = Grey,
+            Float = 1 << 2,
+            UInt16 = 1 << 3
         }
 
         /// <summary>
@@ -179,6 +184,12 @@ namespace RalveLix
         /// </summary>
         public static IEnumerable<T> GetToolsByType<T>(CogToolGroup toolGroup, bool recursive) =>
             toolGroup.Tools.OfType<T>().Concat(recursive ? toolGroup.Tools.OfType<CogToolGroup>().SelectMany(g => GetToolsByType<T>(g, true)) : Enumerable.Empty<T>());
+
+        /// <summary>
+        /// The inputs and outputs a tool type declares with ToolPropertyInfo attributes on its properties.
+        /// </summary>
+        public static IEnumerable<ToolPropertyInfo> GetToolProperties(this Type toolType) =>
+            toolType.GetProperties().SelectMany(p => p.GetCustomAttributes<ToolPropertyInfo>());
 
         /// <summary>
         /// The first member of a property path: "BlueToolResults" of "BlueToolResults.Item[@].Matches".

@@ -18,11 +18,17 @@ using Xunit;
 namespace RalveLix.Tests
 {
     /// <summary>
-    /// Stops the ViDi runtime's worker threads once the job tests are done.
+    /// Stops the ViDi runtime's worker threads once the tests that run ViDi tools are done (a stopped runtime does
+    /// not run again in the same process).
     /// </summary>
     public sealed class ViDiRuntime : IDisposable
     {
         public void Dispose() => ViDiTool.Uninitialize();
+    }
+
+    [CollectionDefinition("ViDi")]
+    public class ViDiCollection : ICollectionFixture<ViDiRuntime>
+    {
     }
 
     /// <summary>
@@ -30,7 +36,8 @@ namespace RalveLix.Tests
     /// templates get no job: their tests check the refusal and then what is reachable without a job (their tools,
     /// tool results, ViDi results and result sorting).
     /// </summary>
-    public class JobTests : IClassFixture<ViDiRuntime>
+    [Collection("ViDi")]
+    public class JobTests
     {
         const string Workspace = "<workspace name='Parts'><stream name='default'>" +
             "<tool name='Analyze' type='Red' threshold='0.5'/><tool name='Classify' type='Green' tags='Dark,Bright'/>" +
@@ -41,7 +48,7 @@ namespace RalveLix.Tests
         /// <summary>
         /// A black image with white rectangles.
         /// </summary>
-        static CogImage8Grey Grey(int width, int height, params Rectangle[] bright)
+        internal static CogImage8Grey Grey(int width, int height, params Rectangle[] bright)
         {
             using (var bitmap = new Bitmap(width, height))
             using (var graphics = Graphics.FromImage(bitmap))
