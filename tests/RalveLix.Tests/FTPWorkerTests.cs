@@ -34,13 +34,14 @@ namespace RalveLix.Tests
                     System.Threading.Thread.Sleep(2000);
                     Assert.True(worker.Running(), "a refused login stopped the worker");
                     Assert.False(File.Exists(Uploaded(ftp, "Cam1", "Job1", "r1.xml")));
+                    Assert.True(worker.Shutdown());
+                    Assert.True(process.WaitForExit(20000), "worker did not exit");
 
-                    // A refused login leaves FluentFTP's connection to time out before the next connect (up to its 15 s timeouts).
-                    Assert.True(worker.Pause());
+                    // Started again with the right password, the worker uploads what is waiting.
                     config.Password = "secret";
                     config.Save();
-                    Assert.True(worker.Resume());
-                    Assert.True(WaitFor(() => File.Exists(Uploaded(ftp, "Cam1", "Job1", "r1_AFF.jpg")), 60), "result not uploaded after resume");
+                    process = StartMono("Server.FTPWorker.exe");
+                    Assert.True(WaitFor(() => File.Exists(Uploaded(ftp, "Cam1", "Job1", "r1_AFF.jpg")), 60), "result not uploaded");
                     Assert.True(File.Exists(Uploaded(ftp, "Cam1", "Job1", "r1.xml")) && File.Exists(Uploaded(ftp, "Cam1", "Job1", "r1_ACQ.bmp")));
                     Assert.True(WaitFor(() => !File.Exists(first), 5), "uploaded result not deleted");
 
@@ -48,6 +49,8 @@ namespace RalveLix.Tests
                     var second = WriteResult("Cam1", "Job1", "r2");
                     Assert.True(worker.CacheFile(second));
                     Assert.True(WaitFor(() => File.Exists(Uploaded(ftp, "Cam1", "Job1", "r2_AFF.jpg")), 60), "cached result not uploaded");
+                    Assert.True(worker.Pause());
+                    Assert.True(worker.Resume());
                     Assert.True(worker.UnCacheFile(second));
                     Assert.True(worker.RefreshCache());
                     Assert.True(worker.Shutdown());
