@@ -228,6 +228,14 @@ namespace RalveLix
             jobResult?.AddStaticGraphic(graphic, "SearchRegion", passed ? GraphicType.Accept : GraphicType.Reject, false, tool);
         }
 
+        /// <summary>
+        /// The job's own settings (e.g. a panel's "..._Visible"), as invariant text.
+        /// </summary>
+        public Dictionary<string, string> JobSettings { get; set; } = new Dictionary<string, string>();
+
+        public T GetJobSetting<T>(string name, T defaultValue) =>
+            JobSettings.TryGetValue(name, out string value) ? (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture) : defaultValue;
+
         public T GetToolBoundSetting<T>(object tool, ICogTool parent, string name, T defaultValue) =>
             ToolBoundSettings.TryGetValue(ToolBoundKey(tool, parent, name), out string value) ? (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture) : defaultValue;
 

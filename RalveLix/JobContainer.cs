@@ -167,7 +167,12 @@ namespace RalveLix
     /// <summary>
     /// A camera of the program, by name.
     /// </summary>
-    public class CameraConfig
+    public interface ICameraConfig
+    {
+        string Name { get; }
+    }
+
+    public class CameraConfig : ICameraConfig
     {
         public string Name { get; set; } = string.Empty;
 

@@ -38,11 +38,26 @@ namespace RalveLix
         }
 
         public List<ICogImage> Images { get; } = new List<ICogImage>();
+        public string PartSerialNumber { get; set; }
+        public DateTime AcquisitionTime => TimeStamp;
         public int ImageCount => Images.Count;
         public List<ToolResult> ToolResults { get; } = new List<ToolResult>();
         public Dictionary<CogToolBlock, CogToolResultConstants> ToolBlockResults { get; } = new Dictionary<CogToolBlock, CogToolResultConstants>();
         public List<ICogRecord> Records { get; } = new List<ICogRecord>();
         public List<GraphicCollection> GraphicCollections { get; } = new List<GraphicCollection>();
+
+        /// <summary>
+        /// Writes image to file in format (a Jpeg at quality 0..100; tiffCompression is not used).
+        /// </summary>
+        public static void SaveImageFile(ICogImage image, string file, SaveImageFormat format, int tiffCompression, int quality)
+        {
+            using (var bitmap = image.ToBitmap())
+            {
+                var codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == (format == SaveImageFormat.Jpeg ? ImageFormat.Jpeg : format == SaveImageFormat.Tiff ? ImageFormat.Tiff : ImageFormat.Bmp).Guid);
+                var parameters = new EncoderParameters(1) { Param = { [0] = new EncoderParameter(Encoder.Quality, (long)quality) } };
+                bitmap.Save(file, codec, parameters);
+            }
+        }
 
         public void AddStaticGraphic(ICogGraphic graphic, string name, GraphicType type, bool interactive = false, object tool = null) =>
             AddStaticGraphic(new[] { graphic }, name, type, interactive, tool);

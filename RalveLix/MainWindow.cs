@@ -3,6 +3,9 @@ using Cognex.VisionPro;
 using log4net;
 using RalveLix.DisplayControls;
 using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading.Tasks;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -53,7 +56,7 @@ namespace RalveLix
         public JobContainer Job { get; private set; }
         public ImageResultDisplay ResultDisplay { get; } = new ImageResultDisplay { Dock = DockStyle.Fill };
 
-        public ImageResultDisplay GetResultDisplay(CameraConfig camera) => ResultDisplay;
+        public ImageResultDisplay GetResultDisplay(ICameraConfig camera) => ResultDisplay;
 
         /// <summary>
         /// A new job of the template (refused when it is not licensed).
@@ -174,6 +177,7 @@ namespace RalveLix.DisplayControls
         private ICogGraphicInteractive editShape, editExtra;
         private System.Threading.Tasks.TaskCompletionSource<bool> edit;
         private Func<CogRegionEditAllowedShapeConstants, ICogGraphicInteractive> createShape;
+        private readonly Dictionary<string, List<ICogGraphic>> staticGraphics = new Dictionary<string, List<ICogGraphic>>();
         private Point? dragFrom;
         private double movedX, movedY;
 
@@ -192,6 +196,35 @@ namespace RalveLix.DisplayControls
         }
 
         public JobResult DisplayedResult { get; private set; }
+
+        /// <summary>
+        /// Raised on each move of the shape that BeginEdit edits, and when its edit is accepted or canceled.
+        /// </summary>
+        public event CogChangedEventHandler ShapeChanged;
+        public event EventHandler EditAccepted;
+        public event EventHandler EditCanceled;
+
+        public void ClearGraphics(string name)
+        {
+            staticGraphics.Remove(name);
+            Redraw();
+        }
+
+        public void AddStaticGraphic(ICogGraphic graphic, string name)
+        {
+            if (!staticGraphics.TryGetValue(name, out var graphics)) staticGraphics[name] = graphics = new List<ICogGraphic>();
+            graphics.Add(graphic);
+            Redraw();
+        }
+
+        /// <summary>
+        /// Edits the shape that property holds on subject in place over image; EditAccepted or EditCanceled ends it.
+        /// </summary>
+        public void BeginEdit(ICogImage image, object subject, PropertyInfo property, bool allowShapeChange, bool showExtra)
+        {
+            BeginEditAsync(image, (ICogRegion)property.GetValue(subject), null, null, 0).ContinueWith(
+                t => (t.Result ? EditAccepted : EditCanceled)?.Invoke(this, EventArgs.Empty), TaskContinuationOptions.ExecuteSynchronously);
+        }
 
         public void ShowImage(ICogImage image)
         {
@@ -280,6 +313,7 @@ namespace RalveLix.DisplayControls
             }
             movedX += dx;
             movedY += dy;
+            ShapeChanged?.Invoke(editShape, new CogChangedEventArgs(0));
             Redraw();
         }
 
@@ -287,11 +321,12 @@ namespace RalveLix.DisplayControls
         {
             var old = picture.Image;
             picture.Image = image == null ? null : ResultGraphics.Draw(DisplayedResult, image);
-            if (picture.Image != null && editShape != null)
+            if (picture.Image != null && (editShape != null || staticGraphics.Count > 0))
             {
                 using (var g = Graphics.FromImage(picture.Image))
                 {
-                    ResultGraphics.Draw(g, image, editShape);
+                    foreach (var graphic in staticGraphics.Values.SelectMany(l => l)) ResultGraphics.Draw(g, image, graphic);
+                    if (editShape != null) ResultGraphics.Draw(g, image, editShape);
                     if (editExtra is CogCompositeShape extra) ResultGraphics.Draw(g, image, extra.EnclosingRectangle(CogCopyShapeConstants.GeometryOnly));
                 }
             }

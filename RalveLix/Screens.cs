@@ -145,8 +145,12 @@ namespace RalveLix
         /// A panel of the tools of type T in the tool block, each shown by the setting whose constructor takes a T
         /// (else a plain ImageToolSetting); the panel's Add button puts a new T into the block.
         /// </summary>
-        protected ToolSettingPanel AddToolSettingPanel<T>(CogToolBlock toolBlock, string title, string prefix = "", bool expanded = false, bool enableImageSelection = true) where T : ICogTool
+        protected ToolSettingPanel AddToolSettingPanel<T>(CogToolBlock toolBlock, string title, string prefix = "", bool expanded = false, bool enableImageSelection = true, bool defaultVisible = true) where T : ICogTool
         {
+            if (!JobContainer.JobConfiguration.GetJobSetting(prefix + title + "_Visible", defaultVisible))
+            {
+                return null;
+            }
             var panel = new ToolSettingPanel(JobContainer, prefix + title, expanded, enableImageSelection) { ToolType = typeof(T), ToolBlock = toolBlock };
             foreach (T tool in toolBlock.Tools.OfType<T>())
             {
@@ -222,6 +226,7 @@ namespace RalveLix
         public PropertyUsage LinkType { get; set; }
         public string DestinationPath { get; set; }
         public bool AutoSizeDropDownWidth { get; set; }
+        public bool AllowNone { get; set; }
 
         public void UpdateDisplay()
         {
@@ -257,8 +262,13 @@ namespace RalveLix
     /// <summary>
     /// A titled panel of settings: its header shows or hides them; Add makes a new tool of its ToolType.
     /// </summary>
-    public class ToolSettingPanel : Panel
+    public class ToolSettingPanel : UserControl
     {
+        protected static readonly ILog Log = LogManager.GetLogger(typeof(ToolSettingPanel));
+        protected Label lblEditTool = new Label();
+        protected Label toolNumber = new Label();
+        protected Button btnAddTool = new Button();
+        protected Button btnDeleteTool = new Button();
         private const int HeaderHeight = 26;
         private readonly Button header = new Button { Dock = DockStyle.Top, Height = HeaderHeight, TextAlign = ContentAlignment.MiddleLeft };
         private readonly Button add = new Button { Text = "Add", Width = 50, Height = HeaderHeight - 4 };
@@ -279,7 +289,14 @@ namespace RalveLix
             Expand(expanded);
         }
 
+        public ToolSettingPanel() : this(null, "", false, true)
+        {
+        }
+
         public JobContainer Job { get; }
+        public JobContainer JobContainer => Job;
+        public bool AllowCreateAdd { get; set; }
+        public bool MultiTools { get; set; }
         public bool Expanded { get; private set; }
         public bool EnableImageSelection { get; set; }
         public Type ToolType { get; set; }
@@ -305,6 +322,12 @@ namespace RalveLix
             Expand(Expanded);
         }
 
+        public void RemoveAt(int index)
+        {
+            Controls.Remove(contents[index]);
+            contents.RemoveAt(index);
+        }
+
         public void Expand(bool expand)
         {
             Expanded = expand;
@@ -314,6 +337,13 @@ namespace RalveLix
             {
                 contents.ForEach(c => c.UpdateDisplay());
             }
+        }
+
+        /// <summary>
+        /// Called after each run of the panel's job.
+        /// </summary>
+        public virtual void OnJobComplete()
+        {
         }
 
         public void AddTool()
@@ -355,6 +385,7 @@ namespace RalveLix
 
     public class EiComboBox : ComboBox
     {
+        public bool AutoSizeDropDownWidth { get; set; }
     }
 
     /// <summary>
@@ -425,6 +456,7 @@ namespace RalveLix.ToolSettingsContent
         protected ICogTool m_parent;
         protected JobContainer m_job;
         protected ToolResult m_result;
+        protected Label lblNote = new Label { Location = new Point(3, 3), Size = new Size(100, 17) };
         private readonly List<(PropertyInfo Property, Control Control, bool Refresh)> bindings = new List<(PropertyInfo, Control, bool)>();
 
         public ToolSettingPanel Panel { get; set; }
@@ -446,6 +478,8 @@ namespace RalveLix.ToolSettingsContent
         /// <summary>
         /// The tool's result in the job's last run.
         /// </summary>
+        public static ToolSettingContent CreateContent(ICogTool tool, ICogTool parent, JobContainer job) => Create(tool, parent, job);
+
         protected T CastToolResult<T>(JobResult jobResult = null) where T : ToolResult
         {
             m_result ??= (jobResult ?? m_job?.LastResult)?.ToolResults.FirstOrDefault(r => r.Tool == m_tool);
@@ -460,6 +494,12 @@ namespace RalveLix.ToolSettingsContent
                 if (control is CheckBox check) check.Checked = (bool)value;
                 if (control is EiUpDown upDown) upDown.Value = Convert.ToDouble(value);
             }
+        }
+
+        public virtual bool SkipCopyingDataBindings => false;
+
+        public virtual void OnModeChanged(CameraMode mode)
+        {
         }
 
         public virtual ICogTool CreateTool(ICogTool tool, Type toolType = null) => (ICogTool)Activator.CreateInstance(toolType ?? m_toolType);
@@ -509,7 +549,6 @@ namespace RalveLix.ToolSettingsContent
     /// </summary>
     public class ImageToolSetting : ToolSettingContent
     {
-        protected Label lblNote = new Label { Location = new Point(3, 3), Size = new Size(100, 17) };
         protected InputSelectorControl cmbInputImage = new InputSelectorControl { Location = new Point(105, 0), Width = 100, DropDownStyle = ComboBoxStyle.DropDownList };
 
         public ImageToolSetting()
@@ -620,6 +659,27 @@ namespace RalveLix.DisplayControls
     /// </summary>
     public class CloseableDisplay : Form
     {
+        protected Label lblTitle = new Label { Dock = DockStyle.Top, Height = 20 };
+
+        public CloseableDisplay()
+        {
+            Controls.Add(lblTitle);
+        }
+
+        public string Title { get => lblTitle.Text; set => Text = lblTitle.Text = value; }
+
+        /// <summary>
+        /// Places the window with its corner mine beside the corner theirs of control.
+        /// </summary>
+        public void AlignDisplay(Control control, ContentAlignment theirs, ContentAlignment mine)
+        {
+            var r = control.RectangleToScreen(control.ClientRectangle);
+            int x = theirs.ToString().EndsWith("Right") ? r.Right : theirs.ToString().EndsWith("Left") ? r.Left : r.Left + r.Width / 2;
+            int y = theirs.ToString().StartsWith("Bottom") ? r.Bottom : theirs.ToString().StartsWith("Top") ? r.Top : r.Top + r.Height / 2;
+            StartPosition = FormStartPosition.Manual;
+            Location = new Point(mine.ToString().EndsWith("Right") ? x - Width : x, mine.ToString().StartsWith("Bottom") ? y - Height : y);
+        }
+
         public static List<CloseableDisplay> VisibleDisplays { get; } = new List<CloseableDisplay>();
 
         public static bool DisplayVisible(Type type) => VisibleDisplays.Any(d => d.GetType() == type);
@@ -689,6 +749,39 @@ namespace RalveLix.DisplayControls
             prompt.Text = message;
             Text = title;
             return Task.FromResult(ShowDialog());
+        }
+    }
+}
+
+namespace RalveLix.Utility
+{
+}
+
+namespace RalveLix.DisplayControls
+{
+    /// <summary>
+    /// The displays' shared log.
+    /// </summary>
+    public static class EiDisplay
+    {
+        public static readonly ILog Log = LogManager.GetLogger(typeof(EiDisplay));
+    }
+}
+
+namespace RalveLix
+{
+    public static class ToolSettingsGroupExtensions
+    {
+        /// <summary>
+        /// Each settings panel takes the job's last result (shown again when open).
+        /// </summary>
+        public static void RefreshPanels(this Control.ControlCollection panels, bool expandedOnly)
+        {
+            foreach (var panel in panels.OfType<ToolSettingPanel>().Where(p => p.Expanded || !expandedOnly))
+            {
+                panel.OnJobComplete();
+                panel.Expand(panel.Expanded);
+            }
         }
     }
 }

@@ -47,7 +47,9 @@ namespace RalveLix
         Other = 1 << 15,
         CogImage8Grey = 1 << 16,
         MenuAdvanced = 1 << 17,
-        CanBeExpression = 1 << 18
+        CanBeExpression = 1 << 18,
+        StringPath = 1 << 19,
+        LocationArray = 1 << 20
     }
 
     /// <summary>
@@ -182,6 +184,8 @@ namespace RalveLix
         /// <summary>
         /// The tools of type T in a tool group, and with recursive in the groups it holds.
         /// </summary>
+        public static IEnumerable<T> GetToolsByType<T>(CogToolGroup toolGroup) => GetToolsByType<T>(toolGroup, false);
+
         public static IEnumerable<T> GetToolsByType<T>(CogToolGroup toolGroup, bool recursive) =>
             toolGroup.Tools.OfType<T>().Concat(recursive ? toolGroup.Tools.OfType<CogToolGroup>().SelectMany(g => GetToolsByType<T>(g, true)) : Enumerable.Empty<T>());
 

@@ -1,4 +1,4 @@
-using RalveLix.Security.Licensing;
+using RalveLix.Security;
 using log4net;
 using System.Diagnostics.CodeAnalysis;
 using Cognex.VisionPro;
