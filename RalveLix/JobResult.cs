@@ -133,6 +133,9 @@ namespace RalveLix
                 case CogRectangle r:
                     g.DrawPolygon(pen, new[] { Map(r.X, r.Y), Map(r.X + r.Width, r.Y), Map(r.X + r.Width, r.Y + r.Height), Map(r.X, r.Y + r.Height) });
                     break;
+                case CogRectangleAffine a:
+                    g.DrawPolygon(pen, new[] { Map(a.CornerOriginX, a.CornerOriginY), Map(a.CornerXX, a.CornerXY), Map(a.CornerXX + a.CornerYX - a.CornerOriginX, a.CornerXY + a.CornerYY - a.CornerOriginY), Map(a.CornerYX, a.CornerYY) });
+                    break;
                 case CogCircle c:
                     PointF center = Map(c.CenterX, c.CenterY), edge = Map(c.CenterX + c.Radius, c.CenterY);
                     float radius = (float)Math.Sqrt(Math.Pow(edge.X - center.X, 2) + Math.Pow(edge.Y - center.Y, 2));

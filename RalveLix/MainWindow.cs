@@ -222,7 +222,7 @@ namespace RalveLix.DisplayControls
         /// </summary>
         public void BeginEdit(ICogImage image, object subject, PropertyInfo property, bool allowShapeChange, bool showExtra)
         {
-            BeginEditAsync(image, (ICogRegion)property.GetValue(subject), null, null, 0).ContinueWith(
+            BeginEditAsync(image, (ICogShape)property.GetValue(subject), null, null, 0).ContinueWith(
                 t => (t.Result ? EditAccepted : EditCanceled)?.Invoke(this, EventArgs.Empty), TaskContinuationOptions.ExecuteSynchronously);
         }
 
@@ -253,7 +253,7 @@ namespace RalveLix.DisplayControls
         /// of shape replaces the edited one by createShape's; on accept the caller takes region or the shape
         /// createShape made.
         /// </summary>
-        public System.Threading.Tasks.Task<bool> BeginEditAsync(ICogImage image, ICogRegion region, ICogGraphicInteractive extra,
+        public System.Threading.Tasks.Task<bool> BeginEditAsync(ICogImage image, ICogShape region, ICogGraphicInteractive extra,
             Func<CogRegionEditAllowedShapeConstants, ICogGraphicInteractive> createShape, CogRegionEditAllowedShapeConstants allowed)
         {
             EndEdit(false);
@@ -309,6 +309,9 @@ namespace RalveLix.DisplayControls
             {
                 case CogRectangle r: r.X += dx; r.Y += dy; break;
                 case CogCircle c: c.CenterX += dx; c.CenterY += dy; break;
+                case CogRectangleAffine a: a.CenterX += dx; a.CenterY += dy; break;
+                case CogCircularArc a: a.CenterX += dx; a.CenterY += dy; break;
+                case CogCircularAnnulusSection a: a.CenterX += dx; a.CenterY += dy; break;
                 case CogLineSegment l: l.StartX += dx; l.StartY += dy; l.EndX += dx; l.EndY += dy; break;
             }
             movedX += dx;

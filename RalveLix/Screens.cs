@@ -73,7 +73,28 @@ namespace RalveLix
             this.context = context ?? new SynchronizationContext();
         }
 
-        public void Invoke(Action action) => context.Send(_ => action(), null);
+        private readonly List<Action> running = new List<Action>();
+
+        /// <summary>
+        /// Runs action; an action asked for again from inside its own run (a refresh that raises the change it
+        /// refreshes on) is not run twice.
+        /// </summary>
+        public void Invoke(Action action) => context.Send(_ =>
+        {
+            lock (running)
+            {
+                if (running.Contains(action)) return;
+                running.Add(action);
+            }
+            try
+            {
+                action();
+            }
+            finally
+            {
+                lock (running) running.Remove(action);
+            }
+        }, null);
     }
 
     /// <summary>
@@ -265,10 +286,10 @@ namespace RalveLix
     public class ToolSettingPanel : UserControl
     {
         protected static readonly ILog Log = LogManager.GetLogger(typeof(ToolSettingPanel));
-        protected Label lblEditTool = new Label();
-        protected Label toolNumber = new Label();
-        protected Button btnAddTool = new Button();
-        protected Button btnDeleteTool = new Button();
+        protected Label lblEditTool = new Label { Visible = false };
+        protected Label toolNumber = new Label { Visible = false };
+        protected Button btnAddTool = new Button { Visible = false };
+        protected Button btnDeleteTool = new Button { Visible = false };
         private const int HeaderHeight = 26;
         private readonly Button header = new Button { Dock = DockStyle.Top, Height = HeaderHeight, TextAlign = ContentAlignment.MiddleLeft };
         private readonly Button add = new Button { Text = "Add", Width = 50, Height = HeaderHeight - 4 };
@@ -284,6 +305,7 @@ namespace RalveLix
             header.Click += (s, e) => Expand(!Expanded);
             add.Click += (s, e) => AddTool();
             Controls.Add(header);
+            Controls.AddRange(new Control[] { lblEditTool, toolNumber, btnAddTool, btnDeleteTool });
             header.Controls.Add(add);
             add.Left = Width - add.Width - 8;
             Expand(expanded);
@@ -459,6 +481,11 @@ namespace RalveLix.ToolSettingsContent
         protected Label lblNote = new Label { Location = new Point(3, 3), Size = new Size(100, 17) };
         private readonly List<(PropertyInfo Property, Control Control, bool Refresh)> bindings = new List<(PropertyInfo, Control, bool)>();
 
+        public ToolSettingContent()
+        {
+            Controls.Add(lblNote);
+        }
+
         public ToolSettingPanel Panel { get; set; }
         public ICogTool Tool => m_tool;
         public bool EnableImageSelection => Panel?.EnableImageSelection ?? true;
@@ -554,7 +581,6 @@ namespace RalveLix.ToolSettingsContent
         public ImageToolSetting()
         {
             Size = new Size(209, 24);
-            Controls.Add(lblNote);
             Controls.Add(cmbInputImage);
             cmbInputImage.SelectionChangeCommitted += InputImage_SelectionChangeCommitted;
         }
@@ -606,6 +632,7 @@ namespace RalveLix.ToolSettingsContent
             m_parent = parent;
             m_job = job;
             Size = new Size(209, 30);
+            Controls.Remove(lblNote);
             var edit = new Button { Text = "Edit...", Location = new Point(3, 3) };
             edit.Click += (s, e) => Panel.EditTool();
             create.Click += (s, e) =>
@@ -645,6 +672,7 @@ namespace RalveLix.ToolSettingsContent
         public ScriptSetting(CSharpScriptDefinition scripts)
         {
             Size = new Size(230, 160);
+            Controls.Remove(lblNote);
             var code = new TextBox { Multiline = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both, Font = new Font(FontFamily.GenericMonospace, 9), Text = scripts.Code };
             code.TextChanged += (s, e) => scripts.Code = code.Text;
             Controls.Add(code);

@@ -6,6 +6,7 @@ using Cognex.VisionPro.SmartLine;
 using Cognex.VisionPro.ToolBlock;
 using Newtonsoft.Json;
 using RalveLix.Configuration;
+using RalveLix.DisplayControls;
 using RalveLix.Server;
 using RalveLix.ToolSettingsContent;
 using System;
@@ -17,6 +18,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using TemplateTrayInspect;
 using Xunit;
 using static RalveLix.Tests.TestEnvironment;
 
@@ -182,6 +184,81 @@ namespace RalveLix.Tests
             }
             Assert.Equal(new[] { "Custom", "RalveLix" }, templates
                 .Select(t => (CommonJobConfiguration)Activator.CreateInstance(t)).Where(c => c.Licensed).Select(c => c.TemplateName).OrderBy(n => n));
+        }
+
+        /// <summary>
+        /// A new TrayInspect job with one tray tool, run once so the result display shows its image; the Trays panel's
+        /// editor of the tray.
+        /// </summary>
+        (TrayTool Tray, TraySettingPanel Panel, TraySetting Editor) TrayScreen()
+        {
+            return window.On(() =>
+            {
+                var image = new CogImage8Grey(80, 40);
+                form.NewJob(typeof(TrayInspectJobConfiguration));
+                var tray = new TrayTool { Name = "Tray" };
+                form.Job.ToolBlocks[0].Tools.Add(tray);
+                form.Run(image);
+                tray.InspectionInputImage = tray.PartPresentInputImage = image;
+                form.SetJob(form.Job);
+                var panel = All(form).OfType<TraySettingPanel>().Single();
+                panel.Expand(true);
+                return (tray, panel, (TraySetting)panel.Contents.Single());
+            });
+        }
+
+        static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+
+        [Fact]
+        public void TraysPanel_TheEditorSetsArrangementAndPocketShape_TheOutlineIsEditedOnTheResultDisplay_LabelsAndDisplayMode()
+        {
+            var (tray, panel, editor) = TrayScreen();
+            var config = (TrayInspectJobConfiguration)form.Job.JobConfiguration;
+            window.On(() =>
+            {
+                Field<ComboBox>(editor, "cmbCreateMode").SelectedIndex = Field<ComboBox>(editor, "cmbCreateMode").FindStringExact("Grid");
+                Field<ComboBox>(editor, "cmbCreateShape").SelectedIndex = Field<ComboBox>(editor, "cmbCreateShape").FindStringExact("Circle");
+                editor.SelectedShape_Changed(null, EventArgs.Empty);
+                return 0;
+            });
+            Assert.Equal("TrayExtentsGrid", tray.InspectionExtents.GetType().Name);
+            Assert.Equal("TrayRegionCircle", tray.InspectionRegionShape.GetType().Name);
+            var outline = (CogRectangleAffine)tray.InspectionExtents.ExtentsShape;
+            double x = outline.CenterX;
+
+            window.On(() =>
+            {
+                editor.EditInspectionBoundary_MouseClick(null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+                form.ResultDisplay.Move(5, 2);
+                form.ResultDisplay.EndEdit(true);
+                return 0;
+            });
+            Assert.Equal(x + 5, ((CogRectangleAffine)tray.InspectionExtents.ExtentsShape).CenterX);
+            Assert.Equal(x + 5, ((CogRectangleAffine)tray.PartPresentExtents.ExtentsShape).CenterX);
+
+            window.On(() =>
+            {
+                Field<CheckBox>(editor, "chkDisplayLabels").Checked = true;
+                Field<RadioButton>(editor, "rdoDisplayFailOnly").Checked = true;
+                return 0;
+            });
+            Assert.True(config.DisplayLabels);
+            Assert.Equal(TrayDisplayMode.FailOnly, config.DisplayMode);
+        }
+
+        [Fact]
+        public void TraysPanel_SaveRegionImage_NamesTheFileBySerialTimeTrayAndRegion()
+        {
+            var (tray, panel, _) = TrayScreen();
+            string folder = Path.Combine(Path.GetTempPath(), "regions");
+            Directory.CreateDirectory(folder);
+            Array.ForEach(Directory.GetFiles(folder), File.Delete);
+            var result = form.ResultDisplay.DisplayedResult;
+            result.PartSerialNumber = "AB";
+            var save = typeof(TraySettingPanel).GetMethod("SaveSingleImage", BindingFlags.NonPublic | BindingFlags.Instance);
+            window.On(() => save.Invoke(panel, new object[] { true, "Tray", 4, new CogImage8Grey(8, 8), folder }));
+            string expected = $"AB_{result.AcquisitionTime.ToString(GlobalConstants.FileStampFormat)}_Tray_4_PP.bmp";
+            Assert.True(WaitFor(() => File.Exists(Path.Combine(folder, expected)), 5), string.Join(",", Directory.GetFiles(folder)));
         }
 
         [Fact]
