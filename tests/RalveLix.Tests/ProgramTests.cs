@@ -157,9 +157,8 @@ namespace RalveLix.Tests
         [Fact]
         public void EachTemplateGetsItsSettingsScreen_UnlicensedOnesAreRefused()
         {
-            // The tray templates' screens are not in the program yet.
             var templates = typeof(CommonJobConfiguration).Assembly.GetTypes()
-                .Where(t => t.IsSubclassOf(typeof(CommonJobConfiguration)) && !t.IsAbstract && !t.IsSubclassOf(typeof(TrayInspectJobConfiguration)) && t != typeof(TrayInspectJobConfiguration));
+                .Where(t => t.IsSubclassOf(typeof(CommonJobConfiguration)) && !t.IsAbstract);
             foreach (var type in templates)
             {
                 var error = Record.Exception(() => window.On(() => { form.NewJob(type); return 0; }));
@@ -177,12 +176,14 @@ namespace RalveLix.Tests
                     all.ForEach(p => p.Expand(true));
                     return all;
                 });
-                Assert.Equal(type == typeof(CustomJobConfiguration) ? new[] { "Custom ToolBlock", "Scripting" } : new[] { "Edit ToolBlock", "Calibration", "Image Filtering" },
+                Assert.Equal(type == typeof(CustomJobConfiguration) ? new[] { "Custom ToolBlock", "Scripting" }
+                    : type == typeof(TrayInspectJobConfiguration) ? new[] { "Edit PreProcessing", "Image Calibration", "Image Filtering" } : new[] { "Edit ToolBlock", "Calibration", "Image Filtering" },
                     panels.Take(type == typeof(CustomJobConfiguration) ? 2 : 3).Select(p => p.Controls[0].Text));
-                Assert.All(panels, p => Assert.True(p.Expanded && p.Contents.Count > 0));
-                Assert.Equal(panels.Count(p => p.ToolType != null), form.Job.ToolBlocks[0].Tools.Count);
+                // The Trays panel shows the trays the job has (none yet).
+                Assert.All(panels.Where(p => !(p is TraySettingPanel)), p => Assert.True(p.Expanded && p.Contents.Count > 0));
+                Assert.All(panels.Where(p => p.ToolType != null).GroupBy(p => p.ToolBlock), g => Assert.Equal(g.Count(), g.Key.Tools.Count));
             }
-            Assert.Equal(new[] { "Custom", "RalveLix" }, templates
+            Assert.Equal(new[] { "Custom", "RalveLix", "TrayInspect" }, templates
                 .Select(t => (CommonJobConfiguration)Activator.CreateInstance(t)).Where(c => c.Licensed).Select(c => c.TemplateName).OrderBy(n => n));
         }
 
