@@ -26,7 +26,7 @@ namespace RalveLix
         {
             this.instance = instance;
             EiService.mainForm = this;
-            EiService.MainThread = new MainThreadInvoker(new WindowsFormsSynchronizationContext());
+            EiService.MainThread = new MainThreadInvoker(this);
             Text = $"RalveLix - instance {instance}";
             Size = new Size(1100, 800);
             var menu = new MenuStrip();
@@ -58,6 +58,8 @@ namespace RalveLix
 
         public ImageResultDisplay GetResultDisplay(ICameraConfig camera) => ResultDisplay;
 
+        private CommonTemplateDisplay templateDisplay;
+
         /// <summary>
         /// A new job of the template (refused when it is not licensed).
         /// </summary>
@@ -78,7 +80,7 @@ namespace RalveLix
             Job = job;
             split.Panel1.Controls.Clear();
             split.Panel1.Controls.Add(new Label { Text = job.JobConfiguration.JobNameAnnotated, Dock = DockStyle.Top });
-            var templateDisplay = (CommonTemplateDisplay)Activator.CreateInstance(display);
+            templateDisplay = (CommonTemplateDisplay)Activator.CreateInstance(display);
             templateDisplay.Dock = DockStyle.Fill;
             split.Panel1.Controls.Add(templateDisplay);
             templateDisplay.BringToFront();
@@ -109,6 +111,11 @@ namespace RalveLix
             }
             var result = Job.Run(image);
             ResultDisplay.ShowResult(result);
+            if (Camera.Mode != CameraMode.Online)
+            {
+                // The open settings panels follow the result now shown (the Trays panel's editor needs its image).
+                templateDisplay.InspectionSettingsDisplay.ToolSettingsGroup.RefreshPanels(true);
+            }
             return result;
         }
 
@@ -226,10 +233,14 @@ namespace RalveLix.DisplayControls
                 t => (t.Result ? EditAccepted : EditCanceled)?.Invoke(this, EventArgs.Empty), TaskContinuationOptions.ExecuteSynchronously);
         }
 
+        /// <summary>
+        /// Shows image alone (its static graphics cleared).
+        /// </summary>
         public void ShowImage(ICogImage image)
         {
             this.image = image;
             DisplayedResult = null;
+            staticGraphics.Clear();
             tools.Items.Clear();
             Redraw();
         }

@@ -29,7 +29,7 @@ namespace RalveLix
         /// <summary>
         /// Runs work on the program's main thread, the one its windows live on.
         /// </summary>
-        public static MainThreadInvoker MainThread { get; set; } = new MainThreadInvoker(SynchronizationContext.Current);
+        public static MainThreadInvoker MainThread { get; set; } = new MainThreadInvoker(null);
 
         public static MainWindow mainForm { get; set; }
 
@@ -61,16 +61,16 @@ namespace RalveLix
     }
 
     /// <summary>
-    /// Runs work through a thread's synchronization context (the windows' thread once the program shows a
-    /// window); without one, on the calling thread.
+    /// Runs work on the thread of the window it is given (the program's main window); without one, on the
+    /// calling thread.
     /// </summary>
     public class MainThreadInvoker
     {
-        private readonly SynchronizationContext context;
+        private readonly Control window;
 
-        public MainThreadInvoker(SynchronizationContext context)
+        public MainThreadInvoker(Control window)
         {
-            this.context = context ?? new SynchronizationContext();
+            this.window = window;
         }
 
         private readonly List<Action> running = new List<Action>();
@@ -79,8 +79,14 @@ namespace RalveLix
         /// Runs action; an action asked for again from inside its own run (a refresh that raises the change it
         /// refreshes on) is not run twice.
         /// </summary>
-        public void Invoke(Action action) => context.Send(_ =>
+        public void Invoke(Action action)
         {
+            if (window?.InvokeRequired == true)
+            {
+                window.Invoke(new Action(() => Invoke(action)));
+                return;
+            }
+
             lock (running)
             {
                 if (running.Contains(action)) return;
@@ -94,7 +100,7 @@ namespace RalveLix
             {
                 lock (running) running.Remove(action);
             }
-        }, null);
+        }
     }
 
     /// <summary>
@@ -172,7 +178,7 @@ namespace RalveLix
             {
                 return null;
             }
-            var panel = new ToolSettingPanel(JobContainer, prefix + title, expanded, enableImageSelection) { ToolType = typeof(T), ToolBlock = toolBlock };
+            var panel = new ToolSettingPanel(JobContainer, prefix + title) { EnableImageSelection = enableImageSelection, ToolType = typeof(T), ToolBlock = toolBlock };
             foreach (T tool in toolBlock.Tools.OfType<T>())
             {
                 panel.Add(ToolSettingContent.Create(tool, toolBlock, JobContainer), true);
@@ -184,13 +190,14 @@ namespace RalveLix
 
         protected ToolSettingPanel AddToolBlockSettingPanel(CogToolBlock toolBlock, JobContainer job, string title, EventHandler edited, bool allowCreateDelete, bool expanded, bool enableImageSelection)
         {
-            var panel = new ToolSettingPanel(job, title, expanded, enableImageSelection);
+            var panel = new ToolSettingPanel(job, title) { EnableImageSelection = enableImageSelection };
             var setting = new ToolBlockSetting(toolBlock, null, job) { AllowCreateDelete = allowCreateDelete };
             if (edited != null)
             {
                 setting.ToolBlockEdited += edited;
             }
             panel.Add(setting, true);
+            panel.Expand(expanded);
             InspectionSettingsDisplay.ToolSettingsGroup.Add(panel);
             return panel;
         }
@@ -218,7 +225,7 @@ namespace RalveLix
 
         protected ToolSettingPanel AddScriptSettingPanel(CSharpScriptDefinition scripts, string title, string prefix)
         {
-            var panel = new ToolSettingPanel(JobContainer, prefix + title, false, false);
+            var panel = new ToolSettingPanel(JobContainer, prefix + title) { EnableImageSelection = false };
             panel.Add(new ScriptSetting(scripts), false);
             InspectionSettingsDisplay.ToolSettingsGroup.Add(panel);
             return panel;
@@ -281,7 +288,8 @@ namespace RalveLix
     }
 
     /// <summary>
-    /// A titled panel of settings: its header shows or hides them; Add makes a new tool of its ToolType.
+    /// A titled panel of settings: its header shows or hides them (and the panel's own controls, if it has any, above
+    /// them); Add makes a new tool of its ToolType.
     /// </summary>
     public class ToolSettingPanel : UserControl
     {
@@ -292,15 +300,16 @@ namespace RalveLix
         protected Button btnDeleteTool = new Button { Visible = false };
         private const int HeaderHeight = 26;
         private readonly Button header = new Button { Dock = DockStyle.Top, Height = HeaderHeight, TextAlign = ContentAlignment.MiddleLeft };
-        private readonly Button add = new Button { Text = "Add", Width = 50, Height = HeaderHeight - 4 };
+        private readonly Button add = new Button { Text = "Add", Width = 50, Height = HeaderHeight - 4, Anchor = AnchorStyles.Top | AnchorStyles.Right };
         private readonly List<ToolSettingContent> contents = new List<ToolSettingContent>();
 
-        public ToolSettingPanel(JobContainer job, string title, bool expanded, bool enableImageSelection)
+        public ToolSettingPanel(JobContainer job, string title, bool multiTools = false, bool allowCreateAdd = true)
         {
             Job = job;
             Width = 240;
             BorderStyle = BorderStyle.FixedSingle;
-            EnableImageSelection = enableImageSelection;
+            MultiTools = multiTools;
+            AllowCreateAdd = allowCreateAdd;
             header.Text = title;
             header.Click += (s, e) => Expand(!Expanded);
             add.Click += (s, e) => AddTool();
@@ -308,10 +317,10 @@ namespace RalveLix
             Controls.AddRange(new Control[] { lblEditTool, toolNumber, btnAddTool, btnDeleteTool });
             header.Controls.Add(add);
             add.Left = Width - add.Width - 8;
-            Expand(expanded);
+            Expand(false);
         }
 
-        public ToolSettingPanel() : this(null, "", false, true)
+        public ToolSettingPanel() : this(null, "")
         {
         }
 
@@ -320,7 +329,7 @@ namespace RalveLix
         public bool AllowCreateAdd { get; set; }
         public bool MultiTools { get; set; }
         public bool Expanded { get; private set; }
-        public bool EnableImageSelection { get; set; }
+        public bool EnableImageSelection { get; set; } = true;
         public Type ToolType { get; set; }
         public CogToolBlock ToolBlock { get; set; }
         public IReadOnlyList<ToolSettingContent> Contents => contents;
@@ -333,7 +342,6 @@ namespace RalveLix
         public void Add(ToolSettingContent content, bool attachEvents)
         {
             content.Panel = this;
-            content.Top = HeaderHeight + contents.Sum(c => c.Height);
             contents.Add(content);
             Controls.Add(content);
             content.AttachSubject();
@@ -353,8 +361,11 @@ namespace RalveLix
         public void Expand(bool expand)
         {
             Expanded = expand;
-            add.Visible = ToolType != null;
-            Height = HeaderHeight + (expand ? contents.Sum(c => c.Height) + 4 : 0);
+            add.Visible = ToolType != null && AllowCreateAdd;
+            int top = Math.Max(HeaderHeight, Controls.Cast<Control>().Where(c => !(c is ToolSettingContent))
+                .Except(new Control[] { header, lblEditTool, toolNumber, btnAddTool, btnDeleteTool }).Select(c => c.Bottom).DefaultIfEmpty(0).Max());
+            contents.ForEach(c => { c.Top = top; top += c.Height; });
+            Height = expand ? top + 4 : HeaderHeight;
             if (expand)
             {
                 contents.ForEach(c => c.UpdateDisplay());
@@ -502,10 +513,11 @@ namespace RalveLix.ToolSettingsContent
             return type != null ? (ToolSettingContent)Activator.CreateInstance(type, tool, parent, job) : new ImageToolSetting(tool, parent, job) { m_toolType = toolType };
         }
 
+        public static ToolSettingContent CreateContent(ICogTool tool, ICogTool parent, JobContainer job) => Create(tool, parent, job);
+
         /// <summary>
         /// The tool's result in the job's last run.
         /// </summary>
-        public static ToolSettingContent CreateContent(ICogTool tool, ICogTool parent, JobContainer job) => Create(tool, parent, job);
 
         protected T CastToolResult<T>(JobResult jobResult = null) where T : ToolResult
         {

@@ -144,6 +144,11 @@ namespace RalveLix
             }
             lastResult.GraphicCollections.RemoveAll(g => g.Name == PocketGraphics);
             DrawPockets(lastResult);
+            var display = EiService.mainForm?.GetResultDisplay(JobContainer?.Camera);
+            if (display?.DisplayedResult == lastResult)
+            {
+                display.ShowResult(lastResult);
+            }
             JobResultUpdated?.Invoke(this, EventArgs.Empty);
         }
 

@@ -1,4 +1,4 @@
-using RalveLix.Security;
+using static RalveLix.Security.Licensing;
 using log4net;
 using System.Diagnostics.CodeAnalysis;
 using Cognex.VisionPro;

@@ -1,13 +1,14 @@
 // Stand-in for Cognex VisionPro, written from the product's callers: displays and edit controls as plain Windows
-// Forms controls that hold what they are given and draw nothing, and the line-normal graphic manager of LineMax.
+// Forms controls that hold what they are given and draw nothing (a shape editor lists its shape's properties),
+// and the line-normal graphic manager of LineMax.
 using System.Windows.Forms;
 
 namespace Cognex.VisionPro
 {
-    /// <summary>Edits one shape, its Subject.</summary>
-    public class CogShapeEditControlBaseV2 : Control
+    /// <summary>Edits one shape, its Subject, as a grid of its properties.</summary>
+    public class CogShapeEditControlBaseV2 : PropertyGrid
     {
-        public ICogShape Subject { get; set; }
+        public ICogShape Subject { get => (ICogShape)SelectedObject; set => SelectedObject = value; }
         public bool HideSelectedSpaceName { get; set; }
         public void SetSubjectAndInitialize(ICogShape subject) => Subject = subject;
     }

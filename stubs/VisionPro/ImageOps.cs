@@ -69,23 +69,27 @@ namespace Cognex.VisionPro.ImageProcessing
         }
     }
 
-    /// <summary>Samples an 8-bit image inside an affine rectangle into a new upright image, one pixel per unit of side length.</summary>
+    /// <summary>Samples a grey or colour image inside an affine rectangle into a new upright image, one pixel per unit of side length.</summary>
     public class CogAffineTransform
     {
         public ICogImage Execute(ICogImage input, CogRectangleAffine region, out ICogImage outputMask)
         {
-            var src = (CogImage8Grey)input;
-            var dst = new CogImage8Grey((int)Math.Round(region.SideXLength), (int)Math.Round(region.SideYLength));
+            int width = (int)Math.Round(region.SideXLength), height = (int)Math.Round(region.SideYLength);
+            var colour = input as CogImage24PlanarColor;
+            var dst = colour == null ? new CogImage8Grey(width, height) : (ICogImage)new CogImage24PlanarColor(width, height);
+            byte[][] from = colour?.Planes ?? new[] { ((CogImage8Grey)input).Pixels };
+            byte[][] to = (dst as CogImage24PlanarColor)?.Planes ?? new[] { ((CogImage8Grey)dst).Pixels };
             var toPixels = input.GetTransform("#", region.SelectedSpaceName);
             double ox = region.CornerOriginX, oy = region.CornerOriginY;
             double xx = region.CornerXX - ox, xy = region.CornerXY - oy, yx = region.CornerYX - ox, yy = region.CornerYY - oy;
-            for (int j = 0; j < dst.Height; j++)
-                for (int i = 0; i < dst.Width; i++)
+            for (int j = 0; j < height; j++)
+                for (int i = 0; i < width; i++)
                 {
-                    double u = (i + 0.5) / dst.Width, v = (j + 0.5) / dst.Height;
+                    double u = (i + 0.5) / width, v = (j + 0.5) / height;
                     toPixels.MapPoint(ox + u * xx + v * yx, oy + u * xy + v * yy, out double px, out double py);
                     int sx = (int)Math.Floor(px), sy = (int)Math.Floor(py);
-                    if (sx >= 0 && sy >= 0 && sx < src.Width && sy < src.Height) dst.Pixels[j * dst.Width + i] = src.Pixels[sy * src.Width + sx];
+                    if (sx >= 0 && sy >= 0 && sx < input.Width && sy < input.Height)
+                        for (int p = 0; p < to.Length; p++) to[p][j * width + i] = from[p][sy * input.Width + sx];
                 }
             outputMask = null;
             return dst;

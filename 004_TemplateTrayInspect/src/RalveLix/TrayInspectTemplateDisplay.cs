@@ -222,6 +222,8 @@ namespace RalveLix
 			// Otherwise this fails at run time and the caller's catch stops the loading.
 			TP settingPanel = (TP)Activator.CreateInstance(typeof(TP), job, panelTitle, multiTools, allowCreateAdd);
 			settingPanel.EnableImageSelection = enableImageSelection;
+			settingPanel.ToolType = typeof(TT);
+			settingPanel.ToolBlock = toolBlock;
 
 			// Each tool is added and then removed again if the block has it disabled. index counts
 			// only the kept entries, so if Add appends, RemoveAt(index) drops the entry just

@@ -1012,6 +1012,7 @@ namespace RalveLix.DisplayControls
                 return;
 
             IRD.ClearGraphics("REGION_SHAPES");
+            IRD.ClearGraphics("REGION_LABELS");
 
             if (tool.InspectionInputImage == null)
                 return;
