@@ -188,8 +188,8 @@ namespace RalveLix.Tests
         }
 
         /// <summary>
-        /// A new TrayInspect job with one tray tool, run once so the result display shows its image; the Trays panel's
-        /// editor of the tray.
+        /// A new TrayInspect job with one tray made by the Trays panel's Add, run once so the result display shows its
+        /// image (the tray's input images as its selectors would set them); the panel's editor of the tray.
         /// </summary>
         (TrayTool Tray, TraySettingPanel Panel, TraySetting Editor) TrayScreen()
         {
@@ -197,13 +197,12 @@ namespace RalveLix.Tests
             {
                 var image = new CogImage8Grey(80, 40);
                 form.NewJob(typeof(TrayInspectJobConfiguration));
-                var tray = new TrayTool { Name = "Tray" };
-                form.Job.ToolBlocks[0].Tools.Add(tray);
-                form.Run(image);
-                tray.InspectionInputImage = tray.PartPresentInputImage = image;
-                form.SetJob(form.Job);
                 var panel = All(form).OfType<TraySettingPanel>().Single();
-                panel.Expand(true);
+                panel.AddTool();
+                var tray = (TrayTool)panel.Contents.Single().Tool;
+                tray.Name = "Tray";
+                tray.InspectionInputImage = tray.PartPresentInputImage = image;
+                form.Run(image);
                 return (tray, panel, (TraySetting)panel.Contents.Single());
             });
         }
