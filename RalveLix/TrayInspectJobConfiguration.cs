@@ -95,6 +95,7 @@ namespace RalveLix
         {
             pockets.Clear();
             RunToolBlock(ref jobResult, PreProcessingBlock, updatePassed: true);
+            PreProcessingScripts.Run(jobResult, JobContainer);
             foreach (var tray in Trays.Where(t => t.RunStatus.Result == CogToolResultConstants.Accept))
             {
                 var regions = TrayRegions(tray, tray.InspectionExtents, tray.InspectionRegionShape).ToList();
@@ -107,15 +108,17 @@ namespace RalveLix
                         Tray = tray.Name, Region = regions[i], Image = tray.InspectionInputImage,
                         PartPresentRegion = partPresentRegions[i], PartPresentImage = tray.PartPresentInputImage
                     };
-                    // The pocket's verdict, as its script reads and sets it (TrayScriptObject.PocketPassed); running
-                    // job scripts comes with the program's script runner.
+                    // The pocket's verdict, as each section's script reads and sets it (TrayScriptObject.PocketPassed).
                     PocketPassedForScripts = RunPocketBlock(jobResult, TrayToolBlocks.PocketInspection, pocket.Image, regions[i]);
+                    InspectScripts.Run(jobResult, JobContainer);
                     pocket.Passed = PocketPassedForScripts;
                     if (PartPresentCheckMode == TrayPartPresentMode.All
                         || (PartPresentCheckMode == TrayPartPresentMode.Normal && !pocket.Passed))
                     {
-                        pocket.Missing = !RunPocketBlock(jobResult, TrayToolBlocks.PartPresentCheck,
+                        PocketPassedForScripts = RunPocketBlock(jobResult, TrayToolBlocks.PartPresentCheck,
                             pocket.PartPresentImage, pocket.PartPresentRegion);
+                        PartPresentScripts.Run(jobResult, JobContainer);
+                        pocket.Missing = !PocketPassedForScripts;
                     }
                     jobResult.ToolResults.Add(new ToolResult($"{tray.Name}.{pocket.Region.Name}", tray.Name,
                         pocket.Passed && !pocket.Missing, i));

@@ -231,20 +231,19 @@ namespace RalveLix.Tests
         }
 
         [Fact]
-        public void TrayScriptObject_ReadsAndSetsThePocketVerdict_AndListsItAfterTheJobVerdict()
+        public void PocketScript_ReadsAndSetsThePocketVerdict_WhichIsListedAfterTheJobVerdict()
         {
             var config = new TrayInspectJobConfiguration();
             var job = TrayJob(config);
-            var result = Run(job, Tray(new[] { 1, 2, 3 }), Tray(new[] { 1, 2, 3 }));
             Assert.Equal(typeof(TrayScriptObject), config.InspectScripts.ScriptObjectBaseType);
+            config.InspectScripts.Code = "PocketPassed = !PocketPassed;";
+            var result = Run(job, Tray(new[] { 1, 2, 3 }), Tray(new[] { 1, 2, 3 }));
+
+            // The script turns each verdict: the pockets with their part fail, the empty one passes.
+            Assert.Equal(new[] { false, false, false, true }, result.ToolResults.Where(r => r.ParentName == "Tray").Select(r => r.Passed));
+            Assert.False(result.Passed);
 
             var script = new TrayScriptObject(result, job);
-            Assert.False(script.PocketPassed);   // the last pocket (4) is empty
-            script.PocketPassed = true;
-            Assert.True(config.PocketPassedForScripts);
-            script.Passed = true;
-            Assert.True(result.Passed);
-
             var functions = new TreeNode();
             script.GetCommonFunctions(functions, job);
             Assert.Equal(new[] { "Job Passed", "Pocket Passed" }, functions.Nodes.Cast<TreeNode>().Select(n => n.Text));
