@@ -27,7 +27,10 @@ namespace RalveLix
         public const string ServerWorkerFormat = @"^Server\.(\w+)Worker\.exe$";
 
         public const string LogDateFormat = "yyyy-MM-dd HH:mm:ss.fff";
-        public const string FileStampFormat = "yyyy-MM-dd HH:mm:ss";
+        /// <summary>
+        /// A time as part of a file name (no characters a file name cannot hold).
+        /// </summary>
+        public const string FileStampFormat = "yyyyMMdd_HHmmss";
 
         /// <summary>
         /// Camera configuration files in CameraSettingsRoot: ".cam" for a camera, ".hyb" for a hybrid camera.

@@ -267,6 +267,18 @@ namespace RalveLix
             DropDownWidth = AutoSizeDropDownWidth ? Math.Max(Width, Items.Cast<string>().Select(i => TextRenderer.MeasureText(i, Font).Width).DefaultIfEmpty().Max()) : Width;
             SelectedItem = Tool is EiToolBase tool && DestinationPath != null && tool.DataBindings.TryGetValue(DestinationPath, out string source) ? source : null;
         }
+
+        /// <summary>
+        /// The chosen block input becomes the source of the tool's DestinationPath.
+        /// </summary>
+        protected override void OnSelectionChangeCommitted(EventArgs e)
+        {
+            if (Tool is EiToolBase tool && SelectedItem != null)
+            {
+                tool.DataBindings[DestinationPath] = (string)SelectedItem;
+            }
+            base.OnSelectionChangeCommitted(e);
+        }
     }
 
     /// <summary>
@@ -594,7 +606,6 @@ namespace RalveLix.ToolSettingsContent
         {
             Size = new Size(209, 24);
             Controls.Add(cmbInputImage);
-            cmbInputImage.SelectionChangeCommitted += InputImage_SelectionChangeCommitted;
         }
 
         public ImageToolSetting(ICogTool tool, ICogTool parent, JobContainer job) : this()
@@ -617,15 +628,10 @@ namespace RalveLix.ToolSettingsContent
         }
 
         /// <summary>
-        /// The tool's image input takes the chosen block input.
+        /// A selector's choice, which the selector has bound to the tool's input already.
         /// </summary>
         protected void InputImage_SelectionChangeCommitted(object sender, EventArgs e)
         {
-            var selector = (InputSelectorControl)sender;
-            if (selector.Tool is EiToolBase tool && selector.SelectedItem != null)
-            {
-                tool.DataBindings[selector.DestinationPath] = (string)selector.SelectedItem;
-            }
         }
     }
 

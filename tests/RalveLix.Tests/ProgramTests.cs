@@ -188,8 +188,8 @@ namespace RalveLix.Tests
         }
 
         /// <summary>
-        /// A new TrayInspect job with one tray made by the Trays panel's Add, run once so the result display shows its
-        /// image (the tray's input images as its selectors would set them); the panel's editor of the tray.
+        /// A new TrayInspect job with one tray made by the Trays panel's Add, its input images chosen in the panel's
+        /// editor and run so the result display shows its image; the panel's editor of the tray.
         /// </summary>
         (TrayTool Tray, TraySettingPanel Panel, TraySetting Editor) TrayScreen()
         {
@@ -199,11 +199,17 @@ namespace RalveLix.Tests
                 form.NewJob(typeof(TrayInspectJobConfiguration));
                 var panel = All(form).OfType<TraySettingPanel>().Single();
                 panel.AddTool();
-                var tray = (TrayTool)panel.Contents.Single().Tool;
+                var editor = (TraySetting)panel.Contents.Single();
+                var tray = (TrayTool)editor.Tool;
                 tray.Name = "Tray";
-                tray.InspectionInputImage = tray.PartPresentInputImage = image;
+                foreach (var selector in new[] { "cmbInspectionImage", "cmbPartPresentImage" }.Select(name => Field<InputSelectorControl>(editor, name)))
+                {
+                    selector.SelectedItem = "InputImage";
+                    typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(selector, new object[] { EventArgs.Empty });
+                }
                 form.Run(image);
-                return (tray, panel, (TraySetting)panel.Contents.Single());
+                Assert.Same(image, tray.PartPresentInputImage);
+                return (tray, panel, editor);
             });
         }
 
@@ -394,7 +400,7 @@ namespace RalveLix.Tests
             Assert.Equal(new object[] { "InputImage", "Second" }, selector.Items.Cast<object>());
 
             selector.SelectedItem = "Second";
-            typeof(ImageToolSetting).GetMethod("InputImage_SelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(setting, new object[] { selector, EventArgs.Empty });
+            typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(selector, new object[] { EventArgs.Empty });
             Assert.Equal("Second", sorter.DataBindings["InputImage"]);
         }
     }
