@@ -365,8 +365,12 @@ namespace Cognex.PLCDirect
             // read. Items in a failed run keep their previous value and quality.
             EndPoint ep = GetRobotEndPoint();
 
+            // Tags are bound and deleted on other threads while the worker polls, so it reads a copy.
+            CogMotoIOItem[] inputs;
+            lock (_inputs) inputs = _inputs.ToArray();
+
             // Get a sorted list of all addresses needed to read
-            List<int> addrs = _inputs.Select(x => Convert.ToInt32(x.Address)).OrderBy(x => x).Distinct().ToList();
+            List<int> addrs = inputs.Select(x => Convert.ToInt32(x.Address)).OrderBy(x => x).Distinct().ToList();
 
             // Produce a list of consecutive addresses
             var groupedItems = GroupConsecutive(addrs);
@@ -408,7 +412,7 @@ namespace Cognex.PLCDirect
                         UInt16 value = ansPack.GetDataWord(jj);
 
                         // Several items can share an address, and all of them get the value.
-                        foreach (CogMotoIOItem item in _inputs.Where(x => x.Address == address))
+                        foreach (CogMotoIOItem item in inputs.Where(x => x.Address == address))
                         {
                             item.Quality = true;
                             item.Value = value;
@@ -434,7 +438,7 @@ namespace Cognex.PLCDirect
                 {
                     item.InputChanged -= tag.PLCTag_DataChanged;
                     tag.ValueChanged -= client.OnInputChanged;
-                    _inputs.Remove(item);
+                    lock (_inputs) _inputs.Remove(item);
                 }
                 else if (tag.Direction == TagDirection.Output)
                 {
@@ -482,7 +486,7 @@ namespace Cognex.PLCDirect
                     item.InputChanged += tag.PLCTag_DataChanged;
                     tag.ValueChanged += client.OnInputChanged;
                     item.Direction = TagDirection.Input;
-                    _inputs.Add(item);
+                    lock (_inputs) _inputs.Add(item);
                 }
                 else if (tag.Direction == TagDirection.Output)
                 {
@@ -528,8 +532,8 @@ namespace Cognex.PLCDirect
         public ushort Address;
         public bool Quality;
         /// <summary>
-        /// InputChanged fires on the first assignment, even if the value equals the initial 0, and
-        /// afterwards only on a change. Write sets m_value directly, so it raises no InputChanged.
+        /// InputChanged fires on the first assignment (and the first after a Read), even if the value
+        /// equals the earlier one, and afterwards only on a change. Write sets m_value directly, so it raises no InputChanged.
         /// </summary>
         public ushort Value
         {
@@ -650,8 +654,9 @@ namespace Cognex.PLCDirect
         }
 
         /// <summary>
-        /// The handler is attached before queuing. If no InputChanged arrives within 1 s, Quality
-        /// is set false.
+        /// The handler is attached before queuing, and the next value read counts as a change, so a
+        /// poll that read the item before the handler was attached leaves no unanswered wait. If no
+        /// InputChanged arrives within 1 s, Quality is set false.
         /// </summary>
         public void Read()
         {
@@ -659,6 +664,7 @@ namespace Cognex.PLCDirect
             mre.Reset();
 
             InputChanged += (object s, EventArgs e) => { mre.Set(); };
+            m_firstWritten = false;
             Action = CogMotoServer.Actions.ReadValue;
             Server.Enqueue(this);
             if (!mre.WaitOne(1000)) Quality = false;
