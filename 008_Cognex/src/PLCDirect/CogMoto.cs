@@ -533,7 +533,8 @@ namespace Cognex.PLCDirect
         public bool Quality;
         /// <summary>
         /// InputChanged fires on the first assignment (and the first after a Read), even if the value
-        /// equals the earlier one, and afterwards only on a change. Write sets m_value directly, so it raises no InputChanged.
+        /// equals the earlier one, and afterwards only on a change. Write sets m_value directly, so it
+        /// raises no InputChanged.
         /// </summary>
         public ushort Value
         {
