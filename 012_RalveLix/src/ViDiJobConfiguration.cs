@@ -303,12 +303,9 @@ namespace RalveLix
         /// </summary>
         public void CreateOrUpdatePostProcessingTerminals(JobResult jobResult, CogToolBlock block, ITool tool, IView view = null)
         {
-            // A tool with several views stores its results as "ToolName_0", "ToolName_1", ...; its
-            // terminals take the first view's.
-            string key = ViDiTool.GetAllToolResults().Any(r => r.ToolName == tool.Name) ? tool.Name : tool.Name + "_0";
-            if (tool is IRedTool && ViDiTool.RedToolResults is not null && ViDiTool.RedToolResults.ContainsKey(key))
+            if (tool is IRedTool && ViDiTool.RedToolResults is not null && ViDiTool.RedToolResults.ContainsKey(tool.Name))
             {
-                var redToolResult = ViDiTool.RedToolResults[key];
+                var redToolResult = ViDiTool.RedToolResults[tool.Name];
 
                 // A missing result is treated as Unclassified with score 0 instead of failing.
                 var result = redToolResult?.Result ?? ViDiResult.Unclassified;
@@ -347,9 +344,9 @@ namespace RalveLix
 
                 return;
             }
-            if (tool is IGreenTool && ViDiTool.GreenToolResults is not null && ViDiTool.GreenToolResults.ContainsKey(key))
+            if (tool is IGreenTool && ViDiTool.GreenToolResults is not null && ViDiTool.GreenToolResults.ContainsKey(tool.Name))
             {
-                var greenToolResult = ViDiTool.GreenToolResults[key];
+                var greenToolResult = ViDiTool.GreenToolResults[tool.Name];
 
                 var bestName = tool.Name + "_BestTag_Name";
                 var bestColor = tool.Name + "_BestTag_Color";
@@ -383,9 +380,9 @@ namespace RalveLix
             }
             // Read and plain Blue tools share the _Matches names; only the read variant adds
             // FoundText.
-            if (tool.Type == ToolType.BlueRead && ViDiTool.BlueReadToolResults is not null && ViDiTool.BlueReadToolResults.ContainsKey(key))
+            if (tool.Type == ToolType.BlueRead && ViDiTool.BlueReadToolResults is not null && ViDiTool.BlueReadToolResults.ContainsKey(tool.Name))
             {
-                var matches = ViDiTool.BlueReadToolResults[key].Matches;
+                var matches = ViDiTool.BlueReadToolResults[tool.Name].Matches;
 
                 var count = matches is not null ? matches.Count() : 0;
                 CreateOrUpdateInputTerminal(block, tool.Name + "_Matches_Count", count);
@@ -417,9 +414,9 @@ namespace RalveLix
 
                 return;
             }
-            if (tool.Type == ToolType.Blue && ViDiTool.BlueToolResults is not null && ViDiTool.BlueToolResults.ContainsKey(key))
+            if (tool.Type == ToolType.Blue && ViDiTool.BlueToolResults is not null && ViDiTool.BlueToolResults.ContainsKey(tool.Name))
             {
-                var matches = ViDiTool.BlueToolResults[key].Matches;
+                var matches = ViDiTool.BlueToolResults[tool.Name].Matches;
 
                 var count = matches is not null ? matches.Count() : 0;
                 CreateOrUpdateInputTerminal(block, tool.Name + "_Matches_Count", count);

@@ -2,7 +2,8 @@
 // Cognex.VisionPro.ViDiEL (CogClassifyTool, CogSegmentTool) and Cognex.VisionPro.SmartLine
 // (CogSmartLineTool), written from the product's callers in 001 and 002 (the Classify, Segment,
 // SmartLine and EiSmartLine tool results and settings, TrevistaJobConfiguration). Each tool holds its
-// Cognex.Vision tool as VisionInteropTool and runs it on InputImage.
+// Cognex.Vision tool as VisionInteropTool. These tools are sold behind VisionPro's Edge Learning and
+// SmartLine licences, which these machines lack: every run ends in Error, the tool not being licensed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,26 +61,21 @@ namespace Cognex.VisionPro
         };
     }
 
-    internal static class Records
+    internal static class Unlicensed
     {
         /// <summary>
-        /// Adds a result record under parent and returns it.
+        /// Ends a licensed tool's run: Error, with the message that the tool is not licensed.
         /// </summary>
-        public static ICogRecord Add(ICogRecord parent, string key, object content)
+        public static CogToolResultConstants Run(CogToolBase tool, ref string message)
         {
-            var record = new CogRecord(key, content?.GetType() ?? typeof(object), CogRecordUsageConstants.Result, false, content, key);
-            parent.SubRecords.Add(record);
-            return record;
+            message = $"{tool.GetType().Name} is not licensed";
+            return CogToolResultConstants.Error;
         }
     }
 }
 
 namespace Cognex.VisionPro.ViDiEL
 {
-    /// <summary>
-    /// Runs its Classify tool on InputImage: Accept once the image is classified (pass or fail is
-    /// the caller's accept list), Error when there is no image or the pattern is not trained.
-    /// </summary>
     [Serializable]
     public class CogClassifyTool : CogImageToolBase
     {
@@ -96,33 +92,9 @@ namespace Cognex.VisionPro.ViDiEL
 
         protected override object Clone() => new CogClassifyTool(this);
 
-        protected override CogToolResultConstants InternalRun(ref string message)
-        {
-            if (base.InternalRun(ref message) != CogToolResultConstants.Accept)
-                return CogToolResultConstants.Error;
-            VisionInteropTool.Execute(CogCoreConverters.MakeIImage(InputImage));
-            return CogToolResultConstants.Accept;
-        }
-
-        /// <summary>
-        /// With the Result record flag and a result: "InputImage" holding the image, and under it
-        /// "Result", a label with the best class and its score.
-        /// </summary>
-        protected override void InternalCreateLastRunRecord(ICogRecord newRecord, int lastRunRecordEnable, int lastRunRecordDiagEnable)
-        {
-            var best = VisionInteropTool.Result?.ClassResults.FirstOrDefault();
-            if (best == null || !VisionInteropTool.LastRunRecordEnable.HasFlag(ClassifyLastRunRecordConstants.Result))
-                return;
-            var label = new CogGraphicLabel();
-            label.SetXYText(0, 0, $"{best.Class} ({best.Score:0.00})");
-            Records.Add(Records.Add(newRecord, "InputImage", InputImage), "Result", label);
-        }
+        protected override CogToolResultConstants InternalRun(ref string message) => Unlicensed.Run(this, ref message);
     }
 
-    /// <summary>
-    /// Runs its Segment tool on InputImage: Accept when nothing is segmented, Reject when some
-    /// pixels are, Error without an image.
-    /// </summary>
     [Serializable]
     public class CogSegmentTool : CogImageToolBase
     {
@@ -137,36 +109,11 @@ namespace Cognex.VisionPro.ViDiEL
 
         public SegmentTool VisionInteropTool { get; set; } = new SegmentTool();
 
-        /// <summary>
-        /// The results of the last run (one entry, holding the heatmap).
-        /// </summary>
         public List<SegmentResult> Results => VisionInteropTool.Results;
 
         protected override object Clone() => new CogSegmentTool(this);
 
-        protected override CogToolResultConstants InternalRun(ref string message)
-        {
-            if (base.InternalRun(ref message) != CogToolResultConstants.Accept)
-                return CogToolResultConstants.Error;
-            VisionInteropTool.Execute(CogCoreConverters.MakeIImage(InputImage));
-            return Results[0].Area == 0 ? CogToolResultConstants.Accept : CogToolResultConstants.Reject;
-        }
-
-        /// <summary>
-        /// After a run: "Heatmap_Foreground" (the heatmap) with the Heatmap or InputImageWithHeatmap
-        /// flag, and "InputImageWithHeatmap_Foreground" (the image, and under it a red mask of the
-        /// heatmap) with the InputImageWithHeatmap flag.
-        /// </summary>
-        protected override void InternalCreateLastRunRecord(ICogRecord newRecord, int lastRunRecordEnable, int lastRunRecordDiagEnable)
-        {
-            var heatmap = Results.FirstOrDefault()?.Heatmap;
-            var flags = VisionInteropTool.LastRunRecordEnable;
-            if (heatmap == null || flags == 0)
-                return;
-            Records.Add(newRecord, "Heatmap_Foreground", heatmap);
-            if (flags.HasFlag(SegmentLastRunRecordConstants.InputImageWithHeatmap))
-                Records.Add(Records.Add(newRecord, "InputImageWithHeatmap_Foreground", InputImage), "Mask", new CogMaskGraphic { Image = heatmap, Color = CogColorConstants.Red });
-        }
+        protected override CogToolResultConstants InternalRun(ref string message) => Unlicensed.Run(this, ref message);
     }
 }
 
@@ -179,28 +126,15 @@ namespace Cognex.VisionPro.SmartLine
 
     public class CogSmartLineMaxResult
     {
-        private readonly SmartLineSegment segment;
-        public CogSmartLineMaxResult(SmartLineSegment segment) { this.segment = segment; }
-
-        /// <summary>
-        /// A new segment (in the input image's space) on each call.
-        /// </summary>
-        public CogLineSegment GetLineSegment() => new CogLineSegment { StartX = segment.StartX, StartY = segment.StartY, EndX = segment.EndX, EndY = segment.EndY };
+        public CogLineSegment GetLineSegment() => null;
     }
 
-    /// <summary>
-    /// One line found: its segment, and SegmentResult with its class, or null when unmatched.
-    /// </summary>
     public class CogSmartLineResult
     {
         public CogSmartLineSegmentResult SegmentResult { get; set; }
         public CogSmartLineMaxResult SmartLineMaxResult { get; set; }
     }
 
-    /// <summary>
-    /// Runs its SmartLine tool on InputImage: Accept once the image is searched (found or not),
-    /// Error without an image.
-    /// </summary>
     [Serializable]
     public class CogSmartLineTool : CogImageToolBase
     {
@@ -221,17 +155,6 @@ namespace Cognex.VisionPro.SmartLine
 
         protected override object Clone() => new CogSmartLineTool(this);
 
-        protected override CogToolResultConstants InternalRun(ref string message)
-        {
-            Results.Clear();
-            if (base.InternalRun(ref message) != CogToolResultConstants.Accept)
-                return CogToolResultConstants.Error;
-            Results.AddRange(VisionInteropTool.Execute(CogCoreConverters.MakeIImage(InputImage)).Select(s => new CogSmartLineResult
-            {
-                SegmentResult = s.Class == null ? null : new CogSmartLineSegmentResult { Class = s.Class },
-                SmartLineMaxResult = new CogSmartLineMaxResult(s)
-            }));
-            return CogToolResultConstants.Accept;
-        }
+        protected override CogToolResultConstants InternalRun(ref string message) => Unlicensed.Run(this, ref message);
     }
 }

@@ -1,11 +1,8 @@
 // Stand-in for VisionPro's Trevista tool (Cognex.VisionPro.Trevista and .Internal), written from the
-// product's callers in 002 (TrevistaToolResult, TrevistaJobConfiguration, TrevistaToolSetting). The
-// shape-from-shading is plain: from the grey levels g (0..1) of the input the tool computes
-// Greyscale = g, ShapeHorizontal/ShapeVertical = the central differences of g along x/y,
-// Contour = their magnitude and Depth = ShapeHorizontal summed along each row; each enabled output is
-// made an 8-bit image by mapping its BlackLevel..WhiteLevel to 0..255.
+// product's callers in 002 (TrevistaToolResult, TrevistaJobConfiguration, TrevistaToolSetting). No
+// Trevista licence exists on these machines: every run ends in Error, the tool not being licensed, and
+// makes no output image.
 using System;
-using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Cognex.VisionPro.Implementation;
@@ -57,8 +54,6 @@ namespace Cognex.VisionPro.Trevista
     [Serializable]
     public class CogTrevistaRunParams
     {
-        [NonSerialized] internal float[][,] LastOutputs;
-
         public CogTrevistaProcessorTypeConstants ProcessorType { get; set; } = CogTrevistaProcessorTypeConstants.CPUOnly;
 
         /// <summary>
@@ -74,42 +69,27 @@ namespace Cognex.VisionPro.Trevista
         };
 
         /// <summary>
-        /// A histogram of the last run's values of one output over their range, in the given number
-        /// of bins; null when that output was not made.
+        /// Null: no run made an output.
         /// </summary>
         public int[] CreateFloatHistogram(CogTrevistaOutputImageConstants image, int bins, out double binWidth, out double firstBinCenter, bool required)
         {
             binWidth = firstBinCenter = 0;
-            var values = LastOutputs?[(int)image]?.Cast<float>().ToList();
-            if (values == null || bins < 1)
-                return null;
-            double min = values.Min();
-            binWidth = Math.Max(values.Max() - min, 1e-6) / bins;
-            firstBinCenter = min + binWidth / 2;
-            var histogram = new int[bins];
-            foreach (var v in values)
-                histogram[Math.Min(bins - 1, (int)((v - min) / binWidth))]++;
-            return histogram;
+            return null;
         }
     }
 
     public class CogTrevistaResult
     {
-        public ICogImage ContourImage { get; internal set; }
-        public ICogImage DepthImage { get; internal set; }
-        public ICogImage GreyscaleImage { get; internal set; }
-        public ICogImage ShapeHorizontalImage { get; internal set; }
-        public ICogImage ShapeVerticalImage { get; internal set; }
+        public ICogImage ContourImage { get; }
+        public ICogImage DepthImage { get; }
+        public ICogImage GreyscaleImage { get; }
+        public ICogImage ShapeHorizontalImage { get; }
+        public ICogImage ShapeVerticalImage { get; }
     }
 
-    /// <summary>
-    /// Makes the enabled outputs from InputImage: Accept once made, Error without an image.
-    /// </summary>
     [Serializable]
     public class CogTrevistaTool : CogImageToolBase
     {
-        [NonSerialized] private CogTrevistaResult result;
-
         public CogTrevistaTool() { }
         public CogTrevistaTool(CogTrevistaTool other)
         {
@@ -121,59 +101,11 @@ namespace Cognex.VisionPro.Trevista
 
         public CogTrevistaRunParams RunParams { get; private set; } = new CogTrevistaRunParams();
 
-        /// <summary>
-        /// The images of the last run; a disabled output is null.
-        /// </summary>
-        public CogTrevistaResult Result => result;
+        public CogTrevistaResult Result => null;
 
         protected override object Clone() => new CogTrevistaTool(this);
 
-        protected override CogToolResultConstants InternalRun(ref string message)
-        {
-            result = null;
-            RunParams.LastOutputs = null;
-            if (base.InternalRun(ref message) != CogToolResultConstants.Accept)
-                return CogToolResultConstants.Error;
-            var g = Vision.Pixels.Grey(InputImage);
-            int h = g.GetLength(0), w = g.GetLength(1);
-            var raw = Enumerable.Range(0, 5).Select(_ => new float[h, w]).ToArray();
-            for (int y = 0; y < h; y++)
-            {
-                float depth = 0;
-                for (int x = 0; x < w; x++)
-                {
-                    float dx = (g[y, Math.Min(w - 1, x + 1)] - g[y, Math.Max(0, x - 1)]) / 2;
-                    float dy = (g[Math.Min(h - 1, y + 1), x] - g[Math.Max(0, y - 1), x]) / 2;
-                    raw[(int)CogTrevistaOutputImageConstants.Contour][y, x] = (float)Math.Sqrt(dx * dx + dy * dy);
-                    raw[(int)CogTrevistaOutputImageConstants.Depth][y, x] = depth += dx;
-                    raw[(int)CogTrevistaOutputImageConstants.Greyscale][y, x] = g[y, x];
-                    raw[(int)CogTrevistaOutputImageConstants.ShapeHorizontal][y, x] = dx;
-                    raw[(int)CogTrevistaOutputImageConstants.ShapeVertical][y, x] = dy;
-                }
-            }
-            var images = new ICogImage[5];
-            for (int i = 0; i < 5; i++)
-            {
-                var p = RunParams.ImageParams[i];
-                if (!p.Enabled)
-                {
-                    raw[i] = null;
-                    continue;
-                }
-                var pixels = new byte[h, w];
-                double scale = 255 / Math.Max(p.WhiteLevel - p.BlackLevel, 1e-6);
-                for (int y = 0; y < h; y++)
-                    for (int x = 0; x < w; x++)
-                        pixels[y, x] = (byte)Math.Max(0, Math.Min(255, Math.Round((raw[i][y, x] - p.BlackLevel) * scale)));
-                images[i] = Vision.Pixels.Image(pixels);
-            }
-            RunParams.LastOutputs = raw;
-            result = new CogTrevistaResult
-            {
-                ContourImage = images[0], DepthImage = images[1], GreyscaleImage = images[2], ShapeHorizontalImage = images[3], ShapeVerticalImage = images[4]
-            };
-            return CogToolResultConstants.Accept;
-        }
+        protected override CogToolResultConstants InternalRun(ref string message) => Unlicensed.Run(this, ref message);
     }
 
     /// <summary>

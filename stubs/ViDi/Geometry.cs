@@ -37,8 +37,6 @@ namespace ViDi2
         public double OffsetX { get; set; }
         public double OffsetY { get; set; }
 
-        public static Matrix Translation(double x, double y) => new Matrix { OffsetX = x, OffsetY = y };
-
         public Point Transform(Point p) => new Point(M11 * p.X + M12 * p.Y + OffsetX, M21 * p.X + M22 * p.Y + OffsetY);
 
         /// <summary>

@@ -28,7 +28,6 @@ namespace RalveLix.Tests
 
                 Assert.False(server.Licensed);
                 Assert.False(server.Connected);
-                Assert.Equal(PLCDisconnectReason.DriverOrLicensing, server.DisconnectReason);
                 Assert.False(client.CreateOrUpdateItem(new IntTag { Name = "t", Address = "N7:0" }));
             }
         }

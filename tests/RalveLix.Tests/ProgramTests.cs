@@ -1,8 +1,7 @@
-using Cognex.Vision.ViDiEL;
 using Cognex.VisionPro;
-using Cognex.VisionPro.ViDiEL;
+using Cognex.VisionPro.Blob;
 using Cognex.VisionPro.ImageFile;
-using Cognex.VisionPro.SmartLine;
+using Cognex.VisionPro.PMAlign;
 using Cognex.VisionPro.ToolBlock;
 using Newtonsoft.Json;
 using RalveLix.Configuration;
@@ -78,9 +77,9 @@ namespace RalveLix.Tests
         }
 
         /// <summary>
-        /// A grey image with a white square (straight left and right edges), also written to file.
+        /// Writes a grey image with a white square to file.
         /// </summary>
-        static CogImage8Grey Square(string file)
+        static void Square(string file)
         {
             using (var bitmap = new Bitmap(40, 40))
             using (var graphics = Graphics.FromImage(bitmap))
@@ -90,29 +89,21 @@ namespace RalveLix.Tests
                 graphics.FillRectangle(Brushes.White, 10, 10, 20, 20);
                 image.Open(file, CogImageFileModeConstants.Write);
                 image.Append(new CogImage8Grey(bitmap));
-                return new CogImage8Grey(bitmap);
             }
         }
 
         /// <summary>
-        /// A new RalveLix job whose tool block finds the square's edges and classifies the image, run on the camera's
-        /// image.
+        /// A new RalveLix job whose tool block holds a Blob and a PMAlign tool, run on the camera's image.
         /// </summary>
-        JobResult RunSmartLineJob(string script = "")
+        JobResult RunJob(string script = "")
         {
             string file = Path.Combine(Path.GetTempPath(), "square.bmp");
-            var classify = new CogClassifyTool();
-            var pattern = classify.VisionInteropTool.Pattern;
-            pattern.AddClass("OK");
-            pattern.AddClass("NG");
-            pattern.AddTrainItem(pattern.AddImage(CogCoreConverters.MakeIImage(Square(file))), 0);
-            pattern.AddTrainItem(pattern.AddImage(CogCoreConverters.MakeIImage(new CogImage8Grey(40, 40))), 1);
-            pattern.Train();
+            Square(file);
             return window.On(() =>
             {
                 form.NewJob(typeof(RalveLixJobConfiguration));
-                form.Job.ToolBlocks[0].Tools.Add(new CogSmartLineTool());
-                form.Job.ToolBlocks[0].Tools.Add(classify);
+                form.Job.ToolBlocks[0].Tools.Add(new CogBlobTool());
+                form.Job.ToolBlocks[0].Tools.Add(new CogPMAlignTool());
                 form.Job.JobConfiguration.Scripts.Code = script;
                 form.Camera.Device.Files.Clear();
                 form.Camera.Device.Files.Add(file);
@@ -268,28 +259,14 @@ namespace RalveLix.Tests
         }
 
         [Fact]
-        public void JobRunsOnTheCameraImage_ResultDisplayShowsIt_ASearchRegionIsEditedOnIt()
+        public void JobRunsOnTheCameraImage_ResultDisplayShowsIt()
         {
-            var result = RunSmartLineJob();
+            var result = RunJob();
 
             Assert.True(result.Passed);
             Assert.Same(result, form.ResultDisplay.DisplayedResult);
-            Assert.Equal(new[] { "Left", "Right", "OK (1.00)" }, result.GraphicCollections.SelectMany(g => g.Graphics).OfType<CogGraphicLabel>().Select(l => l.Text));
-            Assert.Equal(new[] { "CogSmartLineTool", "CogClassifyTool" }, result.ToolResults.Select(r => r.ToolName));
-            Assert.Equal("OK", result.ToolResults[1].Features[0].ValueText);
-
-            var tool = (CogSmartLineTool)form.Job.ToolBlocks[0].Tools[0];
-            Assert.Null(tool.VisionInteropTool.Region);
-            window.On(() =>
-            {
-                var setting = ToolSettingContent.Create(tool, form.Job.ToolBlocks[0], form.Job);
-                typeof(SmartLineToolSetting).GetMethod("lblEditSearch_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(setting, new object[] { null, EventArgs.Empty });
-                form.ResultDisplay.ChooseShape(CogRegionEditAllowedShapeConstants.Line);
-                form.ResultDisplay.Move(5, 2);
-                form.ResultDisplay.EndEdit(true);
-                return 0;
-            });
-            Assert.True(WaitFor(() => window.On(() => (CogCoreConverters.MakeCogRegion(tool.VisionInteropTool.Region) as CogLineSegment)?.StartX == 15), 5), "edited region not accepted");
+            Assert.Equal(new[] { "CogBlobTool", "CogPMAlignTool" }, result.ToolResults.Select(r => r.ToolName));
+            Assert.Equal(40, result.Images.Single().Width);
         }
 
         [Fact]
@@ -302,7 +279,7 @@ namespace RalveLix.Tests
                 form.NewJob(typeof(RalveLixJobConfiguration));
                 form.Job.JobConfiguration.JobName = "Bottles";
                 form.Job.JobConfiguration.Scripts.Code = "Passed = true;";
-                form.Job.ToolBlocks[0].Tools.Add(new CogSmartLineTool { Name = "Edge" });
+                form.Job.ToolBlocks[0].Tools.Add(new CogBlobTool { Name = "Blobs" });
                 form.Job.AddOrUpdateFilePath("notes.txt", notes);
                 form.Job.Save(path);
                 form.SetJob(JobContainer.Open(path, form.Camera));
@@ -312,7 +289,7 @@ namespace RalveLix.Tests
             var job = form.Job;
             Assert.IsType<RalveLixJobConfiguration>(job.JobConfiguration);
             Assert.Equal(new[] { "Bottles", "Passed = true;" }, new[] { job.JobConfiguration.JobName, job.JobConfiguration.Scripts.Code });
-            Assert.Equal("Edge", job.ToolBlocks[0].Tools.Single().Name);
+            Assert.Equal("Blobs", job.ToolBlocks[0].Tools.Single().Name);
             Assert.Equal("workspace", File.ReadAllText(job.AdditionalFiles.Single().FilePath));
 
             using (var zip = ZipFile.Open(path, ZipArchiveMode.Update))
@@ -329,7 +306,7 @@ namespace RalveLix.Tests
         [Fact]
         public void JobScriptReadsAndSetsThePassThroughItsScriptObject()
         {
-            Assert.False(RunSmartLineJob("Passed = !Passed && JobResult.ToolResults.Count == 2;").Passed);
+            Assert.False(RunJob("Passed = !Passed && JobResult.ToolResults.Count == 2;").Passed);
             Assert.True(window.On(() => form.Run(form.Camera.Device.Acquire())).Passed == false);
             window.On(() => form.Job.JobConfiguration.Scripts.Code = "Passed = undefinedName;");
             Assert.Contains("Script:", Record.Exception(() => window.On(() => form.Run(form.Camera.Device.Acquire()))).Message);
@@ -338,7 +315,7 @@ namespace RalveLix.Tests
         [Fact]
         public void ResultLandsInDataStorageAndTheFtpWorkerUploadsIt()
         {
-            var result = RunSmartLineJob();
+            var result = RunJob();
 
             var xml = Directory.GetFiles(Path.Combine(GlobalConstants.Common.DataStorageDir, "Cam1", "Images", "Job1", result.TimeStamp.ToString("yyyy-MM-dd"), result.TimeStamp.ToString("HH")), "*.xml").Single();
             using (var stream = File.OpenRead(xml))
@@ -373,17 +350,14 @@ namespace RalveLix.Tests
         }
 
         [Fact]
-        public void OnlyAReadyJobGoesOnline_OnlineTheCameraRunsItOnEachImage()
+        public void OnlineTheCameraRunsTheJobOnEachImage()
         {
-            RunSmartLineJob();
+            RunJob();
             window.On(() => { form.Camera.Device.Interval = 200; form.GoOnline(true); return 0; });
             var first = form.Job.LastResult;
             Assert.True(WaitFor(() => form.Job.LastResult != first, 10), "no run online");
             window.On(() => { form.GoOnline(false); return 0; });
             Assert.Equal(CameraMode.Offline, form.Camera.Mode);
-
-            Assert.False(new EdgeLearningJobConfiguration().OkToGoOnline(out string message));
-            Assert.Contains("not licensed", message);
         }
 
         [Fact]

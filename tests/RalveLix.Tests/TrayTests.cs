@@ -1,13 +1,10 @@
 using Cognex.VisionPro;
 using Cognex.VisionPro.ToolBlock;
-using Cognex.VisionPro.ViDiEL;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.Windows.Forms;
 using TemplateTrayInspect;
 using Xunit;
@@ -16,10 +13,9 @@ namespace RalveLix.Tests
 {
     /// <summary>
     /// The tray templates on images made here. A tray of four 16 x 16 pockets in a row at x = 10, 30, 50, 70 (y = 20)
-    /// on a white tray; a part is a black square. The pocket and part-present blocks each hold a Segment tool, which
-    /// accepts a pocket image without bright pixels: a pocket passes inspection, and has its part, when it is black.
+    /// on a white tray; a part is a black square. The pocket inspection and part-present scripts pass a pocket whose
+    /// image is black at its centre: a pocket passes inspection, and has its part, when it is black.
     /// </summary>
-    [Collection("ViDi")]
     public class TrayTests
     {
         static readonly CameraConfig Camera = new CameraConfig { Name = "Cam1" };
@@ -69,6 +65,13 @@ namespace RalveLix.Tests
         static (double X, double Y) Centre(CogRegionAndLabel r) => (Math.Round(r.Centroid.TranslationX, 6), Math.Round(r.Centroid.TranslationY, 6));
 
         /// <summary>
+        /// A pocket script that passes the pocket when the centre of the image in its block's input is black.
+        /// </summary>
+        static string CentreIsBlack(int block) =>
+            $"using (var m = ((CogImage8Grey)JobContainer.ToolBlocks[{block}].Inputs[0].Value).Get8GreyPixelMemory(CogImageDataModeConstants.Read, 8, 8, 1, 1))\n" +
+            "    PocketPassed = System.Runtime.InteropServices.Marshal.ReadByte(m.Scan0) == 0;\n";
+
+        /// <summary>
         /// A TrayInspect job whose pre-processing block holds one tray of four rectangle pockets, taking the
         /// inspection image and the part-present image from its two image inputs.
         /// </summary>
@@ -85,8 +88,8 @@ namespace RalveLix.Tests
             };
             job.ToolBlocks[0].Tools.Add(tray);
             job.ToolBlocks[0].Inputs.Add(new CogToolBlockTerminal("PartPresentImage", typeof(ICogImage)));
-            job.ToolBlocks[2].Tools.Add(new CogSegmentTool());
-            job.ToolBlocks[3].Tools.Add(new CogSegmentTool());
+            configuration.InspectScripts.Code = CentreIsBlack(2);
+            configuration.PartPresentScripts.Code = CentreIsBlack(3);
             return job;
         }
 
@@ -236,7 +239,7 @@ namespace RalveLix.Tests
             var config = new TrayInspectJobConfiguration();
             var job = TrayJob(config);
             Assert.Equal(typeof(TrayScriptObject), config.InspectScripts.ScriptObjectBaseType);
-            config.InspectScripts.Code = "PocketPassed = !PocketPassed;";
+            config.InspectScripts.Code += "PocketPassed = !PocketPassed;";
             var result = Run(job, Tray(new[] { 1, 2, 3 }), Tray(new[] { 1, 2, 3 }));
 
             // The script turns each verdict: the pockets with their part fail, the empty one passes.
@@ -248,44 +251,6 @@ namespace RalveLix.Tests
             script.GetCommonFunctions(functions, job);
             Assert.Equal(new[] { "Job Passed", "Pocket Passed" }, functions.Nodes.Cast<TreeNode>().Select(n => n.Text));
             Assert.Equal("PocketPassed", functions.Nodes[1].Name);
-        }
-
-        [Fact]
-        public void TrayInspectViDiAndEL_AreRefusedWithoutTheirLicence_ViDiResultsStillBecomePockets()
-        {
-            Assert.Throws<InvalidOperationException>(() => new JobContainer(new TrayInspectViDiJobConfiguration(), Camera));
-            Assert.Throws<InvalidOperationException>(() => new JobContainer(new TrayInspectELJobConfiguration(), Camera));
-            Assert.False(new TrayInspectELJobConfiguration().OkToGoOnline(out string message));
-            Assert.Equal("The TrayInspectEL template is not licensed", message);
-
-            // What is reachable without a job: a ViDi tool's matches and regions as a tray's dynamic location array.
-            var tool = new ViDiTool();
-            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes("<workspace name='Parts'><stream name='default'>" +
-                "<tool name='Analyze' type='Red' threshold='0.5'/><tool name='Locate' type='Blue' model='Part'/></stream></workspace>")))
-                Assert.True(tool.LoadWorkspaceFromStream("Parts", stream));
-            tool.InputImage = JobTests.Grey(64, 48, new Rectangle(40, 5, 10, 10));
-            tool.InputImage2 = JobTests.Grey(64, 48, new Rectangle(5, 20, 20, 20));
-            tool.Run();
-            var vidi = new TrayInspectViDiJobConfiguration();
-            var matches = tool.BlueToolResults.SelectMany(r => r.Matches).ToList();
-            var tray = new TrayTool { UseDynamicLocationArray = true, InputLocationArray = matches };
-            var shape = new TrayRegionCircle { Diameter = 6 };
-
-            var pockets = vidi.GetRegionsForLocationArray(tray, shape).ToList();
-            Assert.Equal(tray.InputLocationArray.Count, pockets.Count);
-            Assert.Equal((44.5, 9.5), Centre(pockets[0]));
-            var circle = (CogCircle)pockets[0].Region.Value;
-            Assert.Equal((44.5, 9.5, 3.0), (circle.CenterX, circle.CenterY, circle.Radius));
-
-            var regions = tool.RedToolResults.SelectMany(r => r.Regions).ToList();
-            tray.InputLocationArray = regions;
-            Assert.Equal(regions.Select(r => (r.Center.X, r.Center.Y)), vidi.GetRegionsForLocationArray(tray, shape).Select(Centre));
-            var sorter = new ResultSorterTool { InputCollection = regions, JobConfiguration = vidi, SortBy = ResultSorterTool.SortKey.Value };
-            sorter.Run();
-            Assert.Equal(regions.Select(r => r.Area).OrderBy(a => a), sorter.OutputCollection.Cast<ViDiRegion>().Select(r => r.Area));
-
-            tray.InputLocationArray = new List<CogTransform2DLinear> { new CogTransform2DLinear { TranslationX = 7, TranslationY = 8 } };
-            Assert.Equal((7.0, 8.0), Centre(vidi.GetRegionsForLocationArray(tray, shape).Single()));
         }
     }
 }

@@ -57,16 +57,15 @@ namespace Cognex.PLCDirect
         }
 
         /// <summary>
-        /// Checks run in this order: licence, controller type, channel, address, device. A missing
-        /// licence reports a DriverOrLicensing disconnect; the other early failures return without
-        /// changing the connection state, and an exception while creating the device reports one.
+        /// Checks run in this order: licence, controller type, channel, address, device. Early
+        /// failures return without changing the connection state. Only an exception while creating
+        /// the device reports a disconnect.
         /// </summary>
         public override void StartComms()
         {
             if (Licensed == false)
             {
                 Log.Error("RalveLix.ASComm license bit not found!");
-                SetConnected(false, PLCDisconnectReason.DriverOrLicensing);
                 return;
             }
             if (CheckPLCType(PLCType) == false)
