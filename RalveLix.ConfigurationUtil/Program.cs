@@ -9,11 +9,20 @@ namespace RalveLix.ConfigurationUtil
 {
     static class Program
     {
+        /// <summary>
+        /// RalveLix.ConfigurationUtil.exe: the main window; RalveLix.ConfigurationUtil.exe APP: applies the card settings
+        /// saved for application APP, with no window, and exits with the ConfigurationErrorCode.
+        /// </summary>
         [STAThread]
-        static void Main()
+        static int Main(string[] args)
         {
+            if (args.Length > 0)
+            {
+                return (int)NetworkInterfaceView.UpdateNetworkPortsFromCfg(args[0]);
+            }
             Application.EnableVisualStyles();
             Application.Run(new MainForm());
+            return 0;
         }
     }
 

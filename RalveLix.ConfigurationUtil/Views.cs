@@ -32,7 +32,6 @@ namespace RalveLix.ConfigurationUtil
         private readonly TextBox _netmask = new TextBox { Name = "txtNetmask", Bounds = new Rectangle(136, 84, 120, 20) };
         private readonly TextBox _gateway = new TextBox { Name = "txtGateway", Bounds = new Rectangle(266, 84, 120, 20) };
         private readonly CheckBox _ignore = new CheckBox { Name = "chkIgnore", Text = "Ignore", Bounds = new Rectangle(400, 84, 90, 20) };
-        private readonly Label _message = new Label { Name = "lblMessage", ForeColor = Color.Red, Bounds = new Rectangle(6, 108, 488, 16) };
 
         public NetworkInterfaceEntryControl(NetworkInterfaceInfo port)
         {
@@ -41,16 +40,12 @@ namespace RalveLix.ConfigurationUtil
             var saved = ApplicationInfo.Ei11.Configuration.NetworkInterfaces.FirstOrDefault(x => x.InterfaceName == port.InterfaceName);
             port.Ignore = saved?.Ignore ?? false;
             (_ip.Text, _netmask.Text, _gateway.Text, _ignore.Checked) = (port.IP, port.Netmask, port.Gateway, port.Ignore);
-            Size = new Size(500, 128);
+            Size = new Size(500, 108);
             Controls.Add(new CameraPortInstanceControl(saved ?? port) { Location = new Point(0, 0) });
             Controls.Add(new Label { Text = "IP address", Bounds = new Rectangle(6, 68, 120, 16) });
             Controls.Add(new Label { Text = "Netmask", Bounds = new Rectangle(136, 68, 120, 16) });
             Controls.Add(new Label { Text = "Gateway", Bounds = new Rectangle(266, 68, 120, 16) });
-            Controls.AddRange(new Control[] { _ip, _netmask, _gateway, _ignore, _message });
-            foreach (var box in new[] { _ip, _netmask, _gateway })
-            {
-                box.TextChanged += (s, e) => _message.Text = ProblemMessage();
-            }
+            Controls.AddRange(new Control[] { _ip, _netmask, _gateway, _ignore });
         }
 
         public NetworkInterfaceInfo NICPortEntry { get; }
@@ -60,13 +55,5 @@ namespace RalveLix.ConfigurationUtil
         public bool Ignore => _ignore.Checked;
 
         public bool ValueChanged => IP != NICPortEntry.IP || Netmask != NICPortEntry.Netmask || Gateway != NICPortEntry.Gateway || Ignore != NICPortEntry.Ignore;
-
-        /// <summary>
-        /// What NetworkInterfaceView.UpdateNetworkPort would refuse, as the user types; the gateway may be empty.
-        /// </summary>
-        private string ProblemMessage() =>
-            !Helper.ValidateIPAddress(IP) ? "Invalid IP address." :
-            !Helper.ValidateIPAddress(Netmask) ? "Invalid subnet mask." :
-            !string.IsNullOrWhiteSpace(Gateway) && !Helper.ValidateIPAddress(Gateway) ? "Invalid gateway." : string.Empty;
     }
 }

@@ -71,7 +71,7 @@ namespace RalveLix
         }
 
         /// <summary>
-        /// VisionPro's GPU supplement lets ViDi run on a GPU; the VisionPro these machines run (stubs/VisionPro) has none.
+        /// Whether VisionPro's GPU supplement, which lets ViDi run on a GPU, is installed; the product does not install it.
         /// </summary>
         public static bool VisionProGPUSupplementInstalled => false;
 

@@ -116,22 +116,22 @@ namespace RalveLix
         }
 
         /// <summary>
-        /// Runs a tool block on the job's images (or on toolBlockImageInput): its image input terminals take the
-        /// images in order and hand them on to the image inputs of its tools (VisionProToolProperties), a tool of
-        /// EiToolBase taking the terminal its DataBindings name instead; with FilterConnectionMode.ON a tool input
-        /// only takes an image of a type it supports (and is left empty otherwise). Records the block's result,
-        /// and on request a ToolResult for every tool, the tools' last-run records and the block's pass or fail in
-        /// jobResult.Passed.
+        /// Runs a tool block on the job's images (or on toolBlockImageInput, or with jobImages false on it alone): its
+        /// image input terminals take the images in order (a terminal past them none) and hand them on to the image
+        /// inputs of its tools (VisionProToolProperties), a tool of EiToolBase taking the terminal its DataBindings
+        /// name instead; with FilterConnectionMode.ON a tool input only takes an image of a type it supports (and is
+        /// left empty otherwise). Records the block's result, and on request a ToolResult for every tool, the tools'
+        /// last-run records and the block's pass or fail in jobResult.Passed.
         /// </summary>
         protected void RunToolBlock(ref JobResult jobResult, CogToolBlock toolBlock, bool addToolResults = true, bool addRecords = true,
             ICogImage toolBlockImageInput = null, VisionProToolProperties.FilterConnectionMode filterConnections = VisionProToolProperties.FilterConnectionMode.OFF,
-            bool updatePassed = false)
+            bool updatePassed = false, bool jobImages = true)
         {
-            var images = toolBlockImageInput != null ? new List<ICogImage> { toolBlockImageInput } : jobResult.Images;
+            var images = toolBlockImageInput != null || !jobImages ? new List<ICogImage> { toolBlockImageInput } : jobResult.Images;
             var imageTerminals = toolBlock.Inputs.Where(t => typeof(ICogImage).IsAssignableFrom(t.ValueType)).ToList();
-            for (int i = 0; i < imageTerminals.Count && i < images.Count; i++)
+            for (int i = 0; i < imageTerminals.Count; i++)
             {
-                imageTerminals[i].Value = images[i];
+                imageTerminals[i].Value = images.ElementAtOrDefault(i);
             }
 
             foreach (ICogTool tool in toolBlock.Tools)

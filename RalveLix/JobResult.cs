@@ -97,8 +97,8 @@ namespace RalveLix
     }
 
     /// <summary>
-    /// Draws a result over its image: its rectangles, circles, line segments and labels (in the image's pixel
-    /// space), and the verdict in the lower corner; without a result, the image alone.
+    /// Draws a result over its image: its rectangles, circles, ellipses, arcs, annulus sections, line segments and
+    /// labels (in the image's pixel space), and the verdict in the lower corner; without a result, the image alone.
     /// </summary>
     public static class ResultGraphics
     {
@@ -127,6 +127,11 @@ namespace RalveLix
                 toPixels.MapPoint(x, y, out double px, out double py);
                 return new PointF((float)px, (float)py);
             }
+            // An arc of the ellipse of radii rx and ry turned by rotation, from start over span, as 64 lines.
+            PointF[] Arc(double cx, double cy, double rx, double ry, double rotation, double start, double span) =>
+                Enumerable.Range(0, 65).Select(i => start + span * i / 64).Select(t => Map(
+                    cx + rx * Math.Cos(t) * Math.Cos(rotation) - ry * Math.Sin(t) * Math.Sin(rotation),
+                    cy + rx * Math.Cos(t) * Math.Sin(rotation) + ry * Math.Sin(t) * Math.Cos(rotation))).ToArray();
             var pen = new Pen(Color.FromArgb(255, Color.FromArgb((int)graphic.Color)), graphic.LineWidthInScreenPixels);
             switch (graphic)
             {
@@ -140,6 +145,17 @@ namespace RalveLix
                     PointF center = Map(c.CenterX, c.CenterY), edge = Map(c.CenterX + c.Radius, c.CenterY);
                     float radius = (float)Math.Sqrt(Math.Pow(edge.X - center.X, 2) + Math.Pow(edge.Y - center.Y, 2));
                     g.DrawEllipse(pen, center.X - radius, center.Y - radius, 2 * radius, 2 * radius);
+                    break;
+                case CogEllipse e:
+                    g.DrawPolygon(pen, Arc(e.CenterX, e.CenterY, e.RadiusX, e.RadiusY, e.Rotation, 0, 2 * Math.PI));
+                    break;
+                case CogCircularArc a:
+                    g.DrawLines(pen, Arc(a.CenterX, a.CenterY, a.Radius, a.Radius, 0, a.AngleStart, a.AngleSpan));
+                    break;
+                case CogCircularAnnulusSection a:
+                    double inner = a.Radius * a.RadialScale;
+                    g.DrawPolygon(pen, Arc(a.CenterX, a.CenterY, a.Radius, a.Radius, 0, a.AngleStart, a.AngleSpan)
+                        .Concat(Arc(a.CenterX, a.CenterY, inner, inner, 0, a.AngleStart, a.AngleSpan).Reverse()).ToArray());
                     break;
                 case CogLineSegment l:
                     g.DrawLine(pen, Map(l.StartX, l.StartY), Map(l.EndX, l.EndY));

@@ -320,6 +320,7 @@ namespace RalveLix.DisplayControls
             {
                 case CogRectangle r: r.X += dx; r.Y += dy; break;
                 case CogCircle c: c.CenterX += dx; c.CenterY += dy; break;
+                case CogEllipse e: e.CenterX += dx; e.CenterY += dy; break;
                 case CogRectangleAffine a: a.CenterX += dx; a.CenterY += dy; break;
                 case CogCircularArc a: a.CenterX += dx; a.CenterY += dy; break;
                 case CogCircularAnnulusSection a: a.CenterX += dx; a.CenterY += dy; break;

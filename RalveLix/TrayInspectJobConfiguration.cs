@@ -198,12 +198,13 @@ namespace RalveLix
             tray.UseDynamicLocationArray ? GetRegionsForLocationArray(tray, shape) : extents.GetRegions(shape);
 
         /// <summary>
-        /// Runs a pocket block on the image of a region; true when it accepts.
+        /// Runs a pocket block on the image of a region (without an image, none chosen, on none); true when it accepts.
         /// </summary>
         private bool RunPocketBlock(JobResult jobResult, int block, ICogImage image, CogRegionAndLabel region)
         {
             var toolBlock = JobContainer.ToolBlocks[block];
-            RunToolBlock(ref jobResult, toolBlock, false, DrawToolGraphics, RegionImage(image, region.Region.Value));
+            RunToolBlock(ref jobResult, toolBlock, false, DrawToolGraphics, image == null ? null : RegionImage(image, region.Region.Value),
+                jobImages: false);
             return jobResult.ToolBlockResults[toolBlock] == CogToolResultConstants.Accept;
         }
 

@@ -1,8 +1,12 @@
 // Stand-in for Cognex VisionPro, written from the product's callers: the tool interface and base, tool
-// collections, serialization (CogSerializer over the .NET BinaryFormatter) and the serializable collection base.
+// collections (a property grid's editor adds tools), serialization (CogSerializer over the .NET BinaryFormatter)
+// and the serializable collection base.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Drawing.Design;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -23,9 +27,19 @@ namespace Cognex.VisionPro
     }
 
     [Serializable]
+    [Editor(typeof(CogToolCollectionEditor), typeof(UITypeEditor))]
     public class CogToolCollection : Collection<ICogTool>
     {
         public ICogTool this[string name] => this.FirstOrDefault(t => t.Name == name);
+    }
+
+    /// <summary>Edits a tool collection in a property grid: Add makes a tool of any type this library holds.</summary>
+    public class CogToolCollectionEditor : CollectionEditor
+    {
+        public CogToolCollectionEditor(Type type) : base(type) { }
+
+        protected override Type[] CreateNewItemTypes() => typeof(ICogTool).Assembly.GetTypes()
+            .Where(t => typeof(ICogTool).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null).OrderBy(t => t.Name).ToArray();
     }
 
     /// <summary>Saves and loads objects (tool blocks, tools, shapes, images) with the .NET binary formatter.</summary>

@@ -89,7 +89,6 @@ namespace RalveLix.Tests
             {
                 var entry = Entry(form);
                 Find<TextBox>(entry, "txtNetmask").Text = "255.0";
-                Assert.Equal("Invalid subnet mask.", Find<Label>(entry, "lblMessage").Text);
                 Assert.False(form.Save());
                 Assert.False(File.Exists(NetworkCards.AppliedFile));
                 Assert.Equal("255.0.0.0", Saved().NetworkInterfaces.Single().Netmask);
@@ -97,7 +96,6 @@ namespace RalveLix.Tests
                 Find<TextBox>(entry, "txtNetmask").Text = "255.255.0.0";
                 Find<TextBox>(entry, "txtIP").Text = "127.0.0.2";
                 Find<TextBox>(entry, "txtGateway").Text = "127.0.0.254";
-                Assert.Equal("", Find<Label>(entry, "lblMessage").Text);
                 Assert.True(form.Save());
                 Assert.Equal("Saved.", Find<Label>(form, "lblStatus").Text);
                 Assert.Equal(new[] { "lo 127.0.0.2 255.255.0.0 127.0.0.254" }, File.ReadAllLines(NetworkCards.AppliedFile));
@@ -137,21 +135,20 @@ namespace RalveLix.Tests
         [Fact]
         public void ConfigurationUtil_AddressRules()
         {
-            // Each field's message as typed and the code UpdateNetworkPort refuses it with; the gateway may be empty.
+            // The code UpdateNetworkPort refuses each bad field with; the gateway may be empty.
             InWindow(form =>
             {
                 var entry = Entry(form);
-                foreach (var (box, bad, message, code) in new[]
+                foreach (var (box, bad, code) in new[]
                 {
-                    ("txtIP", "127.0.0", "Invalid IP address.", ConfigurationErrorCode.NetworkIPAddressInvalid),
-                    ("txtNetmask", "mask", "Invalid subnet mask.", ConfigurationErrorCode.NetworkSubnetMaskInvalid),
-                    ("txtGateway", "127.0.0.x", "Invalid gateway.", ConfigurationErrorCode.NetworkGatewayInvalid),
+                    ("txtIP", "127.0.0", ConfigurationErrorCode.NetworkIPAddressInvalid),
+                    ("txtNetmask", "mask", ConfigurationErrorCode.NetworkSubnetMaskInvalid),
+                    ("txtGateway", "127.0.0.x", ConfigurationErrorCode.NetworkGatewayInvalid),
                 })
                 {
                     var text = Find<TextBox>(entry, box);
                     var good = text.Text;
                     text.Text = bad;
-                    Assert.Equal(message, Find<Label>(entry, "lblMessage").Text);
                     Assert.Equal(code, NetworkInterfaceView.UpdateNetworkPort("lo", entry.IP, entry.Netmask, entry.Gateway, false));
                     text.Text = good;
                 }
@@ -168,6 +165,20 @@ namespace RalveLix.Tests
             File.WriteAllLines(GigECameras.ListFile, new[] { "1 127.200.0.1 127.0.0.1", "2 128.0.0.1 127.0.0.1", "3 10.0.0.2 10.0.0.1" });
             CameraHelper.ClearCache();
             Assert.Equal(new[] { true, false, false }, CameraHelper.CogCameraList.Select(c => c.IsCameraIpValid));
+        }
+
+        [Fact]
+        public void ConfigurationUtil_GivenAnApplication_AppliesItsSavedCardsWithNoWindowAndExitsWithTheCode()
+        {
+            GlobalConstants.Common.Save();
+            var apply = TestEnvironment.StartMono("RalveLix.ConfigurationUtil.exe", "Ei11");
+            Assert.True(apply.WaitForExit(30000));
+            Assert.Equal((int)ConfigurationErrorCode.Success, apply.ExitCode);
+            Assert.Equal(new[] { "lo 127.0.0.1 255.0.0.0" }, File.ReadAllLines(NetworkCards.AppliedFile));
+
+            var unknown = TestEnvironment.StartMono("RalveLix.ConfigurationUtil.exe", "Other");
+            Assert.True(unknown.WaitForExit(30000));
+            Assert.Equal((int)ConfigurationErrorCode.AppNotSupported, unknown.ExitCode);
         }
     }
 }

@@ -244,6 +244,30 @@ namespace RalveLix.Tests
         }
 
         [Fact]
+        public void TraysPanel_ACircleTraysOutlineIsDrawnAndMovedOnTheResultDisplay_AndTheNextRunUsesIt()
+        {
+            var (tray, _, editor) = TrayScreen();
+            double x0 = window.On(() =>
+            {
+                Field<ComboBox>(editor, "cmbCreateMode").SelectedIndex = Field<ComboBox>(editor, "cmbCreateMode").FindStringExact("Circle");
+                Field<ComboBox>(editor, "cmbCreateShape").SelectedIndex = Field<ComboBox>(editor, "cmbCreateShape").FindStringExact("Circle");
+                editor.SelectedShape_Changed(null, EventArgs.Empty);
+                double x = ((CogEllipse)tray.InspectionExtents.ExtentsShape).CenterX;
+                editor.EditInspectionBoundary_MouseClick(null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+                form.ResultDisplay.Move(5, 2);
+                return x;
+            });
+            var circle = (CogEllipse)tray.InspectionExtents.ExtentsShape;
+            Assert.Equal(x0 + 5, circle.CenterX);
+            var drawn = window.On(() => ((Bitmap)Field<PictureBox>(form.ResultDisplay, "picture").Image).GetPixel((int)(circle.CenterX + circle.RadiusX), (int)circle.CenterY));
+            Assert.NotEqual(Color.Black.ToArgb(), drawn.ToArgb());
+
+            var result = window.On(() => { form.ResultDisplay.EndEdit(true); return form.Run(new CogImage8Grey(80, 40)); });
+            var pocket = result.GraphicCollections.First(g => g.Name == "POCKETS").Graphics[0];
+            Assert.Equal(circle.CenterX + circle.RadiusX, ((CogCircle)pocket).CenterX, 6);
+        }
+
+        [Fact]
         public void TraysPanel_SaveRegionImage_NamesTheFileBySerialTimeTrayAndRegion()
         {
             var (tray, panel, _) = TrayScreen();

@@ -1,4 +1,5 @@
 using Cognex.VisionPro;
+using Cognex.VisionPro.Blob;
 using Cognex.VisionPro.ToolBlock;
 using System;
 using System.Collections.Generic;
@@ -200,6 +201,23 @@ namespace RalveLix.Tests
                 Assert.Equal(passed, result.Passed);
                 Assert.Equal(pockets, string.Concat(result.ToolResults.Where(r => r.ParentName == "Tray").Select(r => r.Passed ? "T" : "F")));
             }
+        }
+
+        [Fact]
+        public void TrayInspectJob_WithoutAPartPresentImage_TheFailedPocketsBlockRunsWithoutAnImage_AndThePocketIsMissing()
+        {
+            var config = new TrayInspectJobConfiguration { AcceptableMissing = 1 };
+            var job = TrayJob(config);
+            job.ToolBlocks[0].Inputs.Remove("PartPresentImage");   // no part-present image chosen
+            config.PartPresentScripts.Code = "";
+            var blob = new CogBlobTool();
+            job.ToolBlocks[3].Tools.Add(blob);
+
+            var result = Run(job, Tray(new[] { 1, 2, 4 }), Tray(new[] { 1, 2, 4 }));
+
+            Assert.Null(blob.InputImage);
+            Assert.True(result.Passed);   // pocket 3 is missing, which AcceptableMissing allows
+            Assert.Equal(new[] { true, true, false, true }, result.ToolResults.Where(r => r.ParentName == "Tray").Select(r => r.Passed));
         }
 
         [Fact]
