@@ -206,18 +206,24 @@ namespace RalveLix.Tests
 
         static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
+        /// <summary>
+        /// Chooses an arrangement with circle pockets in the tray editor, as its two lists do.
+        /// </summary>
+        static void Arrange(TraySetting editor, string arrangement)
+        {
+            foreach (var (list, item) in new[] { ("cmbCreateMode", arrangement), ("cmbCreateShape", "Circle") })
+            {
+                Field<ComboBox>(editor, list).SelectedIndex = Field<ComboBox>(editor, list).FindStringExact(item);
+            }
+            editor.SelectedShape_Changed(null, EventArgs.Empty);
+        }
+
         [Fact]
         public void TraysPanel_TheEditorSetsArrangementAndPocketShape_TheOutlineIsEditedOnTheResultDisplay_LabelsAndDisplayMode()
         {
             var (tray, panel, editor) = TrayScreen();
             var config = (TrayInspectJobConfiguration)form.Job.JobConfiguration;
-            window.On(() =>
-            {
-                Field<ComboBox>(editor, "cmbCreateMode").SelectedIndex = Field<ComboBox>(editor, "cmbCreateMode").FindStringExact("Grid");
-                Field<ComboBox>(editor, "cmbCreateShape").SelectedIndex = Field<ComboBox>(editor, "cmbCreateShape").FindStringExact("Circle");
-                editor.SelectedShape_Changed(null, EventArgs.Empty);
-                return 0;
-            });
+            window.On(() => { Arrange(editor, "Grid"); return 0; });
             Assert.Equal("TrayExtentsGrid", tray.InspectionExtents.GetType().Name);
             Assert.Equal("TrayRegionCircle", tray.InspectionRegionShape.GetType().Name);
             var outline = (CogRectangleAffine)tray.InspectionExtents.ExtentsShape;
@@ -249,9 +255,7 @@ namespace RalveLix.Tests
             var (tray, _, editor) = TrayScreen();
             double x0 = window.On(() =>
             {
-                Field<ComboBox>(editor, "cmbCreateMode").SelectedIndex = Field<ComboBox>(editor, "cmbCreateMode").FindStringExact("Circle");
-                Field<ComboBox>(editor, "cmbCreateShape").SelectedIndex = Field<ComboBox>(editor, "cmbCreateShape").FindStringExact("Circle");
-                editor.SelectedShape_Changed(null, EventArgs.Empty);
+                Arrange(editor, "Circle");
                 double x = ((CogEllipse)tray.InspectionExtents.ExtentsShape).CenterX;
                 editor.EditInspectionBoundary_MouseClick(null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
                 form.ResultDisplay.Move(5, 2);
