@@ -691,7 +691,8 @@ namespace RalveLix.ToolSettingsContent
         {
             Size = new Size(230, 160);
             Controls.Remove(lblNote);
-            var code = new TextBox { Multiline = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both, Font = new Font(FontFamily.GenericMonospace, 9), Text = scripts.Code };
+            // Sized as well as docked: Mono gives a docked box its own size back when the window creates it.
+            var code = new TextBox { Multiline = true, Size = ClientSize, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Both, Font = new Font(FontFamily.GenericMonospace, 9), Text = scripts.Code };
             code.TextChanged += (s, e) => scripts.Code = code.Text;
             Controls.Add(code);
         }

@@ -1,12 +1,13 @@
 // Stand-in for what the PC does outside the program for the configuration utility: the GigE Vision discovery of
 // the cameras on its network cards, and applying an address to a network card. These machines have no GigE
-// cameras and the utility must not change their cards, so the cameras are listed in a file and an applied address
-// is only recorded.
+// cameras and the utility must not change their cards, so the cameras are listed in a file and an address applied
+// to a card of this machine is only recorded.
 using RalveLix;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
 
 namespace NetworkDevices
 {
@@ -30,7 +31,16 @@ namespace NetworkDevices
         /// </summary>
         public static string AppliedFile => Path.Combine(GlobalConstants.CameraSettingsRoot, "NetworkCardsApplied.txt");
 
-        public static void SetAddress(string card, string ip, string netmask, string gateway) =>
+        /// <summary>
+        /// A card this machine lacks cannot take an address.
+        /// </summary>
+        public static void SetAddress(string card, string ip, string netmask, string gateway)
+        {
+            if (!NetworkInterface.GetAllNetworkInterfaces().Any(n => n.Name == card))
+            {
+                throw new ArgumentException($"This machine has no network card {card}", nameof(card));
+            }
             File.AppendAllText(AppliedFile, $"{card} {ip} {netmask} {gateway}".TrimEnd() + Environment.NewLine);
+        }
     }
 }

@@ -1,7 +1,12 @@
 // Stand-in for Cognex VisionPro, written from the product's callers: the tool group and the tool block, which hold
-// tools and run them in order, and the tool block's input and output terminals.
+// tools and run them in order, and the tool block's input and output terminals (a property grid's editor adds image
+// input terminals).
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Drawing.Design;
 using System.Runtime.Serialization;
 using Cognex.VisionPro.Implementation;
 
@@ -58,8 +63,31 @@ namespace Cognex.VisionPro.ToolBlock
 
     /// <summary>Terminals by position or by name.</summary>
     [Serializable]
+    [Editor(typeof(CogToolBlockTerminalCollectionEditor), typeof(UITypeEditor))]
     public class CogToolBlockTerminalCollection : KeyedCollection<string, CogToolBlockTerminal>
     {
         protected override string GetKeyForItem(CogToolBlockTerminal item) => item.Name;
+    }
+
+    /// <summary>Edits a terminal collection in a property grid: Add makes an image input terminal under a name not yet taken.</summary>
+    public class CogToolBlockTerminalCollectionEditor : CollectionEditor
+    {
+        private readonly HashSet<string> names = new HashSet<string>();
+
+        public CogToolBlockTerminalCollectionEditor(Type type) : base(type) { }
+
+        public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+        {
+            names.Clear();
+            foreach (CogToolBlockTerminal terminal in (CogToolBlockTerminalCollection)value) names.Add(terminal.Name);
+            return base.EditValue(context, provider, value);
+        }
+
+        protected override object CreateInstance(Type itemType)
+        {
+            string name = "InputImage";
+            for (int i = 1; !names.Add(name); i++) name = "InputImage" + i;
+            return new CogToolBlockTerminal(name, typeof(ICogImage));
+        }
     }
 }

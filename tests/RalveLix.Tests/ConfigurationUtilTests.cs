@@ -176,6 +176,14 @@ namespace RalveLix.Tests
             Assert.Equal((int)ConfigurationErrorCode.Success, apply.ExitCode);
             Assert.Equal(new[] { "lo 127.0.0.1 255.0.0.0" }, File.ReadAllLines(NetworkCards.AppliedFile));
 
+            // A card this machine lacks takes no address; the cards before it keep theirs.
+            GlobalConstants.Common.NetworkInterfaces.Add(new NetworkInterfaceInfo { InterfaceName = "nosuchcard", IP = "10.0.0.1", Netmask = "255.0.0.0" });
+            GlobalConstants.Common.Save();
+            var missing = TestEnvironment.StartMono("RalveLix.ConfigurationUtil.exe", "Ei11");
+            Assert.True(missing.WaitForExit(30000));
+            Assert.Equal((int)ConfigurationErrorCode.ConfigurationFailed, missing.ExitCode);
+            Assert.Equal(new[] { "lo 127.0.0.1 255.0.0.0", "lo 127.0.0.1 255.0.0.0" }, File.ReadAllLines(NetworkCards.AppliedFile));
+
             var unknown = TestEnvironment.StartMono("RalveLix.ConfigurationUtil.exe", "Other");
             Assert.True(unknown.WaitForExit(30000));
             Assert.Equal((int)ConfigurationErrorCode.AppNotSupported, unknown.ExitCode);

@@ -4,8 +4,11 @@ using Cognex.VisionPro.PMAlign;
 using Cognex.VisionPro.ToolBlock;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
+using System.Drawing.Design;
 using System.Linq;
+using System.Reflection;
 using TemplateTrayInspect;
 using Xunit;
 
@@ -92,12 +95,18 @@ namespace RalveLix.Tests
             Assert.True(job.JobConfiguration.Initialize());
             var block = job.ToolBlocks[0];
             Assert.Equal("ToolBlock", block.Name);
-            block.Inputs.Add(new CogToolBlockTerminal("Image", typeof(ICogImage)));
+            // The block's image input is added as its Inputs editor adds one, and hands the job's image to a tool.
+            var inputs = TypeDescriptor.GetProperties(block)["Inputs"].GetEditor(typeof(UITypeEditor));
+            block.Inputs.Add((CogToolBlockTerminal)inputs.GetType().GetMethod("CreateInstance", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(inputs, new object[] { typeof(CogToolBlockTerminal) }));
+            var blob = new CogBlobTool();
             var sorter = new ResultSorterTool { InputCollection = new List<int>() };
+            block.Tools.Add(blob);
             block.Tools.Add(sorter);
 
             var accepted = Run(job, Grey(32, 32));
             Assert.True(accepted.Passed);
+            Assert.Equal(CogToolResultConstants.Accept, blob.RunStatus.Result);
             Assert.True(accepted.ToolResults.Single(r => r.ToolName == "Custom").Passed);
             sorter.InputCollection = null;
             var error = Run(job, Grey(32, 32));

@@ -173,6 +173,7 @@ namespace RalveLix.Tests
                 // The Trays panel shows the trays the job has (none yet).
                 Assert.All(panels.Where(p => !(p is TraySettingPanel)), p => Assert.True(p.Expanded && p.Contents.Count > 0));
                 Assert.All(panels.Where(p => p.ToolType != null).GroupBy(p => p.ToolBlock), g => Assert.Equal(g.Count(), g.Key.Tools.Count));
+                Assert.All(panels.SelectMany(p => p.Contents).OfType<ScriptSetting>(), s => Assert.Equal(s.ClientSize, s.Controls[0].Size));
             }
             Assert.Equal(new[] { "Custom", "RalveLix", "TrayInspect" }, templates
                 .Select(t => (CommonJobConfiguration)Activator.CreateInstance(t)).Where(c => c.Licensed).Select(c => c.TemplateName).OrderBy(n => n));
