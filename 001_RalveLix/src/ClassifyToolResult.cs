@@ -127,10 +127,9 @@ namespace RalveLix
         {
             get
             {
-                if ((Tool as CogClassifyTool)?.VisionInteropTool.Result is ClassifyResult result)
+                if ((Tool as CogClassifyTool)?.VisionInteropTool.Result is ClassifyResult result && result.ClassResults.Count > 0)
                 {
-                    // The first class result is taken as the found class. Unlike Process, this
-                    // getter does not check the count.
+                    // The first class result is taken as the found class.
                     return result.ClassResults[0].Class;
                 }
                 return "N/A";
@@ -143,7 +142,7 @@ namespace RalveLix
         {
             get
             {
-                if ((Tool as CogClassifyTool)?.VisionInteropTool.Result is ClassifyResult result)
+                if ((Tool as CogClassifyTool)?.VisionInteropTool.Result is ClassifyResult result && result.ClassResults.Count > 0)
                 {
                     return result.ClassResults[0].Score;
                 }

@@ -68,26 +68,34 @@ namespace RalveLix.DisplayControls
                     // 0–32 is red, 33–65 yellow, 66–100 green; above 100 no bar is drawn.
                     if (progressValue < 33)
                     {
-                        g.FillRectangle(new SolidBrush(Color.Red),
+                        g.FillRectangle(Brushes.Red,
                         cellBounds.X + 2, cellBounds.Y + 2, width, cellBounds.Height - 4);
                     }
                     else if (progressValue < 66)
                     {
-                        g.FillRectangle(new SolidBrush(Color.Yellow),
+                        g.FillRectangle(Brushes.Yellow,
                         cellBounds.X + 2, cellBounds.Y + 2, width, cellBounds.Height - 4);
                     }
                     else if (progressValue <= 100)
                     {
-                        g.FillRectangle(new SolidBrush(Color.Green),
+                        g.FillRectangle(Brushes.Green,
                         cellBounds.X + 2, cellBounds.Y + 2,width, cellBounds.Height - 4);
                     }
                 }
                 else
                 {
-                    g.DrawString("N/A", cellStyle.Font,
-                    new SolidBrush(cellStyle.ForeColor),
-                    cellBounds.X + 6, cellBounds.Y + 2);
+                    using (SolidBrush brush = new SolidBrush(cellStyle.ForeColor))
+                    {
+                        g.DrawString("N/A", cellStyle.Font,
+                        brush,
+                        cellBounds.X + 6, cellBounds.Y + 2);
+                    }
                 }
+            }
+            else
+            {
+                // No value yet: the cell still gets its background, border and selection.
+                base.Paint(g, clipBounds, cellBounds, rowIndex, cellState, value, formattedValue, errorText, cellStyle, advancedBorderStyle, paintParts & ~DataGridViewPaintParts.ContentBackground);
             }
         }
     }
