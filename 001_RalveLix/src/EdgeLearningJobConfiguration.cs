@@ -46,7 +46,7 @@ namespace RalveLix
         }
         public override bool Initialize()
         {
-            base.Initialize();
+            bool initialized = base.Initialize();
 
             // Set after base.Initialize(), so it overrides any base choice.
             Scripts.ScriptObjectBaseType = typeof(JobScriptObject);
@@ -60,8 +60,8 @@ namespace RalveLix
             GlobalSettings.RegisterCustomTool(typeof(CogSegmentTool),
                 GenerateSegmentProperties(),
                 (System.Type)null);
-            // Success is reported even if base.Initialize() failed.
-            return true;
+            // A failed base.Initialize() is reported after the tools are registered.
+            return initialized;
         }
 
         public static List<ToolPropertyInfo> GenerateClassifyProperties()

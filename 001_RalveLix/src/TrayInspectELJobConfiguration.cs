@@ -48,7 +48,7 @@ namespace RalveLix
 
         public override bool Initialize()
         {
-            base.Initialize();
+            bool initialized = base.Initialize();
 
             // This runs after base.Initialize(), so this base type replaces any value the base
             // set.
@@ -63,8 +63,8 @@ namespace RalveLix
             GlobalSettings.RegisterCustomTool(typeof(CogSegmentTool),
                 GenerateSegmentProperties(),
                 (System.Type)null);
-            // Returns true whatever base.Initialize() returned.
-            return true;
+            // A failed base.Initialize() is reported after the tools are registered.
+            return initialized;
         }
 
         public static List<ToolPropertyInfo> GenerateClassifyProperties()

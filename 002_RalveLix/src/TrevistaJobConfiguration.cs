@@ -42,8 +42,8 @@ namespace RalveLix
 
         public override bool Initialize()
         {
-            // The result of base.Initialize is ignored, and this method always returns true.
-            base.Initialize();
+            // A failed base initialization is reported after the tools are registered.
+            bool initialized = base.Initialize();
             // Set after base.Initialize, so this value replaces any script base type set there.
             Scripts.ScriptObjectBaseType = typeof(JobScriptObject);
 
@@ -53,7 +53,7 @@ namespace RalveLix
 
             GlobalSettings.RegisterCustomTool(typeof(CogTrevistaTool), GenerateTrevistaProperties());
 
-            return true;
+            return initialized;
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace RalveLix
                     ScriptPath = "Results[^].SmartLineMaxResult.GetLineSegment()",
                     Direction = ToolPropertyDirection.Output,
                     Required = false,
-                    ValueType = typeof(double),
+                    ValueType = typeof(CogLineSegment),
                     Usage = PropertyUsage.Position,
                     Index0CountPath = "Results.Count",
                 },

@@ -32,10 +32,9 @@ namespace RalveLix
 
         public override bool Initialize()
         {
-            // The result of base.Initialize is discarded; success depends only on loading the ViDi
-            // workspaces.
-            base.Initialize();
-            return ViDiExtensions.LoadViDiWorkspaces(JobContainer);
+            // The ViDi workspaces load even when the base fails; success needs both.
+            bool initialized = base.Initialize();
+            return ViDiExtensions.LoadViDiWorkspaces(JobContainer) && initialized;
         }
 
         public override bool OkToGoOnline(out string message)

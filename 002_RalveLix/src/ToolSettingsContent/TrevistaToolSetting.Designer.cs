@@ -259,6 +259,10 @@ namespace RalveLix.ToolSettingsContent
 			{
 				this.components.Dispose();
 			}
+			if (disposing && this.mCachedImageParams != null)
+			{
+				this.mCachedImageParams.Changed -= new CogChangedEventHandler(this.ImageParamsValuesChanged);
+			}
 			base.Dispose(disposing);
 		}
 
