@@ -31,10 +31,10 @@ namespace RalveLix
 
         public override bool Initialize()
         {
-            base.Initialize();
+            bool initialized = base.Initialize();
 
-            // The result reflects only workspace loading. The base result is discarded.
-            return ViDiExtensions.LoadViDiWorkspaces(JobContainer);
+            // The workspaces load even when the base failed; success needs both.
+            return ViDiExtensions.LoadViDiWorkspaces(JobContainer) && initialized;
         }
 
         public override bool OkToGoOnline(out string message)

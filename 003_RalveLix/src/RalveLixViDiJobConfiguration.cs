@@ -48,11 +48,11 @@ namespace RalveLix
         /// <returns>True if successful</returns>
         public override bool Initialize()
         {
-            base.Initialize();
+            bool initialized = base.Initialize();
 
-            // Workspaces load after the base has set up scripting and tool links. The return value
-            // reflects only the workspace load.
-            return ViDiExtensions.LoadViDiWorkspaces(JobContainer);
+            // Workspaces load after the base has set up scripting and tool links, even when the
+            // base failed. Success needs both.
+            return ViDiExtensions.LoadViDiWorkspaces(JobContainer) && initialized;
         }
 
 
@@ -132,19 +132,14 @@ namespace RalveLix
         public override IList BuildResultSorterOutput(ResultSorterTool resultTool, Dictionary<int, ResultSorterTool.ResultPoint> resultPointCollection)
         {
             // The i-th output item is the input item at the i-th key of the map. For keys 2, 0, 1
-            // the output is input[2], input[0], input[1].
-            int i = 0;
-
+            // the output is input[2], input[0], input[1]; an input item without a key is left out.
             if (resultTool.InputCollection is List<ViDiBlueMatch> blueMatchCollection)
             {
                 List<ViDiBlueMatch> outputCollection = new List<ViDiBlueMatch>();
 
-                foreach (ViDiBlueMatch match in blueMatchCollection)
+                foreach (int key in resultPointCollection.Keys)
                 {
-                    // The loop runs once for each input item, so the map must hold at least as
-                    // many keys as the input has items, or ElementAt throws
-                    // ArgumentOutOfRangeException.
-                    outputCollection.Add(blueMatchCollection[resultPointCollection.Keys.ElementAt(i++)]);
+                    outputCollection.Add(blueMatchCollection[key]);
                 }
 
                 return outputCollection;
@@ -153,9 +148,9 @@ namespace RalveLix
             {
                 List<ViDiBlueReadMatch> outputCollection = new List<ViDiBlueReadMatch>();
 
-                foreach (ViDiBlueReadMatch match in blueReadMatchCollection)
+                foreach (int key in resultPointCollection.Keys)
                 {
-                    outputCollection.Add(blueReadMatchCollection[resultPointCollection.Keys.ElementAt(i++)]);
+                    outputCollection.Add(blueReadMatchCollection[key]);
                 }
 
                 return outputCollection;
@@ -164,9 +159,9 @@ namespace RalveLix
             {
                 List<ViDiRegion> outputCollection = new List<ViDiRegion>();
 
-                foreach (ViDiRegion match in viDiRegionCollection)
+                foreach (int key in resultPointCollection.Keys)
                 {
-                    outputCollection.Add(viDiRegionCollection[resultPointCollection.Keys.ElementAt(i++)]);
+                    outputCollection.Add(viDiRegionCollection[key]);
                 }
 
                 return outputCollection;

@@ -38,10 +38,10 @@ namespace RalveLix
 
         public override bool Initialize()
         {
-            base.Initialize();
-            // Base initialization runs first and its result is not used; only the workspace load
-            // result decides success.
-            return this.JobContainer.LoadViDiWorkspaces();
+            bool initialized = base.Initialize();
+            // Base initialization runs first; the workspaces load even when it failed, and
+            // success needs both.
+            return this.JobContainer.LoadViDiWorkspaces() && initialized;
         }
 
         public override bool OkToGoOnline(out string message)
@@ -106,35 +106,34 @@ namespace RalveLix
 
         public override IList BuildResultSorterOutput(ResultSorterTool resultTool, Dictionary<int, ResultSorterTool.ResultPoint> resultPointCollection)
         {
-            int i = 0;
             if (resultTool.InputCollection is List<ViDiBlueMatch> viDiBlueSearchMatchCollection)
             {
                 List<ViDiBlueMatch> viDiBlueSearchMatchResultCollection = new List<ViDiBlueMatch>();
-                foreach (ViDiBlueMatch viDiBlueSearchMatchResult in viDiBlueSearchMatchCollection)
+                foreach (int key in resultPointCollection.Keys)
                 {
                     // The map's keys, in their enumeration order, are the original input indices;
-                    // taking the i-th key picks which input item goes to output slot i. This
-                    // relies on the caller passing a map whose key order reflects the sorted order
-                    // and whose keys are all valid indices; a missing or extra key throws.
-                    viDiBlueSearchMatchResultCollection.Add(viDiBlueSearchMatchCollection[resultPointCollection.Keys.ElementAt(i++)]);
+                    // the i-th key picks which input item goes to output slot i, and an input item
+                    // without a key is left out. This relies on the caller passing a map whose key
+                    // order reflects the sorted order and whose keys are all valid indices.
+                    viDiBlueSearchMatchResultCollection.Add(viDiBlueSearchMatchCollection[key]);
                 }
                 return viDiBlueSearchMatchResultCollection;
             }
             if (resultTool.InputCollection is List<ViDiBlueReadMatch> viDiBlueReadMatchCollection)
             {
                 List<ViDiBlueReadMatch> viDiBlueReadMatchResultCollection = new List<ViDiBlueReadMatch>();
-                foreach (ViDiBlueReadMatch viDiBlueReadMatchResult in viDiBlueReadMatchCollection)
+                foreach (int key in resultPointCollection.Keys)
                 {
-                    viDiBlueReadMatchResultCollection.Add(viDiBlueReadMatchCollection[resultPointCollection.Keys.ElementAt(i++)]);
+                    viDiBlueReadMatchResultCollection.Add(viDiBlueReadMatchCollection[key]);
                 }
                 return viDiBlueReadMatchResultCollection;
             }
             if (resultTool.InputCollection is List<ViDiRegion> viDiRegionCollection)
             {
                 List<ViDiRegion> viDiRegionResultCollection = new List<ViDiRegion>();
-                foreach (ViDiRegion viDiRegionResult in viDiRegionCollection)
+                foreach (int key in resultPointCollection.Keys)
                 {
-                    viDiRegionResultCollection.Add(viDiRegionCollection[resultPointCollection.Keys.ElementAt(i++)]);
+                    viDiRegionResultCollection.Add(viDiRegionCollection[key]);
                 }
                 return viDiRegionResultCollection;
             }

@@ -23,8 +23,9 @@ namespace RalveLix
 
         public override bool Initialize()
         {
-            base.Initialize();
-            return JobContainer.LoadViDiWorkspaces();
+            bool initialized = base.Initialize();
+            // The workspaces load even when the base failed; success needs both.
+            return JobContainer.LoadViDiWorkspaces() && initialized;
         }
 
         public override bool OkToGoOnline(out string message)
@@ -124,37 +125,35 @@ namespace RalveLix
         }
 
         /// <summary>
-        /// The foreach only counts items. The item at position i is the input entry whose key is
-        /// i-th in the sorted map, which relies on the map holding exactly one key per input item
-        /// in sorted order.
+        /// The item at position i is the input entry whose key is i-th in the sorted map; an input
+        /// entry without a key is left out.
         /// </summary>
         public override IList BuildResultSorterOutput(ResultSorterTool resultTool, Dictionary<int, ResultSorterTool.ResultPoint> resultPointCollection)
         {
-            int i = 0;
             if (resultTool.InputCollection is List<ViDiBlueMatch> blueResults)
             {
                 List<ViDiBlueMatch> sortedBlues = new List<ViDiBlueMatch>();
-                foreach (var key in blueResults)
+                foreach (int key in resultPointCollection.Keys)
                 {
-                    sortedBlues.Add(blueResults[resultPointCollection.Keys.ElementAt(i++)]);
+                    sortedBlues.Add(blueResults[key]);
                 }
                 return sortedBlues;
             }
             if (resultTool.InputCollection is List<ViDiBlueReadMatch> blueReadResults)
             {
                 List<ViDiBlueReadMatch> sortedBlueReads = new List<ViDiBlueReadMatch>();
-                foreach (var key in blueReadResults)
+                foreach (int key in resultPointCollection.Keys)
                 {
-                    sortedBlueReads.Add(blueReadResults[resultPointCollection.Keys.ElementAt(i++)]);
+                    sortedBlueReads.Add(blueReadResults[key]);
                 }
                 return sortedBlueReads;
             }
             if (resultTool.InputCollection is List<ViDiRegion> regions)
             {
                 List<ViDiRegion> sortedRegions = new List<ViDiRegion>();
-                foreach (var key in regions)
+                foreach (int key in resultPointCollection.Keys)
                 {
-                    sortedRegions.Add(regions[resultPointCollection.Keys.ElementAt(i++)]);
+                    sortedRegions.Add(regions[key]);
                 }
                 return sortedRegions;
             }
