@@ -13,8 +13,9 @@ using TemplateTrayInspect;
 namespace RalveLix
 {
     /// <summary>
-    /// Tray inspection on four tool blocks (TrayToolBlocks): the pre-processing block holds the trays (TrayTool, where
-    /// the Trays panel adds them), each laying numbered pockets over its images; the image of each pocket runs through
+    /// Tray inspection on four tool blocks (TrayToolBlocks): the tray definitions block holds the trays (TrayTool, where
+    /// the Trays panel adds them), each laying numbered pockets over the images of the pre-processing block's image
+    /// inputs (those the Trays panel offers, under their names); the image of each pocket runs through
     /// the pocket inspection block and, as PartPresentCheckMode says, through the part-present block (Accept: a part is
     /// there). A pocket without its part is missing; the job fails on a pocket whose part is there but fails
     /// inspection, or on more missing pockets than AcceptableMissing.
@@ -55,6 +56,9 @@ namespace RalveLix
         public CogToolBlock PreProcessingBlock => JobContainer.ToolBlocks[TrayToolBlocks.PreProcessing];
 
         [JsonIgnore, XmlIgnore]
+        public CogToolBlock TrayDefinitionsBlock => JobContainer.ToolBlocks[TrayToolBlocks.TrayDefinitions];
+
+        [JsonIgnore, XmlIgnore]
         public List<string> TrayNames => Trays.Select(t => t.Name).ToList();
 
         /// <summary>
@@ -68,8 +72,8 @@ namespace RalveLix
         /// </summary>
         public event EventHandler JobResultUpdated;
 
-        private IEnumerable<TrayTool> Trays => VisionProToolProperties.GetToolsByType<TrayTool>(PreProcessingBlock, false)
-            .Where(t => !PreProcessingBlock.DisabledTools.Contains(t));
+        private IEnumerable<TrayTool> Trays => VisionProToolProperties.GetToolsByType<TrayTool>(TrayDefinitionsBlock, false)
+            .Where(t => !TrayDefinitionsBlock.DisabledTools.Contains(t));
 
         public override bool Initialize()
         {
@@ -96,6 +100,17 @@ namespace RalveLix
             pockets.Clear();
             RunToolBlock(ref jobResult, PreProcessingBlock, updatePassed: true);
             PreProcessingScripts.Run(jobResult, JobContainer);
+            // The trays' block takes the pre-processing block's image inputs, in its order: the same images by position
+            // and the same names for the images the trays are bound to.
+            foreach (var terminal in TrayDefinitionsBlock.Inputs.Where(t => typeof(ICogImage).IsAssignableFrom(t.ValueType)).ToList())
+            {
+                TrayDefinitionsBlock.Inputs.Remove(terminal);
+            }
+            foreach (var terminal in PreProcessingBlock.Inputs.Where(t => typeof(ICogImage).IsAssignableFrom(t.ValueType)))
+            {
+                TrayDefinitionsBlock.Inputs.Add(new CogToolBlockTerminal(terminal.Name, terminal.ValueType));
+            }
+            RunToolBlock(ref jobResult, TrayDefinitionsBlock, updatePassed: true);
             foreach (var tray in Trays.Where(t => t.RunStatus.Result == CogToolResultConstants.Accept))
             {
                 var regions = TrayRegions(tray, tray.InspectionExtents, tray.InspectionRegionShape).ToList();

@@ -224,6 +224,8 @@ namespace RalveLix.Tests
         {
             var (tray, panel, editor) = TrayScreen();
             var config = (TrayInspectJobConfiguration)form.Job.JobConfiguration;
+            Assert.Same(tray, form.Job.ToolBlocks[1].Tools.Cast<ICogTool>().Single());   // the tray definitions block
+            Assert.Empty(form.Job.ToolBlocks[0].Tools.OfType<TrayTool>());
             window.On(() => { Arrange(editor, "Grid"); return 0; });
             Assert.Equal("TrayExtentsGrid", tray.InspectionExtents.GetType().Name);
             Assert.Equal("TrayRegionCircle", tray.InspectionRegionShape.GetType().Name);
@@ -248,6 +250,15 @@ namespace RalveLix.Tests
             });
             Assert.True(config.DisplayLabels);
             Assert.Equal(TrayDisplayMode.FailOnly, config.DisplayMode);
+
+            // Online the tray's settings are locked; offline again they are editable.
+            Assert.Equal((false, true), window.On(() =>
+            {
+                editor.OnModeChanged(CameraMode.Online);
+                bool online = editor.Enabled;
+                editor.OnModeChanged(CameraMode.Offline);
+                return (online, editor.Enabled);
+            }));
         }
 
         [Fact]

@@ -73,8 +73,8 @@ namespace RalveLix.Tests
             "    PocketPassed = System.Runtime.InteropServices.Marshal.ReadByte(m.Scan0) == 0;\n";
 
         /// <summary>
-        /// A TrayInspect job whose pre-processing block holds one tray of four rectangle pockets, taking the
-        /// inspection image and the part-present image from its two image inputs.
+        /// A TrayInspect job whose tray definitions block holds one tray of four rectangle pockets, taking the
+        /// inspection image and the part-present image from the pre-processing block's two image inputs.
         /// </summary>
         static JobContainer TrayJob(TrayInspectJobConfiguration configuration)
         {
@@ -87,7 +87,7 @@ namespace RalveLix.Tests
                     ("# Cols", 4), ("# Rows", 1)),
                 InspectionRegionShape = new TrayRegionRectangle { Width = 16, Height = 16 }
             };
-            job.ToolBlocks[0].Tools.Add(tray);
+            job.ToolBlocks[1].Tools.Add(tray);
             job.ToolBlocks[0].Inputs.Add(new CogToolBlockTerminal("PartPresentImage", typeof(ICogImage)));
             configuration.InspectScripts.Code = CentreIsBlack(2);
             configuration.PartPresentScripts.Code = CentreIsBlack(3);
@@ -154,6 +154,46 @@ namespace RalveLix.Tests
             var line = Extents("Line", new CogLineSegment { EndX = 30, EndY = 30 }, ("Count", 4));
             Assert.Equal(new[] { (0.0, 0.0), (10.0, 10.0), (20.0, 20.0), (30.0, 30.0) }, line.GetRegions(rectangle).Select(Centre));
             Assert.All(line.GetRegions(rectangle), p => Assert.Equal(0, ((CogRectangleAffine)p.Region.Value).Rotation));
+        }
+
+        [Fact]
+        public void TrayTool_ReportsShapeEditsOfDefaultOrCopiedLayoutsAndCountChanges_ALayoutIsClearedWithNull()
+        {
+            var tray = new TrayTool { InspectionExtents = Extents("Arc Grid", null) };
+            tray.InspectionExtents.SetDefaultExtents(40, 20, 80, 40);
+            tray.PartPresentExtents = tray.InspectionExtents.Copy();
+            long flags = 0;
+            tray.Changed += (s, e) => flags |= e.StateFlags;
+
+            ((CogCircularAnnulusSection)tray.InspectionExtents.ExtentsShape).CenterX += 5;
+            ((CogCircularAnnulusSection)tray.PartPresentExtents.ExtentsShape).Radius += 5;
+            Assert.Equal(TrayTool.SfInspectionExtents | TrayTool.SfPartPresentExtents, flags);
+
+            flags = 0;
+            tray.InspectionExtents.GetCountProperties()["# Cols"].SetValue(tray.InspectionExtents, 5);
+            Assert.Equal(TrayTool.SfInspectionExtents | TrayTool.SfPartPresentExtents, flags);
+
+            tray.PartPresentExtents = null;   // cleared
+            Assert.Null(tray.PartPresentExtents);
+        }
+
+        [Fact]
+        public void TrayTool_ACloneKeepsTheTraysSettings_AlsoWithTheDynamicArrayAndNoLayout()
+        {
+            var image = new CogImage8Grey(8, 8);
+            var tray = new TrayTool
+            {
+                UseDynamicLocationArray = true, IndependentPartPresentRegions = true, InspectionInputImage = image, PartPresentInputImage = image,
+                InspectionRegionShape = new TrayRegionRectangle { Width = 6 }, PartPresentRegionShape = new TrayRegionCircle { Diameter = 4 }
+            };
+            var clone = (TrayTool)((ICloneable)tray).Clone();
+
+            Assert.True(clone.UseDynamicLocationArray && clone.IndependentPartPresentRegions);
+            Assert.Same(image, clone.InspectionInputImage);
+            Assert.Same(image, clone.PartPresentInputImage);
+            Assert.Equal(6, ((TrayRegionRectangle)clone.InspectionRegionShape).Width);
+            Assert.Equal(4, ((TrayRegionCircle)clone.PartPresentRegionShape).Diameter);
+            Assert.Null(clone.InspectionExtents);
         }
 
         [Fact]

@@ -55,7 +55,8 @@ namespace RalveLix
 
 				InspectionSettingsDisplay.ToolSettingsGroup.Add(new ToolSettingBanner { Title = "IMAGE PROCESSING" });
 
-				// Sections read fixed slots: 0 here, 2 for pocket inspection, 3 for part present.
+				// Sections read fixed slots: 0 here, 1 for the trays, 2 for pocket inspection, 3 for
+				// part present.
 				// Their order sets the order of panels on screen.
 				CogToolBlock preProcessingToolBlock = JobContainer.ToolBlocks[0];
 
@@ -108,7 +109,7 @@ namespace RalveLix
 
 				InspectionSettingsDisplay.ToolSettingsGroup.Add(new ToolSettingBanner { Title = "TRAY DEFINITIONS" });
 
-                AddCustomToolSettingPanel<TrayTool, TraySettingPanel>(preProcessingToolBlock, JobContainer, "Trays", string.Empty, false, true, true, true, true, false);
+                AddCustomToolSettingPanel<TrayTool, TraySettingPanel>(JobContainer.ToolBlocks[1], JobContainer, "Trays", string.Empty, false, true, true, true, true, false);
 
                 InspectionSettingsDisplay.ToolSettingsGroup.Add(new ToolSettingBanner { Title = "INSPECTION OF POCKET" });
                 

@@ -71,7 +71,7 @@ namespace TemplateTrayInspect
         /// </summary>
         public override void SetDefaultExtents(double centerX, double centerY, double usableWidth, double usableHeight)
         {
-            ExtentsArc = new CogCircularArc()
+            ExtentsShape = new CogCircularArc()
             {
                 Color = CogColorConstants.Red,
                 Interactive = true,
@@ -128,7 +128,7 @@ namespace TemplateTrayInspect
             return new TrayExtentsArc()
             {
                 Count = Count,
-                ExtentsArc = ExtentsArc?.Copy(CogCopyShapeConstants.All),
+                ExtentsShape = ExtentsArc?.Copy(CogCopyShapeConstants.All),
                 RotateRegions = RotateRegions,
                 ShapeInitialized = ShapeInitialized
             };

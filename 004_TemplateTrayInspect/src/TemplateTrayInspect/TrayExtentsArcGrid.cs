@@ -145,7 +145,7 @@ namespace TemplateTrayInspect
         /// </summary>
         public override void SetDefaultExtents(double centerX, double centerY, double usableWidth, double usableHeight)
         {
-            ExtentsArc = new CogCircularAnnulusSection()
+            ExtentsShape = new CogCircularAnnulusSection()
             {
                 Color = CogColorConstants.Red,
                 Interactive = true,
@@ -178,7 +178,7 @@ namespace TemplateTrayInspect
                 OffsetFirstCheckerboardRow = OffsetFirstCheckerboardRow,
                 Columns = Columns,
                 Rows = Rows,
-                ExtentsArc = ExtentsArc?.Copy(CogCopyShapeConstants.All),
+                ExtentsShape = ExtentsArc?.Copy(CogCopyShapeConstants.All),
                 RotateRegions = RotateRegions,
                 ShapeInitialized = ShapeInitialized
             };

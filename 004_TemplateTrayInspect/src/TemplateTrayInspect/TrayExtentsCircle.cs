@@ -129,7 +129,7 @@ namespace TemplateTrayInspect
         /// </summary>
         public override void SetDefaultExtents(double centerX, double centerY, double usableWidth, double usableHeight)
         {
-            ExtentsCircle = new CogEllipse()
+            ExtentsShape = new CogEllipse()
             {
                 Color = CogColorConstants.Red,
                 Interactive = true,
@@ -158,7 +158,7 @@ namespace TemplateTrayInspect
             return new TrayExtentsCircle()
             {
                 Count = Count,
-                ExtentsCircle = ExtentsCircle?.Copy(CogCopyShapeConstants.All),
+                ExtentsShape = ExtentsCircle?.Copy(CogCopyShapeConstants.All),
                 RotateRegions = RotateRegions,
                 ShapeInitialized = ShapeInitialized
             };

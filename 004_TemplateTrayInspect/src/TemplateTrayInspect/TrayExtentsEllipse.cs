@@ -100,7 +100,7 @@ namespace TemplateTrayInspect
         /// </summary>
         public override void SetDefaultExtents(double centerX, double centerY, double usableWidth, double usableHeight)
         {
-            ExtentsEllipse = new CogEllipse()
+            ExtentsShape = new CogEllipse()
             {
                 Color = CogColorConstants.Red,
                 Interactive = true,
@@ -128,7 +128,7 @@ namespace TemplateTrayInspect
             return new TrayExtentsEllipse()
             {
                 Count = Count,
-                ExtentsEllipse = ExtentsEllipse?.Copy(CogCopyShapeConstants.All),
+                ExtentsShape = ExtentsEllipse?.Copy(CogCopyShapeConstants.All),
                 RotateRegions = RotateRegions,
                 ShapeInitialized = ShapeInitialized
             };

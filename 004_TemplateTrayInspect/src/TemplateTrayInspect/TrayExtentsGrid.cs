@@ -131,7 +131,7 @@ namespace TemplateTrayInspect
         public override void SetDefaultExtents(double centerX, double centerY, double usableWidth, double usableHeight)
         {
             // The default covers 80% of each usable side, centered on the given point.
-            ExtentsRectangle = new CogRectangleAffine()
+            ExtentsShape = new CogRectangleAffine()
             {
                 Color = CogColorConstants.Red,
                 Interactive = true,
@@ -165,7 +165,7 @@ namespace TemplateTrayInspect
                 OffsetFirstCheckerboardRow = OffsetFirstCheckerboardRow,
                 Columns = Columns,
                 Rows = Rows,
-                ExtentsRectangle = ExtentsRectangle?.Copy(CogCopyShapeConstants.All),
+                ExtentsShape = ExtentsRectangle?.Copy(CogCopyShapeConstants.All),
                 ShapeInitialized = ShapeInitialized
             };
         }

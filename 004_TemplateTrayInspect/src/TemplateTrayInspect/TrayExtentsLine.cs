@@ -92,7 +92,7 @@ namespace TemplateTrayInspect
         /// </summary>
         public override void SetDefaultExtents(double centerX, double centerY, double usableWidth, double usableHeight)
         {
-            ExtentsLine = new CogLineSegment
+            ExtentsShape = new CogLineSegment
             {
                 Color = CogColorConstants.Red,
                 Interactive = true,
@@ -118,7 +118,7 @@ namespace TemplateTrayInspect
         public override TrayExtentsBase Copy() => new TrayExtentsLine
         {
             Count = Count,
-            ExtentsLine = ExtentsLine?.Copy(CogCopyShapeConstants.All),
+            ExtentsShape = ExtentsLine?.Copy(CogCopyShapeConstants.All),
             ShapeInitialized = ShapeInitialized
         };
 

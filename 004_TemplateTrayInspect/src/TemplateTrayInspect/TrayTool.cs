@@ -156,10 +156,10 @@ namespace TemplateTrayInspect
                 if (inspectionExtents_ != null)
                     inspectionExtents_.Changed -= InspectionExtents_Changed;
                 inspectionExtents_ = value;
-                // The new value is dereferenced without a check, so assigning null throws after
-                // the field has already been replaced. The same holds for the other three setters
-                // below.
-                inspectionExtents_.Changed += InspectionExtents_Changed;
+                // A null value clears the extents; only a new instance gets the handler. The same
+                // holds for the other three setters below.
+                if (inspectionExtents_ != null)
+                    inspectionExtents_.Changed += InspectionExtents_Changed;
                 OnChanged(SfInspectionExtents);
             }
         }
@@ -172,7 +172,8 @@ namespace TemplateTrayInspect
                 if (inspectionRegionShape_ != null)
                     inspectionRegionShape_.Changed -= InspectionRegionShape_Changed;
                 inspectionRegionShape_ = value;
-                inspectionRegionShape_.Changed += InspectionRegionShape_Changed;
+                if (inspectionRegionShape_ != null)
+                    inspectionRegionShape_.Changed += InspectionRegionShape_Changed;
                 OnChanged(SfInspectionRegionShape);
             }
         }
@@ -185,7 +186,8 @@ namespace TemplateTrayInspect
                 if (partPresentExtents_ != null)
                     partPresentExtents_.Changed -= PartPresentExtents_Changed;
                 partPresentExtents_ = value;
-                partPresentExtents_.Changed += PartPresentExtents_Changed;
+                if (partPresentExtents_ != null)
+                    partPresentExtents_.Changed += PartPresentExtents_Changed;
                 OnChanged(SfPartPresentExtents);
             }
         }
@@ -198,7 +200,8 @@ namespace TemplateTrayInspect
                 if (partPresentRegionShape_ != null)
                     partPresentRegionShape_.Changed -= PartPresentRegionShape_Changed;
                 partPresentRegionShape_ = value;
-                partPresentRegionShape_.Changed += PartPresentRegionShape_Changed;
+                if (partPresentRegionShape_ != null)
+                    partPresentRegionShape_.Changed += PartPresentRegionShape_Changed;
                 OnChanged(SfPartPresentRegionShape);
             }
         }
@@ -218,8 +221,7 @@ namespace TemplateTrayInspect
         public TrayTool(SerializationInfo info, StreamingContext context) : base(info, context)
         {
             // Deserialization restores the fields without their handlers, so they are hooked up
-            // again here. Removing first keeps a second subscription from being added. The region
-            // shapes are not reattached here.
+            // again here. Removing first keeps a second subscription from being added.
             if (inspectionExtents_ != null)
             {
                 inspectionExtents_.Changed -= InspectionExtents_Changed;
@@ -229,6 +231,16 @@ namespace TemplateTrayInspect
             {
                 partPresentExtents_.Changed -= PartPresentExtents_Changed;
                 partPresentExtents_.Changed += PartPresentExtents_Changed;
+            }
+            if (inspectionRegionShape_ != null)
+            {
+                inspectionRegionShape_.Changed -= InspectionRegionShape_Changed;
+                inspectionRegionShape_.Changed += InspectionRegionShape_Changed;
+            }
+            if (partPresentRegionShape_ != null)
+            {
+                partPresentRegionShape_.Changed -= PartPresentRegionShape_Changed;
+                partPresentRegionShape_.Changed += PartPresentRegionShape_Changed;
             }
             AddToolPropertiesIfNeeded();
         }
@@ -252,13 +264,19 @@ namespace TemplateTrayInspect
 
         protected override object Clone()
         {
-            // Throws if either extents is null. Images and region shapes are not carried over to
-            // the clone.
+            // Layouts and region shapes are copied (a missing one stays null); images and the
+            // location array are shared with the clone.
             return new TrayTool
             {
                 IndependentPartPresentRegions = IndependentPartPresentRegions,
-                InspectionExtents = InspectionExtents.Copy(),
-                PartPresentExtents = PartPresentExtents.Copy()
+                UseDynamicLocationArray = UseDynamicLocationArray,
+                InspectionInputImage = InspectionInputImage,
+                PartPresentInputImage = PartPresentInputImage,
+                InputLocationArray = InputLocationArray,
+                InspectionExtents = InspectionExtents?.Copy(),
+                InspectionRegionShape = InspectionRegionShape?.Copy(),
+                PartPresentExtents = PartPresentExtents?.Copy(),
+                PartPresentRegionShape = PartPresentRegionShape?.Copy()
             };
         }
 
@@ -308,11 +326,12 @@ namespace TemplateTrayInspect
                     prop.SetValue(PartPresentExtents, prop.GetValue(InspectionExtents));
                 foreach (PropertyInfo prop in InspectionExtents.GetOptionalProperties().Where(o => o.Key != "Rotate Rectangle Regions").Select(o => o.Value))
                     prop.SetValue(PartPresentExtents, prop.GetValue(InspectionExtents));
+                // A count change that is mirrored raises SfInspectionExtents too. The mirrored
+                // extents add SfPartPresentExtents through their own handler.
+                OnChanged(SfInspectionExtents);
             }
             else
             {
-                // A count change that is mirrored does not raise SfInspectionExtents. The mirrored
-                // extents raise SfPartPresentExtents through their own handler instead.
                 OnChanged(SfInspectionExtents);
             }
             ResumeAndRaiseChangedEvent();

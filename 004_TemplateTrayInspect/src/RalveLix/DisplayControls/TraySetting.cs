@@ -198,7 +198,7 @@ namespace RalveLix.DisplayControls
             if (mode == CameraMode.Offline || (mode == CameraMode.Live && Editing))
                 Enabled = true;
             else
-                Enabled = true;
+                Enabled = false;
         }
 
         public override void UpdateDisplay()
@@ -722,15 +722,21 @@ namespace RalveLix.DisplayControls
         }
 
         /// <summary>
-        /// This builds the right-click menu for an edit label. Graphical Edit always opens the
-        /// inspection region editor, whichever label was clicked. Precision Edit is offered only
-        /// when the extents supply an editor type and the control is hosted in a panel.
+        /// This builds the right-click menu for an edit label. Graphical Edit opens the region editor
+        /// of the clicked label: part-present for its label, inspection otherwise. Precision Edit is
+        /// offered only when the extents supply an editor type and the control is hosted in a panel.
         /// </summary>
         private void HandleRightClick(object sender, MouseEventArgs e,
                                       string title, Type editorType, ICogShape shape)
         {
             var menu = new ContextMenu();
-            menu.MenuItems.Add(new MenuItem("Graphical Edit", (s, ev) => { EditTrayInspectionBoundary(); }));
+            menu.MenuItems.Add(new MenuItem("Graphical Edit", (s, ev) =>
+            {
+                if (sender == lblEditPartPresent)
+                    EditTrayPartPresentBoundary();
+                else
+                    EditTrayInspectionBoundary();
+            }));
             if (Panel != null && editorType != null)
             {
                 menu.MenuItems.Add(new MenuItem("Precision Edit", (s, ev) =>
