@@ -61,7 +61,7 @@ namespace RalveLix.Server
         static String _ralveLixUser = null;
         /// <summary>
         /// Token of the inspection process in the active session, used to relaunch it as that user.
-        /// It is closed in StopMonitorRalveLix.
+        /// It is closed when it is replaced and in StopMonitorRalveLix.
         /// </summary>
         static IntPtr _hPTokenEI = IntPtr.Zero;
 
@@ -84,16 +84,20 @@ namespace RalveLix.Server
             if (_pipe != null) _pipe.Stop();
 
             if (_monitorTimer != null) _monitorTimer.Stop();
+            // Cleared so a check still running does not start the timer again.
+            _monitorTimer = null;
 
             WorkerBase.CloseHandle(_hPTokenEI);
+            _hPTokenEI = IntPtr.Zero;
         }
 
         private static void _monitorTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // The timer is paused for the whole check and restarted at the end. A check can sleep
             // 15 s for the delay, 60 s after a restart, and 5 s per killed process, and a
-            // System.Timers.Timer would otherwise fire again on another thread mid-check.
-            _monitorTimer.Stop();
+            // System.Timers.Timer would otherwise fire again on another thread mid-check. It is
+            // not restarted once StopMonitorRalveLix has cleared it.
+            _monitorTimer?.Stop();
 
             try
             {
@@ -102,7 +106,7 @@ namespace RalveLix.Server
                     Log.Info("Start with Windows not selected, not monitoring for RalveLix shutdown...");
                     // Restarted on this early return too, so monitoring resumes if the setting is
                     // switched on later.
-                    _monitorTimer.Start();
+                    _monitorTimer?.Start();
                     return;
                 }
 
@@ -155,10 +159,10 @@ namespace RalveLix.Server
                             UInt32 pid = WorkerBase.GetProcessId("RalveLix", dwSessionId);
                             IntPtr hProcess = WorkerBase.OpenProcess(MAXIMUM_ALLOWED, false, pid);
 
-                            if (!WorkerBase.OpenProcessToken(hProcess, TOKEN_DUPLICATE, ref _hPTokenEI))
-                            {
-                                WorkerBase.CloseHandle(hProcess);
-                            }
+                            WorkerBase.CloseHandle(_hPTokenEI);
+                            _hPTokenEI = IntPtr.Zero;
+                            WorkerBase.OpenProcessToken(hProcess, TOKEN_DUPLICATE, ref _hPTokenEI);
+                            WorkerBase.CloseHandle(hProcess);
 
                             Log.Info(
                                 String.Format("RalveLix instance {0} started again by user {1}, will monitor", instance, _ralveLixUser)
@@ -215,7 +219,7 @@ namespace RalveLix.Server
                         var startInfo = new ProcessStartInfo();
                         startInfo.WorkingDirectory = GlobalConstants.ExePath;
                         startInfo.FileName = Path.Combine(GlobalConstants.ExePath, "RalveLix.exe");
-                        startInfo.Arguments = "--source=Registry --instance=1";
+                        startInfo.Arguments = "--source=Registry --instance=" + instance;
                         startInfo.UseShellExecute = false;
 
                         //calculate time for waiting to start RalveLix again
@@ -297,7 +301,7 @@ namespace RalveLix.Server
                 WorkerBase.FlushLogs();
             }
 
-            _monitorTimer.Start();
+            _monitorTimer?.Start();
         }
         #endregion
 

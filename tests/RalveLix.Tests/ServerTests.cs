@@ -43,36 +43,43 @@ namespace RalveLix.Tests
         public void MonitorRestartsOnlyAnInstanceThatDiedWithoutNotice()
         {
             // Other tests change the shared settings of this process.
-            GlobalConstants.Common.DesiredInstances = 1;
+            GlobalConstants.Common.DesiredInstances = 2;
             GlobalConstants.Common.StartWithWindows = true;
             var key = Registry.LocalMachine.CreateSubKey(@"Software\Cognex\RalveLix");
             key.SetValue("AutoRestartDelay", 0);
-            var instance = new PipeServer { Instance = 1 };
+            // Instance 1 keeps running beside instance 2.
+            var running = new PipeServer { Instance = 1 };
+            running.Actions.Add("VERSION", (ss, log, args) => ss.WriteString("1.0"));
+            running.Start();
+            var instance = new PipeServer { Instance = 2 };
             instance.Actions.Add("VERSION", (ss, log, args) => ss.WriteString("1.0"));
             instance.Start();
             Program.MonitorRalveLix();
             try
             {
-                Assert.True(WaitFor(() => Logged("instance 1 started again"), 20), "monitor did not see the instance");
-                Assert.True(PipeClient.SendRequestEx("EI-SERVICE", "CLEAN_SHUTDOWN,1;", 2000, out var reply));
+                Assert.True(WaitFor(() => Logged("instance 2 started again"), 20), "monitor did not see the instance");
+                Assert.True(PipeClient.SendRequestEx("EI-SERVICE", "CLEAN_SHUTDOWN,2;", 2000, out var reply));
                 Assert.Equal("OK", reply);
                 instance.Stop();
                 Assert.True(WaitFor(() => Logged("instanceRunning False"), 20));
                 Assert.False(Logged("Delaying"), "an instance that closed cleanly was restarted");
 
                 instance.Start();
-                Assert.True(WaitFor(() => LogEvents.GetEvents().Count(e => e.RenderedMessage.Contains("instance 1 started again")) == 2, 20));
+                Assert.True(WaitFor(() => LogEvents.GetEvents().Count(e => e.RenderedMessage.Contains("instance 2 started again")) == 2, 20));
                 instance.Stop();
                 Assert.True(WaitFor(() => Logged("RalveLix processes started"), 30), "the instance was not restarted");
+                var started = LogEvents.GetEvents().Select(e => e.RenderedMessage).Single(m => m.StartsWith("CreateProcessAsUser Suceeded"));
+                var pid = started.Substring(started.IndexOf('[') + 1).TrimEnd(']');
+                Assert.True(WaitFor(() => File.ReadAllText($"/proc/{pid}/cmdline").Contains("RalveLix.exe"), 10));
+                Assert.Contains("--instance=2", File.ReadAllText($"/proc/{pid}/cmdline"));
             }
             finally
             {
-                // A check that is sleeping after the restart starts the timer again: keep it from restarting more.
-                GlobalConstants.Common.StartWithWindows = false;
                 Program.StopMonitorRalveLix();
                 instance.Stop();
+                running.Stop();
                 key.DeleteValue("AutoRestartDelay");
-                // The monitor started the real program (instance 1).
+                // The monitor started the real program (instance 2).
                 Directory.GetDirectories("/proc").Select(d => Path.GetFileName(d)).Where(id => id.All(char.IsDigit) && File.ReadAllText($"/proc/{id}/cmdline").Contains("RalveLix.exe"))
                     .ToList().ForEach(id => Process.GetProcessById(int.Parse(id)).Kill());
             }
