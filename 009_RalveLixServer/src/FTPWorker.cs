@@ -180,8 +180,8 @@ namespace RalveLix.Server
                     string remoteDir = Path.Combine(_FTPConfig.TargetSubdirectory, uploadDirectory.Substring(Common.DataStorageDir.Length).Trim(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
                     var filesToUpload = new List<string>();
                     filesToUpload.Add(resultFile.FullName);
-                    filesToUpload.AddRange(imageNames.Select(f => f.FullName).ToList());
-                    filesToUpload.AddRange(sdImageNames.Select(f => f.FullName).ToList());
+                    if (imageNames != null) filesToUpload.AddRange(imageNames.Select(f => f.FullName).ToList());
+                    if (sdImageNames != null) filesToUpload.AddRange(sdImageNames.Select(f => f.FullName).ToList());
 
                     Log.Info($"Found {filesToUpload.Count} files to upload to {remoteDir}: [{string.Join(", ", filesToUpload)}]");
 
