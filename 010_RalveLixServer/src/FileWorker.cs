@@ -108,10 +108,8 @@ namespace RalveLix.Server
 					{
 						Log.Info("Directory [" + path.FullName + "] no longer exists, removing from memory");
 						toRemove.Add(data);
-						if (ProcessedThisSession.Contains(path))
-						{
-							ProcessedThisSession.Remove(path);
-						}
+						// The date folders below the removed job folder are forgotten.
+						ProcessedThisSession.RemoveAll(x => x.Parent.FullName == path.FullName);
 					}
 				}
 				int removeCount = toRemove.Count;
@@ -181,7 +179,7 @@ namespace RalveLix.Server
 								bool validDateDirName = DateTime.TryParse(datedir.Name, out DateTime resultTarget);
 
 								//check for already processed directories and do them only once per session
-								if (!ProcessedThisSession.Contains(datedir))
+								if (!ProcessedThisSession.Exists(x => x.FullName == datedir.FullName))
 								{
 									//since folders cannot contain a date times , we need to see check the dir date longdate string vs the lastupdate field before we parse the date
 

@@ -443,7 +443,9 @@ namespace RalveLix.Server
 				if (WTSQuerySessionInformationW(WTS_CURRENT_SERVER_HANDLE, (uint)proc.SessionId, WTS_UserName,
 					out pUser, out pBytesReturned))
 				{
-					return Marshal.PtrToStringUni(pUser);
+					var userName = Marshal.PtrToStringUni(pUser);
+					WTSFreeMemory(pUser);
+					return userName;
 				}
 			}
 			Log.Error("Cannot get username for process [" + proc?.ProcessName + "]");
@@ -556,6 +558,7 @@ namespace RalveLix.Server
 				{
 					var err = Marshal.GetLastWin32Error();
 					Log.Error(string.Format("Cannot load environment, error = {0}", err));
+					CloseHandle(hDupToken);
 					return false;
 				}
 
@@ -571,6 +574,8 @@ namespace RalveLix.Server
 				{
 					var err = Marshal.GetLastWin32Error();
 					Log.Error(string.Format("Cannot create process as user [{0}], error = {1}", hDupToken, err));
+					DestroyEnvironmentBlock(lpEnvironment);
+					CloseHandle(hDupToken);
 					return false;
 				}
 

@@ -223,6 +223,13 @@ namespace RalveLix.Tests
             Assert.Equal(new[] { "Cam1/Job1/today.xml" }, worker.Processed);
             Assert.Equal(new[] { "Job1" }, config.LastSubmittedDates.Select(x => x.JobName));
             Assert.DoesNotContain("RemovedJob", File.ReadAllText(config.FilePath));
+
+            // A date folder more than a day old is scanned once a session.
+            Directory.CreateDirectory(Path.Combine(images, "2021-06-01", "10"));
+            File.WriteAllText(Path.Combine(images, "2021-06-01", "10", "marked.xml"), "<JobResult/>");
+            worker.Scan();
+            worker.Scan();
+            Assert.Single(worker.Processed, p => p == "Cam1/Job1/marked.xml");
         }
     }
 }
