@@ -138,7 +138,7 @@ namespace RalveLix
             get
             {
                 System.Windows.Media.PixelFormat pixelFormat;
-                Bitmap bitmap = Bitmap;
+                using Bitmap bitmap = Bitmap;
                 // Map the System.Drawing.Imaging.PixelFormat of the input 'image' to the 
                 // appropriate System.Windows.Media.PixelFormat for colored images
                 if ( bitmap.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb )
@@ -189,16 +189,16 @@ namespace RalveLix
             switch ( imageFormat )
             {
                 case ViDi2.ImageFormat.Bmp:
-                    Bitmap.Save( stream, ImageFormat.Bmp );
+                    using ( Bitmap bitmap = Bitmap ) bitmap.Save( stream, ImageFormat.Bmp );
                     break;
                 case ViDi2.ImageFormat.Jpeg:
-                    Bitmap.Save( stream, ImageFormat.Jpeg );
+                    using ( Bitmap bitmap = Bitmap ) bitmap.Save( stream, ImageFormat.Jpeg );
                     break;
                 case ViDi2.ImageFormat.Tiff:
-                    Bitmap.Save( stream, ImageFormat.Tiff );
+                    using ( Bitmap bitmap = Bitmap ) bitmap.Save( stream, ImageFormat.Tiff );
                     break;
                 case ViDi2.ImageFormat.Png:
-                    Bitmap.Save( stream, ImageFormat.Png );
+                    using ( Bitmap bitmap = Bitmap ) bitmap.Save( stream, ImageFormat.Png );
                     break;
                 default:
                     throw new NotSupportedException( "format not supported" );
@@ -213,8 +213,8 @@ namespace RalveLix
         }
 
         /// <summary>
-        /// Pixel memory is fetched on demand by the getters and kept in fields so Dispose can
-        /// release what was fetched.
+        /// Pixel memory is fetched on demand by the getters, once per lock, and kept in fields so
+        /// Dispose can release what was fetched.
         /// </summary>
         private class ImageLock : ViDi2.IPlanarImageLock
         {          
@@ -235,10 +235,10 @@ namespace RalveLix
                 get
                 {
                     if ( parent._image is ICogImage8GreyData )
-                        return (parent._image as ICogImage8GreyData).Get8GreyPixelMemory( CogImageDataModeConstants.Read, 0, 0, parent.Width, parent.Height ).Stride;
+                        return ( mem80 ??= (parent._image as ICogImage8GreyData).Get8GreyPixelMemory( CogImageDataModeConstants.Read, 0, 0, parent.Width, parent.Height ) ).Stride;
                     if ( parent._image is ICogImage16GreyData )
                     {
-                        mem160 = (parent._image as ICogImage16GreyData).Get16GreyPixelMemory( CogImageDataModeConstants.Read, 0, 0, parent.Width, parent.Height );
+                        mem160 ??= (parent._image as ICogImage16GreyData).Get16GreyPixelMemory( CogImageDataModeConstants.Read, 0, 0, parent.Width, parent.Height );
                         // VisionPro gives the 16-bit stride in pixels; doubling gives bytes per
                         // row.
                         return mem160.Stride * 2;
@@ -255,8 +255,9 @@ namespace RalveLix
                         return new int[] { Step };
                     if ( parent._image is ICogImage24PlanarColorData )
                     {
-                        (parent._image as ICogImage24PlanarColorData).Get24PlanarColorPixelMemory( CogImageDataModeConstants.Read, 0, 0, parent.Width, parent.Height,
-                            out mem80, out mem81, out mem82 );
+                        if ( mem80 == null )
+                            (parent._image as ICogImage24PlanarColorData).Get24PlanarColorPixelMemory( CogImageDataModeConstants.Read, 0, 0, parent.Width, parent.Height,
+                                out mem80, out mem81, out mem82 );
                         return new int[] { mem80.Stride, mem81.Stride, mem82.Stride };
                     }
                     throw new NotSupportedException( string.Format( "unsupported image type {0}", parent._image.GetType() ) );
@@ -269,8 +270,9 @@ namespace RalveLix
                 {
                     if ( parent._image is ICogImage8GreyData || parent._image is ICogImage16GreyData )
                         return new IntPtr[] { PixelData };
-                    (parent._image as ICogImage24PlanarColorData).Get24PlanarColorPixelMemory( CogImageDataModeConstants.ReadWrite, 0, 0, parent.Width, parent.Height,
-                       out mem80, out mem81, out mem82 );
+                    if ( mem80 == null )
+                        (parent._image as ICogImage24PlanarColorData).Get24PlanarColorPixelMemory( CogImageDataModeConstants.ReadWrite, 0, 0, parent.Width, parent.Height,
+                           out mem80, out mem81, out mem82 );
                     // Plane pointers are returned from mem82 down to mem80.
                     return new IntPtr[] { mem82.Scan0, mem81.Scan0, mem80.Scan0 };
                 }
@@ -281,10 +283,10 @@ namespace RalveLix
                 get
                 {
                     if ( parent._image is ICogImage8GreyData )
-                        return (parent._image as ICogImage8GreyData).Get8GreyPixelMemory( CogImageDataModeConstants.Read, 0, 0, parent.Width, parent.Height ).Scan0;
+                        return ( mem80 ??= (parent._image as ICogImage8GreyData).Get8GreyPixelMemory( CogImageDataModeConstants.Read, 0, 0, parent.Width, parent.Height ) ).Scan0;
                     if ( parent._image is ICogImage16GreyData )
                     {
-                        mem160 = (parent._image as ICogImage16GreyData).Get16GreyPixelMemory( CogImageDataModeConstants.Read, 0, 0, parent.Width, parent.Height );
+                        mem160 ??= (parent._image as ICogImage16GreyData).Get16GreyPixelMemory( CogImageDataModeConstants.Read, 0, 0, parent.Width, parent.Height );
                         return mem160.Scan0;
                     }
                     throw new NotSupportedException( "PixelData Property not supported with multi channels images" );

@@ -559,6 +559,10 @@ namespace RalveLix
                 {
                     if (lockObtained)
                     {
+                        // Another thread may have built the control while this one waited for
+                        // the lock.
+                        if (m_vidi != null) return m_vidi;
+
                         var candidateConstructor4arg = default(ConstructorInfo);
                         var candidateConstructor5arg = default(ConstructorInfo);
 
@@ -1034,7 +1038,8 @@ namespace RalveLix
                                         // rewound before loading it again.
                                         s.Seek(0, SeekOrigin.Begin);
                                         Log.Info($"Re-loading ViDi Workspace from stream to enable HDM tools: [{workspaceName}]...");
-                                        m_loadWorkspaceStream3Arg.Invoke(localControl.Workspaces, new object[] { uniqueName, s, loadedOnGpus });
+                                        localControl.Workspaces.Remove(uniqueName);
+                                        Workspace = (ViDi2.IWorkspace)m_loadWorkspaceStream3Arg.Invoke(localControl.Workspaces, new object[] { uniqueName, s, loadedOnGpus });
                                     }
                                     else if (m_loadWorkspaceFile3Arg != null && m_saveWorkspaceInteface != null)
                                     {
@@ -1042,7 +1047,7 @@ namespace RalveLix
                                         string tempPath = Utils.GetTempFilePathWithExtension(".vrws");
                                         m_saveWorkspaceInteface.Invoke(Workspace, new object[] { tempPath });
                                         localControl.Workspaces.Remove(uniqueName);
-                                        m_loadWorkspaceFile3Arg.Invoke(localControl.Workspaces, new object[] { uniqueName, tempPath, loadedOnGpus });
+                                        Workspace = (ViDi2.IWorkspace)m_loadWorkspaceFile3Arg.Invoke(localControl.Workspaces, new object[] { uniqueName, tempPath, loadedOnGpus });
                                         System.IO.File.Delete(tempPath);
                                     }
                                 }
@@ -1092,6 +1097,8 @@ namespace RalveLix
         /// </summary>
         protected static void StartThreads()
         {
+            // A restart after StopThreads clears the shutdown request it left set.
+            _terminate.Reset();
             int numDevices = AvailableComputeDevices.Count;
 
             for (int i = 0; i < numDevices; i++)
@@ -1115,7 +1122,7 @@ namespace RalveLix
 
         protected static void StopThreads()
         {
-            // The terminate event is never reset here, so after this call
+            // The terminate event stays set until StartThreads resets it, so after this call
             // EnqueueAndProcessWorkItem returns "Shutdown Requested" at once.
             _terminate.Set();
             foreach (var worker in _workers)

@@ -138,6 +138,7 @@ namespace RalveLix.ToolSettingsContent
                                     InputSelectors[index - 1].LinkType = info.Usage;
                                     InputSelectors[index - 1].DestinationPath = info.Path;
                                     InputSelectors[index - 1].UpdateDisplay();
+                                    InputSelectors[index - 1].SelectionChangeCommitted -= InputImage_SelectionChangeCommitted;
                                     InputSelectors[index - 1].SelectionChangeCommitted += InputImage_SelectionChangeCommitted;
                                 }
                             }
