@@ -76,10 +76,10 @@ namespace RalveLix.ConfigurationUtil
 
         public static bool ValidateIPAddress(string ipStr)
         {
-            const string pattern = @"\b\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}\b";
+            const string pattern = @"^\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}$";
             var regex = new System.Text.RegularExpressions.Regex(pattern);
             var result = regex.Match(ipStr);
-            return result.Success;
+            return result.Success && IPAddressToIntArray(ipStr).All(x => x <= 255);
         }
 
     }

@@ -54,6 +54,7 @@ namespace RalveLix.ConfigurationUtil
                 foreach (var nicPortEntry in _nicPortEntryControls)
                 {
                     panelNicPorts.Controls.Remove(nicPortEntry);
+                    nicPortEntry.Dispose();
                 }
                 _nicPortEntryControls.Clear();
 
