@@ -25,6 +25,11 @@ namespace RalveLix
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                m_preEditor.Dispose();
+                m_postEditor.Dispose();
+            }
             base.Dispose(disposing);
         }
 
