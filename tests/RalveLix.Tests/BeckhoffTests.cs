@@ -55,5 +55,14 @@ namespace RalveLix.Tests
                 plc.Dispose();
             }
         }
+
+        [Fact]
+        public void BeckhoffAddressesNeedANameBeforeEveryDot()
+        {
+            var helper = new BeckhoffTagHelper();
+            Assert.True(helper.ValidateAddress(new IntTag(), "MAIN.nCount", out _));
+            Assert.False(helper.ValidateAddress(new IntTag(), ".nCount", out _));
+            Assert.False(helper.ValidateAddress(new IntTag(), "", out _));
+        }
     }
 }

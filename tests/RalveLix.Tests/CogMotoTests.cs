@@ -56,6 +56,39 @@ namespace RalveLix.Tests
         }
 
         [Fact]
+        public void CogMotoServerGoesOnAfterAnAddressItCannotUseAndAfterARestart()
+        {
+            using (var robot = new MotomanController(RobotPort))
+            {
+                robot[20] = 7;
+                var server = new CogMotoServer { Name = "Robot", PLCModel = "DX100", PLCAddress = "robot:" + RobotPort };
+                var client = new PLCClient { Server = server };
+                var job = new IntTag { Name = "Job", Address = "M20", Direction = TagDirection.Input };
+                client.Inputs.Add(job);
+
+                server.StartComms();
+                try
+                {
+                    // A host name gives no endpoint: the read fails and the worker goes on.
+                    Assert.False(client.CreateOrUpdateItem(job));
+                    server.PLCAddress = "127.0.0.1:" + RobotPort;
+                    Assert.True(client.CreateOrUpdateItem(job));
+                    Assert.Equal((short)7, job.Value);
+
+                    server.StopComms();
+                    server.StartComms();
+                    robot[20] = 8;
+                    Assert.True(client.CreateOrUpdateItem(job));
+                    Assert.Equal((short)8, job.Value);
+                }
+                finally
+                {
+                    server.StopComms();
+                }
+            }
+        }
+
+        [Fact]
         public void RequestFramesFollowTheRegisterCommandLayout()
         {
             // 32-byte header: "YERC", header size 0x20, data size, 3, division 1 (robot), ack 0, request id 0,

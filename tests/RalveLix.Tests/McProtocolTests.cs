@@ -1,5 +1,6 @@
 using Cognex.PLC;
 using Cognex.PLCDirect;
+using Cognex.VS.GC.FactoryFloorProtocol;
 using Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi;
 using RalveLix.Stubs;
 using System;
@@ -93,6 +94,29 @@ namespace RalveLix.Tests
         }
 
         [Fact]
+        public void McProtocolTcpReconnectsAfterClose()
+        {
+            _plc.SetWord("D0", 9);
+            using (var mc = Open())
+            {
+                mc.Close();
+                Assert.False(mc.GetConnectionStatus());
+
+                mc.ReadDeviceBlock("D0", 1, out ushort[] words);
+                Assert.Equal(9, words[0]);
+                Assert.True(mc.GetConnectionStatus());
+            }
+        }
+
+        [Fact]
+        public void MCPLCDataReadsABufferOfOneByte()
+        {
+            Assert.True(new MCPLCData { Bytes = new byte[] { 0x04 }, Offset = 2 }.ReadBoolean());
+            Assert.False(new MCPLCData { Bytes = new byte[] { 0x04 }, Offset = 1 }.ReadBoolean());
+            Assert.Equal(0, new MCPLCData { Bytes = new byte[] { 0x04 } }.ReadInt16());
+        }
+
+        [Fact]
         public void MCProtocolReaderWritesAndReadsSymbols()
         {
             _plc.SetWord("D410", 0x0004);
@@ -109,6 +133,43 @@ namespace RalveLix.Tests
                 Assert.True(reader.ReadSymbolInfo("M7", typeof(bool)).ReadBoolean());
                 Assert.True(reader.ReadSymbolInfo("D410.2", typeof(bool)).ReadBoolean());
                 Assert.False(reader.ReadSymbolInfo("D410.1", typeof(bool)).ReadBoolean());
+
+                // A char array is written two chars a word and reads back the same way.
+                reader.WriteSymbol("D420", typeof(char[]), "ABCDE".ToCharArray());
+                Assert.Equal("ABCDE", reader.ReadArraySymbolInfo("D420", typeof(char[]), 5).ReadAnsiString());
+
+                reader.Connect("127.0.0.1", Port, McFrame.MC4E);
+                Assert.Equal(0x0005, reader.ReadSymbolInfo("D410", typeof(short)).ReadInt16());
+                Assert.Equal("4E", _plc.LastFrame);
+            }
+            finally
+            {
+                reader.Dispose();
+            }
+        }
+
+        [Fact]
+        public void MCProtocolReaderPollsWordArraysUpToTheEndOfTheDevice()
+        {
+            // The last six words of D: two 32-bit elements and two 16-bit ones.
+            _plc.SetWord("D12282", 0x1234);
+            _plc.SetWord("D12283", 0x0001);
+            _plc.SetWord("D12284", 0x5678);
+            _plc.SetWord("D12285", 0x0002);
+            _plc.SetWord("D12286", 7);
+            _plc.SetWord("D12287", 8);
+            var reader = new MCProtocolReader("127.0.0.1", Port, "MC3E");
+            try
+            {
+                reader.Connect("127.0.0.1", Port);
+                reader.TryAddDeviceNotification("Longs", "D12282", typeof(int[]), 2, 8, out int longs, null);
+                reader.TryAddDeviceNotification("Shorts", "D12286", typeof(short[]), 2, 4, out int shorts, null);
+
+                byte[] Polled(int handle) { reader.TryRead(handle, out IPLCSymbol symbol); return ((MCPLCData)symbol).Bytes; }
+                Assert.True(WaitFor(() => Polled(shorts)[0] == 7, 5), "short array not polled");
+                Assert.True(WaitFor(() => Polled(longs)[0] == 0x34, 5), "int array not polled");
+                Assert.Equal(new byte[] { 0x34, 0x12, 0x01, 0x00, 0x78, 0x56, 0x02, 0x00 }, Polled(longs));
+                Assert.Equal(new byte[] { 7, 0, 8, 0 }, Polled(shorts));
             }
             finally
             {
@@ -125,6 +186,7 @@ namespace RalveLix.Tests
             var ready = new BoolTag { Name = "Ready", Address = "M10", Direction = TagDirection.Input };
             var flag = new BoolTag { Name = "Flag", Address = "D101.3", Direction = TagDirection.Input };
             var code = new CharArrayTag { Name = "Code", Address = "D110", Elements = 8, Direction = TagDirection.Input };
+            var offset = new SIntTag { Name = "Offset", Address = "D102", Direction = TagDirection.Input };
             var result = new DWordTag { Name = "Result", Address = "D200", Direction = TagDirection.Output };
             var changed = new ConcurrentDictionary<object, bool>();
             client.InputChanged += (sender, e) => changed[sender] = true;
@@ -132,9 +194,9 @@ namespace RalveLix.Tests
             {
                 server.StartComms();
                 Assert.True(server.Connected);
-                foreach (var tag in new Tag[] { count, ready, flag, code }) client.Inputs.Add(tag);
+                foreach (var tag in new Tag[] { count, ready, flag, code, offset }) client.Inputs.Add(tag);
                 client.Outputs.Add(result);
-                foreach (var tag in new Tag[] { count, ready, flag, code, result })
+                foreach (var tag in new Tag[] { count, ready, flag, code, offset, result })
                     Assert.True(client.CreateOrUpdateItem(tag), tag.Name);
 
                 _plc.SetWord("D100", 1234);
@@ -142,8 +204,9 @@ namespace RalveLix.Tests
                 _plc.SetWord("D101", 1 << 3);
                 _plc.SetWord("D110", 0x4241);   // "AB"
                 _plc.SetWord("D111", 0x4443);   // "CD"
-                Assert.True(WaitFor(() => count.Value == 1234 && ready.Value && flag.Value && code.GetValueString() == "ABCD", 5),
-                    $"inputs: {count.Value} {ready.Value} {flag.Value} {code.GetValueString()}");
+                _plc.SetWord("D102", 0xFFFD);   // -3 in the low byte
+                Assert.True(WaitFor(() => count.Value == 1234 && ready.Value && flag.Value && code.GetValueString() == "ABCD" && offset.Value == -3, 5),
+                    $"inputs: {count.Value} {ready.Value} {flag.Value} {code.GetValueString()} {offset.Value}");
                 Assert.True(changed.ContainsKey(count) && changed.ContainsKey(code));
 
                 result.Value = 0xCAFEF00D;

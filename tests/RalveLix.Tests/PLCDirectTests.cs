@@ -83,6 +83,16 @@ namespace RalveLix.Tests
             var text = new StringTag();
             text.ClearValue("none", 0);
             Assert.Equal("none", text.GetValue());
+
+            // Chars come in swapped pairs; an odd count keeps the first char of the last pair.
+            Assert.Equal(new[] { 'B', 'A', 'D' }, new MBTagHelper().CharArrayFromString("ABCD", 3));
+
+            // An S7 string: allocated length, used length, then the text.
+            var s7 = new StringTag { Address = "DB1.DBB10[4]", PLC = new PLCClient { Server = new ASSIS7Server() } };
+            Assert.True(s7.SetValue("ABCDEF"));
+            Assert.Equal(new[] { (char)4, (char)4, 'A', 'B', 'C', 'D' }, (char[])s7.GetValue());
+            Assert.True(s7.SetValue(new object[] { (char)4, (char)2, 'X', 'Y', '\0', '\0' }));
+            Assert.Equal("XY", s7.Value);
         }
 
         [Fact]

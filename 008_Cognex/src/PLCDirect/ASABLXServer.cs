@@ -85,10 +85,9 @@ namespace Cognex.PLCDirect
             {
                 // If PLCModel is null or does not name a library Model value, TryParse fails and
                 // the model falls back to ControlLogix.
-                Model mod = Model.ControlLogix;
-                // TryParse writes default(Model) into mod when it fails, so a bad PLCModel ends up
-                // as the enum's zero value and may not stay ControlLogix.
-                Enum.TryParse(PLCModel, out mod);
+                Model mod;
+                if (!Enum.TryParse(PLCModel, out mod))
+                    mod = Model.ControlLogix;
 
                 _device1 = new Device(PLCAddress, mod);
                 _device1.TimeoutTransaction = _transactionTimeout;

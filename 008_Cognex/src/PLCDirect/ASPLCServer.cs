@@ -70,7 +70,7 @@ namespace Cognex.PLCDirect
             }
             if (CheckPLCType(PLCType) == false)
             {
-                Log.Error($"ActivePLCType is set to {ActivePLCTypeStorage.ActivePLCType} which is not correct for {PLCType}!  Change the setting in Common.cfg");
+                Log.Error($"ActivePLCType is set to {ActivePLCTypeStorage?.ActivePLCType} which is not correct for {PLCType}!  Change the setting in Common.cfg");
                 return;
             }
             if (_channel1 == null)

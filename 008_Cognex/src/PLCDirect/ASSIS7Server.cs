@@ -74,10 +74,10 @@ namespace Cognex.PLCDirect
 		{
             try
             {
-                // An unparsable PLCModel leaves mod at default(Model), because TryParse overwrites
-                // the S7_1200 starting value.
-                Model mod = AutomatedSolutions.Win.Comm.SI.S7.Model.S7_1200;
-                Enum.TryParse(PLCModel, out mod);
+                // An unparsable PLCModel falls back to S7_1200.
+                Model mod;
+                if (!Enum.TryParse(PLCModel, out mod))
+                    mod = AutomatedSolutions.Win.Comm.SI.S7.Model.S7_1200;
 
                 _device1 = new AutomatedSolutions.Win.Comm.SI.S7.Device(PLCAddress, mod);
                 _device1.TimeoutTransaction = _transactionTimeout;

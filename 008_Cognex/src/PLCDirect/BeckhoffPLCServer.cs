@@ -495,10 +495,19 @@ namespace Cognex.PLCDirect
                         // set status disconnected first so that we can force a reconnection 
                         SetConnected(false, PLCDisconnectReason.ConnectionLost);
                     }
-                    var adsstate = _adsConnection.ReadState();
-                    if (adsstate.AdsState == AdsState.Run)
+                    try
                     {
-                        SetConnected(true, PLCDisconnectReason.Unknown);
+                        var adsstate = _adsConnection.ReadState();
+                        if (adsstate.AdsState == AdsState.Run)
+                        {
+                            SetConnected(true, PLCDisconnectReason.Unknown);
+                        }
+                    }
+                    catch (Exception error)
+                    {
+                        // The router answered but the runtime did not, so the PLC counts as lost.
+                        Log.Error($"Unable to read the state of PLC [{Name}]", error);
+                        SetConnected(false, PLCDisconnectReason.ConnectionLost);
                     }
                     break;
 

@@ -169,13 +169,12 @@ namespace Cognex.PLCDirect
 
             for (int i = 0; i < splitAdd.Length; i++)
             {
-                // An empty first segment is skipped here and is caught later by the leading-number
-                // and character checks.
-                if (String.IsNullOrWhiteSpace(splitAdd[i]) && i != 0)
+                // An empty segment anywhere, the first included, is refused; so is an empty address.
+                if (String.IsNullOrWhiteSpace(splitAdd[i]))
                 {
                     // With "MAIN.", Split yields "MAIN" and "", so the empty last segment gets the
                     // more specific message.
-                    if (i == splitAdd.Length - 1)
+                    if (i == splitAdd.Length - 1 && i != 0)
                     {
                         message = $"Invalid format, variables must not end with a '.'";
                         return false;
@@ -186,7 +185,7 @@ namespace Cognex.PLCDirect
             }
 
             // The star lets an empty segment match, but the loop above has already rejected empty
-            // segments after the first.
+            // segments.
             Regex basicValidationRegex = new Regex("^(?!\\d)\\w*$");
             // The atomic group takes every character up to the first '[' and never backtracks;
             // Index is greedy up to the last ']', so "a[1][2]" gives Index "1][2" and is then

@@ -82,10 +82,19 @@ namespace Cognex.PLCDirect
         /// <summary>
         /// Reports connected at once without contacting the robot; the first exchange on the worker
         /// thread sets the real state. The thread is created once and started only while it is
-        /// unstarted.
+        /// unstarted; after StopComms the stopped worker is waited for and a new one is made.
         /// </summary>
         public override void StartComms()
         {
+            if (terminate.WaitOne(0))
+            {
+                m_thread?.Join();
+                m_thread = null;
+                // The new worker makes its own timer and socket.
+                m_pollTimer?.Dispose();
+                m_socket?.Close();
+                terminate.Reset();
+            }
             if (m_thread == null)
             {
                 m_thread = new Thread(this._Run)
@@ -112,7 +121,8 @@ namespace Cognex.PLCDirect
         }
 
         /// <summary>
-        /// Only signals the worker, which exits on its next wake. The worker is not joined here.
+        /// Only signals the worker, which exits on its next wake. The worker is not joined here, but
+        /// by the next StartComms.
         /// </summary>
         public override void StopComms()
         {
@@ -200,7 +210,7 @@ namespace Cognex.PLCDirect
             {
                 m_socket.SendTo(pack, ep);
             }
-            catch (SocketException)
+            catch (Exception e) when (e is SocketException || e is ArgumentNullException)
             {
                 item.Quality = false;
                 return;
@@ -254,7 +264,7 @@ namespace Cognex.PLCDirect
             {
                 m_socket.SendTo(writeWordPack, ep);
             }
-            catch (SocketException)
+            catch (Exception e) when (e is SocketException || e is ArgumentNullException)
             {
                 return;
             }
@@ -281,8 +291,8 @@ namespace Cognex.PLCDirect
 
         /// <summary>
         /// Accepts "a.b.c.d" with an optional ":port", and defaults to port 10040. Returns null
-        /// when the text does not match. An octet above 255 fails to parse and stays 0. A port
-        /// above 65535 makes the IPEndPoint constructor throw.
+        /// when the text does not match, and a send to it fails like one to an unreachable robot.
+        /// An octet above 255 fails to parse and stays 0. A port above 65535 stays 10040.
         /// </summary>
         private System.Net.IPEndPoint GetRobotEndPoint()
         {
@@ -305,7 +315,7 @@ namespace Cognex.PLCDirect
                 IPAddr[2] = byteTest;
             if (match.Groups[4].Length > 0 && byte.TryParse(match.Groups[4].Value, out byteTest))
                 IPAddr[3] = byteTest;
-            if (match.Groups[5].Length > 0 && Int32.TryParse(match.Groups[5].Value, out intTest))
+            if (match.Groups[5].Length > 0 && Int32.TryParse(match.Groups[5].Value, out intTest) && intTest <= IPEndPoint.MaxPort)
                 port = intTest;
 
 
@@ -385,7 +395,7 @@ namespace Cognex.PLCDirect
                 {
                     m_socket.SendTo(readPacket, ep);
                 }
-                catch (SocketException)
+                catch (Exception e) when (e is SocketException || e is ArgumentNullException)
                 {
                     continue;
                 }

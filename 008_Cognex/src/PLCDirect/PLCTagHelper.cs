@@ -20,7 +20,9 @@ namespace Cognex.PLCDirect
                 if (k + 1 < str.Length)
                 {
                     c[k] = str.ElementAt(k + 1);
-                    c[k + 1] = str.ElementAt(k);
+                    // With an odd Elements the last pair has no room for its second char.
+                    if (k + 1 < Elements)
+                        c[k + 1] = str.ElementAt(k);
                 }
                 else if (k < str.Length && (k + 1) < Elements)
                 {

@@ -119,6 +119,10 @@ namespace Cognex.PLCDirect
                 {
                     _value = readData.ReadByte();
                 }
+                else if(EiTag is SIntTag)
+                {
+                    _value = (sbyte)readData.ReadByte();
+                }
                 else if(EiTag is WordTag)
                 {
                     _value = readData.ReadUInt16();

@@ -18,11 +18,11 @@ namespace Cognex.PLCDirect
                 case PLCType.SiemensS7:
                     int nAllocation = ((S7TagHelper)this._PLC.TagHelper).NumberOfElementsFromTag(this);
                     // S7 layout: byte 0 holds the allocated length and byte 1 the used length,
-                    // then the text, truncated to the allocation; for allocation 10 and "AB" this
-                    // gives [10,2,'A','B',0,...].
+                    // then the text, both truncated to the allocation; for allocation 10 and "AB"
+                    // this gives [10,2,'A','B',0,...].
                     char[] rwcString = new char[nAllocation + 2];
                     rwcString[0] = (char)nAllocation;
-                    rwcString[1] = (char)Value.Length;
+                    rwcString[1] = (char)Math.Min(Value.Length, (int)nAllocation);
                     Value.CopyTo(0, rwcString, 2, Math.Min(Value.Length, (int)nAllocation));
                     return rwcString;
 
@@ -70,9 +70,9 @@ namespace Cognex.PLCDirect
                     {
                         case PLCType.SiemensS7:
                             char[] rwcString = Array.ConvertAll((object[])value, x => Convert.ToChar(x));
-                            // Skips the two S7 length header bytes and keeps the rest, padding
-                            // included.
-                            this.Value = new string(rwcString, 2, rwcString.Length - 2);
+                            // Skips the two S7 length header bytes and keeps the used length
+                            // given in the second, without the padding after it.
+                            this.Value = new string(rwcString, 2, Math.Min(rwcString[1], rwcString.Length - 2));
                             break;
                         case PLCType.ABLogix:
                             string[] rstrValue = Array.ConvertAll((object[])value, x => Convert.ToString(x));

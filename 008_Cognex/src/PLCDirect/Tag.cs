@@ -324,13 +324,23 @@ namespace Cognex.PLCDirect
                             // sets the event in its callback, and a reset after that would clear
                             // the signal and make the next write wait.
                             w.Reset();
-                            ds.BeginWrite(value, callback, this);
+                            try
+                            {
+                                ds.BeginWrite(value, callback, this);
+                            }
+                            catch
+                            {
+                                // No callback will come, so the next write must not wait for one.
+                                w.Set();
+                                throw;
+                            }
                         }
                         else
                         {
                             // The item holds the whole 16-bit register, so a Modbus bool tag is
                             // written by reading the register, changing one bit and writing it
-                            // back. Failures here are logged at Debug and do not disconnect.
+                            // back. Failures here, a bad read or an unparsed address included, fail
+                            // the write; exceptions are logged at Debug, and none disconnects.
                             MBTagHelper helper = PLC.TagHelper as MBTagHelper;
                             if (helper != null && this is BoolTag)
                             {
@@ -361,9 +371,11 @@ namespace Cognex.PLCDirect
                                             // written back as 0x00FB.
                                             ds.Write(bitmask);
                                         }
-
-
+                                        else
+                                            writeFailed = true;
                                     }
+                                    else
+                                        writeFailed = true;
                                 }
                                 catch (Exception ex)
                                 {
@@ -414,9 +426,11 @@ namespace Cognex.PLCDirect
                             }
                         }
                     }
-                    // Reaching here marks the link connected; for an asynchronous write this
-                    // happens once BeginWrite returns, before the write completes.
-                    _PLC.SetConnected(true, PLCDisconnectReason.Unknown);
+                    // Reaching here marks the link connected, unless the Modbus bit write failed;
+                    // for an asynchronous write this happens once BeginWrite returns, before the
+                    // write completes.
+                    if (!writeFailed)
+                        _PLC.SetConnected(true, PLCDisconnectReason.Unknown);
                 }
                 catch (ItemException ex)
                 {

@@ -63,10 +63,10 @@ namespace Cognex.VS.GC.FactoryFloorProtocol
         {
             if (Bytes != null && Offset < Bytes.Length * 8)
             {
-                // Only the first two bytes are combined, low byte first. Example: Bytes {0x04,
-                // 0x01} gives 0x0104, so Offset 2 and Offset 8 read true. Offsets 16 and above
-                // always read false.
-                var value = Bytes[0] + (Bytes[1] << 8); //bit order network (low byte first 0 .. 15)
+                // Only the first two bytes are combined, low byte first; a single byte stands
+                // alone. Example: Bytes {0x04, 0x01} gives 0x0104, so Offset 2 and Offset 8 read
+                // true. Offsets 16 and above always read false.
+                var value = Bytes[0] + (Bytes.Length > 1 ? Bytes[1] << 8 : 0); //bit order network (low byte first 0 .. 15)
                 var bit = value >> Offset & 1;
                 if (bit > 0)
                     return true;
@@ -95,7 +95,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol
 
         public short ReadInt16()
         {
-            if (Bytes != null && Bytes.Length > 0)
+            if (Bytes != null && Bytes.Length > 1)
             {
                 return BitConverter.ToInt16(Bytes, 0);
             }

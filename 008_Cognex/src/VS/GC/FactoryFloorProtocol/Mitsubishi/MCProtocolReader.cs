@@ -144,13 +144,13 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
                         // Size is in 16-bit words, so one read unit is Size * 2 bytes: 2 for WORD,
                         // 4 for DWORD entries.
                         int deviceTypeSizeInbyte = _pollingDataList[i].Size * 2;
-                        // Number of read units needed to cover the buffer, rounded up. Example: 10
-                        // Int16 elements give a 10-byte Bytes for a WORD entry, so ceil(10 * 2 /
-                        // 2) = 10 words are read.
-                        int loopCnt = (int)Math.Ceiling((double)(bytelen* dataSizePerType) / (double)deviceTypeSizeInbyte);
+                        // Number of read units needed to cover the buffer, rounded up, read as
+                        // loopCnt * Size words. Example: 10 Int16 elements give a 20-byte Bytes for
+                        // a WORD entry, so ceil(20 / 2) = 10 words are read.
+                        int loopCnt = (int)Math.Ceiling((double)bytelen / (double)deviceTypeSizeInbyte);
                         byte[] tempBytes;
 
-                        _mcClient.ReadDeviceBlock(_pollingDataList[i].AddressStr, loopCnt, out tempBytes);
+                        _mcClient.ReadDeviceBlock(_pollingDataList[i].AddressStr, loopCnt * _pollingDataList[i].Size, out tempBytes);
                         // Only the first bytelen bytes are copied; any extra bytes from the
                         // rounded-up read are dropped.
                         for(int j=0;j< retBytes.Length;j++)
@@ -372,12 +372,12 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
         {
             try
             {
-                if (_mcClient == null)
+                // An existing client is closed and replaced, so the link uses cmdFrame.
+                if (_mcClient != null)
                 {
-                    // cmdFrame is used only when a client is created here; an existing client
-                    // keeps its frame.
-                    _mcClient = new McProtocolTcp(netID, port, cmdFrame);
+                    _mcClient.Dispose();
                 }
+                _mcClient = new McProtocolTcp(netID, port, cmdFrame);
 
                 if (_mcClient.IsConnected)
                 {
@@ -519,8 +519,9 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
                 {
                     byte[] tempBytes = null;
                     // Each element is read by its own request at the next word address. Example:
-                    // an Int32 array at D100 reads D100, D102, D104.
-                    string addressName = deviceType.ToString() + (address + wordPerElement * i);
+                    // an Int32 array at D100 reads D100, D102, D104. One-byte elements are packed
+                    // two a word, as written and polled: element i is byte i % 2 of word i / 2.
+                    string addressName = deviceType.ToString() + (address + (byteLenPerElement == 1 ? i / 2 : wordPerElement * i));
                     _mcClient.ReadDeviceBlock(addressName, wordPerElement, out tempBytes);
                     switch (wordPerElement)
                     {
@@ -532,7 +533,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
                                     // one byte per element while the reply holds two.
                                     if((i * byteLenPerElement + j) < retBytes.Length)
                                     {
-                                        retBytes[i * byteLenPerElement + j] = tempBytes[j];
+                                        retBytes[i * byteLenPerElement + j] = tempBytes[(i * byteLenPerElement + j) % 2];
                                     }
                                 }
                             }
@@ -875,7 +876,10 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
                 // The handle is the hash of the new entry, used later by TryRead and
                 // TryDeleteDeviceNotification.
                 handle = memData.GetHashCode();
-                _pollingDataList.Add(memData);
+                lock (_pollingDataList)
+                {
+                    _pollingDataList.Add(memData);
+                }
             }
             else
             {
@@ -916,7 +920,10 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
 
                 if (idx >= 0)
                 {
-                    _pollingDataList.RemoveAt(idx);
+                    lock (_pollingDataList)
+                    {
+                        _pollingDataList.RemoveAt(idx);
+                    }
                 }
                 else
                 {

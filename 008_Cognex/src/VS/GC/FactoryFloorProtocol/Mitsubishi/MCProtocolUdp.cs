@@ -12,6 +12,10 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi
     public class McProtocolUdp : McProtocolBase
     {
         /// <summary>
+        /// Receive timeout in milliseconds, as for TCP: a lost request or reply fails the command.
+        /// </summary>
+        int kReceiveTimeOut = 100;
+        /// <summary>
         /// Constructor
         /// </summary>
         /// <param name="iPortNumber">Port number</param>
@@ -30,6 +34,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi
         {
             // Binds locally to the same port number as the PLC port.
             Client = new UdpClient(iPortNumber);
+            Client.Client.ReceiveTimeout = kReceiveTimeOut;
         }
 
         /// <summary>
@@ -79,7 +84,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi
                 var endPoint = new IPEndPoint(IPAddress.Parse(HostName), PortNumber);
                 do
                 {
-                    // Receive blocks with no timeout if no datagram arrives.
+                    // Receive throws once kReceiveTimeOut passes with no datagram.
                     byte[] response = socket.Receive(ref endPoint);
                     ms.Write(response, 0, response.Length);
                 } while (0 < socket.Available);

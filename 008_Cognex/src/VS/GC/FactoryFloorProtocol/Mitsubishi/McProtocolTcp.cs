@@ -128,6 +128,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi
                 {
                     client.Close();
                 }
+                IsConnected = false;
             }
 
 
