@@ -66,7 +66,7 @@ namespace Cognex.PLCDirect
                 m_supportedTypes = featureSetMap; 
             }
 
-            if (Enum.TryParse(model, out Model m))
+            if (Enum.TryParse(model, out Model m) && m_supportedTypes.ContainsKey(m))
             {
                 if (input != null)
                 {

@@ -122,7 +122,7 @@ namespace Cognex.PLCDirect
         {
             string sMsg;
             string sDetail = evArgs.Message;  // Temporary message holder
-            if (sDetail.Contains("connected party did not properly repsond"))
+            if (sDetail.Contains("connected party did not properly respond"))
             {
                 sDetail = "PLC connection lost";
             }

@@ -77,15 +77,14 @@ namespace Cognex.PLCDirect
                 };
             }
 
-            // An unrecognized model name gives an empty dictionary rather than an exception.
-            if(Enum.TryParse(model, out BeckhoffPLCServer.Models mod))
+            // An unrecognized model name, or one with no entry, gives an empty dictionary rather
+            // than an exception.
+            if(Enum.TryParse(model, out BeckhoffPLCServer.Models mod) && m_supportedTypes.ContainsKey(mod))
             {
                 if (input != null)
                 {
                     foreach (Type item in input.Values)
                     {
-                        // This indexer throws KeyNotFoundException for a parsed model that has no
-                        // entry, since only TwinCAT3 is filled in.
                         if (m_supportedTypes[mod].Contains(item))
                         {
                             var name = item.Name;

@@ -181,7 +181,7 @@ namespace Cognex.PLCDirect
                         throw new NotImplementedException();
                     }
                     else if (value.GetType().IsArray)
-                        this.Value = (T)Convert.ChangeType(((object[])value)[0], typeof(T));
+                        this.Value = (T)Convert.ChangeType(((Array)value).GetValue(0), typeof(T));
                     else
                         this.Value = (T)Convert.ChangeType(value, typeof(T));
                 }

@@ -112,6 +112,11 @@ namespace Cognex.PLCDirect
                 }
                 int done = ShouldPassImages.Count(x => x.ImagePath != null && x.CorrectResult != null) + ShouldFailImages.Count(x => x.ImagePath != null && x.CorrectResult != null);
 
+                if (TotalImages == 0)
+                {
+                    return 0;
+                }
+
                 return (int)((double)done / (double)TotalImages * 100.0);
             }
         }

@@ -138,7 +138,7 @@ namespace Cognex.PLCDirect
 
         /// <summary>
         /// Same contract as in S7TagHelper: a blank model means ModbusTCPMaster, an unknown name
-        /// gives an empty result, and a model that parses but has no table entry throws.
+        /// gives an empty result, and so does a model that parses but has no table entry.
         /// </summary>
         public override Dictionary<string, Type> FilterAllowedTagTypes(string model, Dictionary<string, Type> input = null)
         {
@@ -159,7 +159,7 @@ namespace Cognex.PLCDirect
             }
 
             Model _model;
-            if (Enum.TryParse(model, out _model))
+            if (Enum.TryParse(model, out _model) && m_supportedTypes.ContainsKey(_model))
             {
                 if (input != null)
                 {

@@ -43,7 +43,7 @@ namespace Cognex.PLCDirect
                 };
             }
 
-            if (Enum.TryParse<CogMotoServer.Models>(model, out var parsedModel))
+            if (Enum.TryParse<CogMotoServer.Models>(model, out var parsedModel) && m_supportedTypes.ContainsKey(parsedModel))
             {
                 // With an input dictionary, only its values the model supports are kept; a type
                 // listed under two keys would be added twice and throw on the duplicate key.
@@ -51,7 +51,6 @@ namespace Cognex.PLCDirect
                 {
                     foreach (var inputType in input.Values)
                     {
-                        // A model that parses but has no entry here throws KeyNotFoundException.
                         if (m_supportedTypes[parsedModel].Contains(inputType))
                         {
                             var key = inputType.Name;

@@ -148,7 +148,7 @@ namespace Cognex.PLCDirect
                     else
                     {
                         Log.Warn($"Asycn start timer for tag [{tag.Name}:{tag.Address}] already exists");
-                        _tagTimers[tag].Start();
+                        _tagTimers[tag].Restart();
                     }
                 }
                 else
@@ -206,12 +206,12 @@ namespace Cognex.PLCDirect
                     {
                         sbs[i] = new StringBuilder();
 
-                        sbs[i].Append(string.Format(formatStr, (int)(i * scale)));
+                        sbs[i].Append(string.Format(formatStr, (int)(min + i * scale)));
                     }
 
                     for (int i = 0; i < 100; i++)
                     {
-                        int row = (int)(arr[i] / scale);
+                        int row = (int)((arr[i] - min) / scale);
                         for (int j = 0; j < rows; j++)
                         {
                             if (j == row)
@@ -242,7 +242,7 @@ namespace Cognex.PLCDirect
                     var bins = WriteTimeMovingAverage.GetHistogram(arr, scale);
                     int zeroStreak = 0;
 
-                    for (int i = 0; i <= rows; i++)
+                    for (int i = (int)(min / scale); i <= (int)(max / scale); i++)
                     {
                         string labelStr = string.Format(formatStr, i * 5);
                         string value;
@@ -339,10 +339,12 @@ namespace Cognex.PLCDirect
                         IPEndPoint endPoint = new IPEndPoint(ip, 23);
 
                         // Finds PC's least restrictive IP address
-                        Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);                        
-                        socket.Connect(endPoint);
-                        
-                        return ((IPEndPoint)socket.LocalEndPoint).Address.ToString();
+                        using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+                        {
+                            socket.Connect(endPoint);
+
+                            return ((IPEndPoint)socket.LocalEndPoint).Address.ToString();
+                        }
                     }
                 }
                 catch (Exception)

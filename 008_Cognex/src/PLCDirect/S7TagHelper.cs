@@ -88,7 +88,7 @@ namespace Cognex.PLCDirect
             // invalid tag address format
             if (!ParseTagAddress(newAddress, out string area, out char width, out short address, out short bit, out short count))
             {
-                message = string.Format("Invalid tag address format {0}", tag.Address);
+                message = string.Format("Invalid tag address format {0}", newAddress);
                 return false;
             }
 
@@ -188,8 +188,8 @@ namespace Cognex.PLCDirect
 
             Dictionary<string, Type> collection = new Dictionary<string, Type>();
 
-            // Built once and shared by all instances. Every Model that reaches the lookups below
-            // needs an entry here, or the indexer throws KeyNotFoundException.
+            // Built once and shared by all instances. A Model with no entry here gives an empty
+            // result.
             if (m_supportedTypes == null)
             {
                 m_supportedTypes = new Dictionary<Model, Type[]>
@@ -273,7 +273,7 @@ namespace Cognex.PLCDirect
             }
 
             Model _model;
-            if (Enum.TryParse(model, out _model))
+            if (Enum.TryParse(model, out _model) && m_supportedTypes.ContainsKey(_model))
             {
                 if (input != null)
                 {

@@ -135,12 +135,12 @@ namespace Cognex.PLCDirect
                     tag.ValueChanged += client.OnInputChanged;
                     ioItem.InputChanged += tag.PLCTag_DataChanged;
                     ioItem.Direction = TagDirection.Input;
-                    _inputs.Add(ioItem);
+                    lock (_handlingReconnectionLock) _inputs.Add(ioItem);
                 }
                 else if (tag.Direction == TagDirection.Output)
                 {
                     ioItem.Direction = TagDirection.Output;
-                    _outputs.Add(ioItem);
+                    lock (_handlingReconnectionLock) _outputs.Add(ioItem);
                 }
 
                 if (shouldRead)
@@ -179,11 +179,11 @@ namespace Cognex.PLCDirect
                 if (tag.Direction == TagDirection.Input)
                 {
                     tag.ValueChanged -= client.OnInputChanged;
-                    _inputs.Remove(ioItem);
+                    lock (_handlingReconnectionLock) _inputs.Remove(ioItem);
                 }
                 else if (tag.Direction == TagDirection.Output)
                 {
-                    _outputs.Remove(ioItem);
+                    lock (_handlingReconnectionLock) _outputs.Remove(ioItem);
                 }
 
                 tag.PLCTag = null;

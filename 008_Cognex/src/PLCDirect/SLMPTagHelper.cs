@@ -54,7 +54,7 @@ namespace Cognex.PLCDirect
                 };
             }
 
-            if(Enum.TryParse(model, out SLMPPLCServer.Models modelEnum))
+            if(Enum.TryParse(model, out SLMPPLCServer.Models modelEnum) && m_supportedTypes.ContainsKey(modelEnum))
             {
                 if (input != null)
                 {

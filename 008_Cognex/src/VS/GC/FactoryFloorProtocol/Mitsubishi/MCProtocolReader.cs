@@ -785,12 +785,12 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
                     break;
             }
 
-            // Bit devices take the value directly; execution then continues into the word
-            // read-modify-write below.
+            // Bit devices take the value directly, with no word read-modify-write below.
             if (dataTypeCode == TypeCode.Boolean && deviceType == PlcDeviceType.M)
             {
                 //write one word data to one bit device
                 _mcClient.SetBitDevice(addressOnly, deviceSizeInWord, dat);
+                return;
             }
 
             // Read-modify-write: only the bit at Offset changes and the other 15 bits of the word
@@ -817,8 +817,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
 
                 
 
-            // For bit devices this writes the word produced above, so an M address gets a second
-            // write.
+            // For a Boolean this writes the word produced above.
             _mcClient.WriteDeviceBlock(addressOnly, deviceSizeInWord, dat);
         }
 

@@ -77,8 +77,8 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi
         {
             lock (_snycObject)
             {
-                // Any previous socket is closed so only one connection is held at a time.
-                if (_client != null && _client.Connected)
+                // Any previous socket, dropped or failed too, is closed so only one is held.
+                if (_client != null)
                 {
                     _client.Close();
                 }
@@ -124,7 +124,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi
             lock (_snycObject)
             {
                 var client = _client;
-                if (client != null && client.Connected)
+                if (client != null)
                 {
                     client.Close();
                 }
