@@ -326,14 +326,10 @@ namespace TemplateTrayInspect
                     prop.SetValue(PartPresentExtents, prop.GetValue(InspectionExtents));
                 foreach (PropertyInfo prop in InspectionExtents.GetOptionalProperties().Where(o => o.Key != "Rotate Rectangle Regions").Select(o => o.Value))
                     prop.SetValue(PartPresentExtents, prop.GetValue(InspectionExtents));
-                // A count change that is mirrored raises SfInspectionExtents too. The mirrored
-                // extents add SfPartPresentExtents through their own handler.
-                OnChanged(SfInspectionExtents);
             }
-            else
-            {
-                OnChanged(SfInspectionExtents);
-            }
+            // Raised for a mirrored count change too; the mirrored extents add SfPartPresentExtents
+            // through their own handler.
+            OnChanged(SfInspectionExtents);
             ResumeAndRaiseChangedEvent();
         }
 
