@@ -1,5 +1,5 @@
 // Stand-in for the ASComm client library (namespace AutomatedSolutions.Win.Comm), written from the
-// product's callers in 008_Cognex/src/PLCDirect (ASPLCServer.cs, Tag.cs). It holds only the types and
+// product's callers in Cognex.PLCDirect (ASPLCServer.cs, Tag.cs). It holds only the types and
 // members those callers use. Nothing here talks to a network: a channel holds devices, a device holds
 // groups, a group holds items, and an item holds the values last written to it.
 using System;
