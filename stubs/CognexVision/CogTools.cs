@@ -1,6 +1,6 @@
 // Stand-in for VisionPro's Vision interop (CogCoreConverters) and its tools over Cognex.Vision:
 // Cognex.VisionPro.ViDiEL (CogClassifyTool, CogSegmentTool) and Cognex.VisionPro.SmartLine
-// (CogSmartLineTool), written from the product's callers in 001 and 002 (the Classify, Segment,
+// (CogSmartLineTool), written from the product's callers in RalveLix (the Classify, Segment,
 // SmartLine and EiSmartLine tool results and settings, TrevistaJobConfiguration). Each tool holds its
 // Cognex.Vision tool as VisionInteropTool. These tools are sold behind VisionPro's Edge Learning and
 // SmartLine licences, which these machines lack: every run ends in Error, the tool not being licensed.

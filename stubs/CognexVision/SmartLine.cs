@@ -1,5 +1,5 @@
 // Stand-in for Cognex.Vision.SmartLine (the SmartLine tool behind VisionPro's CogSmartLineTool),
-// written from the product's callers in 002 (EiSmartLineTool, EiSmartLineToolResult,
+// written from the product's callers in RalveLix (EiSmartLineTool, EiSmartLineToolResult,
 // SmartLineToolResult and the SmartLine settings). No SmartLine licence exists on these machines:
 // the tool keeps its settings and finds no line.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for VisionPro's Trevista tool (Cognex.VisionPro.Trevista and .Internal), written from the
-// product's callers in 002 (TrevistaToolResult, TrevistaJobConfiguration, TrevistaToolSetting). No
+// product's callers in RalveLix (TrevistaToolResult, TrevistaJobConfiguration, TrevistaToolSetting). No
 // Trevista licence exists on these machines: every run ends in Error, the tool not being licensed, and
 // makes no output image.
 using System;

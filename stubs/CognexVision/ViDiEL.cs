@@ -1,5 +1,5 @@
 // Stand-in for Cognex.Vision.ViDiEL (the Edge Learning Classify and Segment tools), written from the
-// product's callers in 001 (ClassifyToolResult, ClassifyToolSetting, SegmentToolResult,
+// product's callers in RalveLix (ClassifyToolResult, ClassifyToolSetting, SegmentToolResult,
 // SegmentToolSetting). No Edge Learning licence exists on these machines: a pattern keeps its classes
 // and labelled images but is never trained, and the tools find nothing.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the core of Cognex.Vision (images, shapes, records, change events), written from the
-// product's callers in 001 and 002 (ClassifyToolSetting, SegmentToolResult, SmartLineToolResult,
+// product's callers in RalveLix (ClassifyToolSetting, SegmentToolResult, SmartLineToolResult,
 // EiSmartLineToolResult and the SmartLine settings), which reach it through the tools'
 // VisionInteropTool and through CogCoreConverters.
 using System;

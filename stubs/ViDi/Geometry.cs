@@ -1,5 +1,5 @@
 // Stand-in for the ViDi2 runtime's geometry values (Point, Size, Matrix, Interval), written from the
-// product's callers in 012 (ViDiViDiBlue, TemplateViDi, ViDi2Extensions).
+// product's callers in RalveLix (ViDiViDiBlue, TemplateViDi, ViDi2Extensions).
 namespace ViDi2
 {
     public struct Point

@@ -1,5 +1,5 @@
 // Stand-in for the ViDi2 runtime's image interfaces (ViDi2.IImage and its locks), written from the
-// product's callers: EiImage (012) wraps VisionPro images behind them, and the score maps are read back.
+// product's callers: EiImage wraps VisionPro images behind them, and the score maps are read back.
 using System;
 
 namespace ViDi2

@@ -1,5 +1,5 @@
 // Stand-in for the ViDi2 runtime's public interfaces (control, workspace, stream, tool, sample,
-// marking and the red/green/blue views), written from the product's callers in 012 (ViDiTool,
+// marking and the red/green/blue views), written from the product's callers in RalveLix (ViDiTool,
 // ViDiWorker, ViDiViDiBlue, TemplateViDi, ViDiTag, ViDi2Extensions, ViDiJobConfiguration).
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
 // Stand-in for the ViDi2 local runtime (ViDi2.Runtime, ViDi2.Runtime.Local, ViDi2.Local), written from
-// the product's callers in 012 (ViDiTool builds the Control, loads workspaces from the job's files and
+// the product's callers in RalveLix (ViDiTool builds the Control, loads workspaces from the job's files and
 // runs their streams through ViDiWorker). No ViDi licence exists on these machines: the runtime refuses
 // as an unlicensed one does, making a Control raises ViDi2.LicenseException, so no workspace is loaded
 // and no stream runs.

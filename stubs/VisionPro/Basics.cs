@@ -1,4 +1,4 @@
-// Stand-in for Cognex VisionPro, written from the product's callers (001-004, 006, 011, 012): the constants,
+// Stand-in for Cognex VisionPro, written from the product's callers in RalveLix: the constants,
 // change events, records, run status and attributes those callers use.
 using System;
 using System.Collections.Generic;
