@@ -23,7 +23,7 @@ namespace RalveLix
             {
                 if (Tool != null)
                 {
-                    return (ICogImage)((CogSegmentTool)Tool).InputImage;
+                    return ((CogSegmentTool)Tool).InputImage;
                 }
                 return null;
             }
@@ -140,7 +140,7 @@ namespace RalveLix
                     }
 
                     // Both transforms run from pixel space to each image's selected space.
-                    CogTransform2DLinear pivotTransform = (CogTransform2DLinear)InputImage.GetTransform("#", InputImage.SelectedSpaceName);
+                    CogTransform2DLinear inputTransform = (CogTransform2DLinear)InputImage.GetTransform("#", InputImage.SelectedSpaceName);
                     CogTransform2DLinear heatmapTransform = (CogTransform2DLinear)heatmap.GetTransform("#", heatmap.SelectedSpaceName);
 
                     CogImage8Grey copiedImage = new CogImage8Grey(InputImage.Width, InputImage.Height);
@@ -154,13 +154,13 @@ namespace RalveLix
 
                     // The region's bounding box in input pixel space. Its corner becomes the mask
                     // offset.
-                    CogRectangle boundingRect = ((CogRectangleAffine)Region.Map(pivotTransform, CogCopyShapeConstants.All)).EnclosingRectangle(CogCopyShapeConstants.All);
-                    CogRectangleAffine copyTransform = (CogRectangleAffine)((CogRectangleAffine)boundingRect.Map(pivotTransform.InvertBase(), CogCopyShapeConstants.All)).Map(
+                    CogRectangle boundingRect = ((CogRectangleAffine)Region.Map(inputTransform, CogCopyShapeConstants.All)).EnclosingRectangle(CogCopyShapeConstants.All);
+                    CogRectangleAffine copyRegion = (CogRectangleAffine)((CogRectangleAffine)boundingRect.Map(inputTransform.InvertBase(), CogCopyShapeConstants.All)).Map(
                         heatmapTransform, CogCopyShapeConstants.All);
-                    copyTransform.SelectedSpaceName = "@";
+                    copyRegion.SelectedSpaceName = "@";
 
                     CogImage8Grey croppedImage = (CogImage8Grey)new Cognex.VisionPro.ImageProcessing.CogAffineTransform().Execute(copiedImage,
-                        copyTransform, out ICogImage _);
+                        copyRegion, out ICogImage _);
                     croppedImage.SelectedSpaceName = InputImage.SelectedSpaceName;
 
                     CogMaskGraphic croppedMask = new CogMaskGraphic();
