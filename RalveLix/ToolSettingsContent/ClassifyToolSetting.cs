@@ -254,15 +254,15 @@ namespace RalveLix.ToolSettingsContent
         public override ICogTool CreateTool(ICogTool tool, Type toolType = null)
         {
             // Arguments are not used. Every new tool starts with the classes "OK" and "NG".
-            var graphic = new CogClassifyTool();
+            var newTool = new CogClassifyTool();
 
-            if (graphic is CogClassifyTool clsTool)
+            if (newTool is CogClassifyTool clsTool)
             {
                 clsTool.VisionInteropTool.Pattern.AddClass("OK");
                 clsTool.VisionInteropTool.Pattern.AddClass("NG");
                 clsTool.VisionInteropTool.LastRunRecordEnable = (ClassifyLastRunRecordConstants)1;
             }
-            return graphic;
+            return newTool;
         }
         public override void AttachEvents()
         {
