@@ -58,7 +58,7 @@ namespace RalveLix
             {
                 if (Tool != null)
                 {
-                    return (ICogImage)((CogClassifyTool)Tool).InputImage;
+                    return ((CogClassifyTool)Tool).InputImage;
                 }
                 return null;
             }

@@ -55,11 +55,11 @@ namespace RalveLix
             // only for the segment tool.
             GlobalSettings.RegisterCustomTool(typeof(CogClassifyTool),
                 GenerateClassifyProperties(),
-                (System.Type)null);
+                null);
 
             GlobalSettings.RegisterCustomTool(typeof(CogSegmentTool),
                 GenerateSegmentProperties(),
-                (System.Type)null);
+                null);
             // A failed base.Initialize() is reported after the tools are registered.
             return initialized;
         }

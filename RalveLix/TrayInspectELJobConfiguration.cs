@@ -58,11 +58,11 @@ namespace RalveLix
             // supplied (null).
             GlobalSettings.RegisterCustomTool(typeof(CogClassifyTool),
                 GenerateClassifyProperties(),
-                (System.Type)null);
+                null);
 
             GlobalSettings.RegisterCustomTool(typeof(CogSegmentTool),
                 GenerateSegmentProperties(),
-                (System.Type)null);
+                null);
             // A failed base.Initialize() is reported after the tools are registered.
             return initialized;
         }
