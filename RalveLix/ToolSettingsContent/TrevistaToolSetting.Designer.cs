@@ -136,8 +136,7 @@ namespace RalveLix.ToolSettingsContent
 
 		public override ICogTool CreateTool(ICogTool tool, System.Type toolType = null)
 		{
-			ICogTool iCogTool = base.CreateTool(tool, toolType);
-			return iCogTool;
+			return base.CreateTool(tool, toolType);
 		}
 
 
@@ -149,8 +148,8 @@ namespace RalveLix.ToolSettingsContent
 			{
 				this.lstImages.SetSubjectAndInitialize(cogTrevistaTool.RunParams);
 			}
-			this.grpImageSettings.Text = (this.lstImages as CogEnabledImagesListBox).SelectedImageParamsName;
-			this.cdeImageSettings.Subject = (this.lstImages as CogEnabledImagesListBox).SelectedImageParams;
+			this.grpImageSettings.Text = this.lstImages.SelectedImageParamsName;
+			this.cdeImageSettings.Subject = this.lstImages.SelectedImageParams;
 			this.lstImages.SelectedEnabledImageChanged += new System.EventHandler(this.lstImages_SelectedEnabledImageChanged);
 		}
 
@@ -177,22 +176,22 @@ namespace RalveLix.ToolSettingsContent
 			if (RalveLix.DisplayControls.CloseableDisplay.DisplayVisible(typeof(RalveLix.DisplayControls.ToolEditDisplay)))
 			{
 				RalveLix.DisplayControls.ToolEditDisplay toolEditDisplay = RalveLix.DisplayControls.CloseableDisplay.VisibleDisplays.OfType<RalveLix.DisplayControls.ToolEditDisplay>().FirstOrDefault<RalveLix.DisplayControls.ToolEditDisplay>();
-				CogTrevistaEditV2 cogTrevistaEditV = (toolEditDisplay.EditControl as CogTrevistaEditV2);
-				(cogTrevistaEditV.Controls["mainSplitContainer"].Controls[0].Controls["tabControl"] as TabControl).SelectedIndex = 1;
+				CogTrevistaEditV2 trevistaEdit = (toolEditDisplay.EditControl as CogTrevistaEditV2);
+				(trevistaEdit.Controls["mainSplitContainer"].Controls[0].Controls["tabControl"] as TabControl).SelectedIndex = 1;
 			}
 		}
 
 		private void lstImages_SelectedEnabledImageChanged(object sender, System.EventArgs e)
 		{
-			this.grpImageSettings.Text = (this.lstImages as CogEnabledImagesListBox).SelectedImageParamsName;
-			this.cdeImageSettings.Subject = (this.lstImages as CogEnabledImagesListBox).SelectedImageParams;
+			this.grpImageSettings.Text = this.lstImages.SelectedImageParamsName;
+			this.cdeImageSettings.Subject = this.lstImages.SelectedImageParams;
 
 			if (this.mCachedImageParams != null)
 			{
 				this.mCachedImageParams.Changed -= new CogChangedEventHandler(this.ImageParamsValuesChanged);
 			}
 
-			this.mCachedImageParams = (this.lstImages as CogEnabledImagesListBox).SelectedImageParams;
+			this.mCachedImageParams = this.lstImages.SelectedImageParams;
 
 			if (this.mCachedImageParams != null)
 			{
@@ -216,7 +215,7 @@ namespace RalveLix.ToolSettingsContent
 		/// </summary>
 		private void ResizePanel()
 		{
-			if ((this.lstImages as CogEnabledImagesListBox).SelectedImageParamsName == "Depth")
+			if (this.lstImages.SelectedImageParamsName == "Depth")
 			{
 				this.Panel.Height = this.grpImageSettings.Height + 270;
 				this.Height = this.grpImageSettings.Height + 220;
@@ -234,15 +233,15 @@ namespace RalveLix.ToolSettingsContent
 				{
 
 					CogTrevistaTool trevistaTool = (this.m_tool as CogTrevistaTool);
-					if (trevistaTool != null && m_tool != null && (this.lstImages as CogEnabledImagesListBox).SelectedIndex >= 0 && (this.lstImages as CogEnabledImagesListBox).SelectedImageParams.Enabled)
+					if (trevistaTool != null && m_tool != null && this.lstImages.SelectedIndex >= 0 && this.lstImages.SelectedImageParams.Enabled)
 					{
-						CogTrevistaOutputImageConstants whichImage = (CogTrevistaOutputImageConstants)(this.lstImages as CogEnabledImagesListBox).SelectedIndex;
+						CogTrevistaOutputImageConstants whichImage = (CogTrevistaOutputImageConstants)this.lstImages.SelectedIndex;
 
 						double binWidth;
-						double FirstBinCenter;
-						int[] histData = trevistaTool.RunParams.CreateFloatHistogram(whichImage, this.cthPanel.Width - 8, out binWidth, out FirstBinCenter, true /* histogram required */);
+						double firstBinCenter;
+						int[] histData = trevistaTool.RunParams.CreateFloatHistogram(whichImage, this.cthPanel.Width - 8, out binWidth, out firstBinCenter, true /* histogram required */);
 
-						this.cthPanel.SetHistParms(histData, binWidth, FirstBinCenter, this.lstImages.SelectedImageParams.BlackLevel, this.lstImages.SelectedImageParams.WhiteLevel);
+						this.cthPanel.SetHistParms(histData, binWidth, firstBinCenter, this.lstImages.SelectedImageParams.BlackLevel, this.lstImages.SelectedImageParams.WhiteLevel);
 					}
 					else
 					{
