@@ -116,9 +116,9 @@ namespace RalveLix.ToolSettingsContent
             bool newRegion = false;
             ICogGraphicInteractive graphic = null;
             var tryAcceptEdit = await resultDisplay.BeginEditAsync(
-                (ICogImage)sLine.InputImage,
+                sLine.InputImage,
                 startRegion,
-                (ICogGraphicInteractive)mgr.LineNormalGraphic,
+                mgr.LineNormalGraphic,
                 shape_t =>
                 {
                     var regionIn = (ICogGraphicInteractive)sLine.Region;
@@ -138,7 +138,7 @@ namespace RalveLix.ToolSettingsContent
             {
                 // Without a new shape, the region read before the edit is assigned again.
                 if (newRegion)
-                    sLine.Region = (Cognex.VisionPro.ICogRegion)((Cognex.VisionPro.ICogGraphicInteractive)graphic);
+                    sLine.Region = (Cognex.VisionPro.ICogRegion)graphic;
                 else // Restore region as it was before
                     sLine.Region = startRegion;
                 // Copied back so the next edit starts from this angle and these bounds.

@@ -116,7 +116,7 @@ namespace RalveLix.ToolSettingsContent
             var tryAcceptEdit = await resultDisplay.BeginEditAsync(
                 Result.InputImage,
                 startRegion,
-                (ICogGraphicInteractive)mgr.LineNormalGraphic,
+                mgr.LineNormalGraphic,
                 shape_t =>
                 {
                     var regionIn = (ICogGraphicInteractive)Result.Region;
@@ -136,7 +136,7 @@ namespace RalveLix.ToolSettingsContent
             {
                 // Without a new shape, the region read before the edit is assigned again.
                 if (newRegion)
-                    Result.Region = (Cognex.VisionPro.ICogRegion)((Cognex.VisionPro.ICogGraphicInteractive)graphic);
+                    Result.Region = (Cognex.VisionPro.ICogRegion)graphic;
                 else // Restore region as it was before
                     Result.Region = startRegion;
                 Result.Angle = mgr.NormalAngle;
