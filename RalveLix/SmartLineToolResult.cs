@@ -77,8 +77,7 @@ namespace RalveLix
                     // Looks up "InputImage" and then its "ExpectedLineNormal" sub-record by key.
                     // The cast throws InvalidCastException if that content is not a
                     // CompositeShape.
-                    var compositeShape = (Cognex.Vision.CompositeShape)((Cognex.Vision.Implementation.KeyedCollectionOfRecordPtr)
-                        ((Cognex.Vision.Implementation.KeyedCollectionOfRecordPtr)currentRecord.SubRecords)["InputImage"].SubRecords)["ExpectedLineNormal"].Content;
+                    var compositeShape = (Cognex.Vision.CompositeShape)currentRecord.SubRecords["InputImage"].SubRecords["ExpectedLineNormal"].Content;
                     return compositeShape;
                 }
                 else
