@@ -206,9 +206,9 @@ namespace RalveLix
             return new EiSmartLineTool(this);
         }
 
-        protected override void InternalCreateCurrentRecord(ICogRecord newRecord, int mycurrentRecordEnable)
+        protected override void InternalCreateCurrentRecord(ICogRecord newRecord, int currentRecordEnable)
         {
-            base.InternalCreateCurrentRecord(newRecord, mycurrentRecordEnable);
+            base.InternalCreateCurrentRecord(newRecord, currentRecordEnable);
         }
 
         protected override void InternalCreateLastRunRecord(ICogRecord newRecord, int lastRunRecordEnable, int lastRunRecordDiagEnable)

@@ -92,9 +92,9 @@ namespace RalveLix
                     // is off.
                     if (SmartLine.SmartLineClassResults.Count > 0 && SmartLine.ShowMatchedLineSegments)
                     {
-                        foreach (var matchedMatchedResult in SmartLine.SmartLineClassResults)
+                        foreach (var matchedResult in SmartLine.SmartLineClassResults)
                         {
-                            CogLineSegment graphicInteractive = matchedMatchedResult.LineSegment;
+                            CogLineSegment graphicInteractive = matchedResult.LineSegment;
                             // Recolours the segment stored in SmartLineClassResults itself, not a
                             // copy.
                             graphicInteractive.Color = CogColorConstants.Magenta;
@@ -103,7 +103,7 @@ namespace RalveLix
                             jobResult?.AddStaticGraphic(graphicInteractive, "SmartLine", Passed ? GraphicType.Pass : GraphicType.Fail, false, tool);
 
                             var label = new CogGraphicLabel();
-                            label.SetXYText(graphicInteractive.MidpointX, graphicInteractive.MidpointY, matchedMatchedResult.ClassName);
+                            label.SetXYText(graphicInteractive.MidpointX, graphicInteractive.MidpointY, matchedResult.ClassName);
                             label.SelectedSpaceName = graphicInteractive.SelectedSpaceName;
                             label.Color = CogColorConstants.Magenta;
                             label.Font = GlobalConstants.DefaultGraphicFont;
