@@ -15,11 +15,11 @@ namespace RalveLix
         public int ChangedEventSuspended { get => changedEventSuspendedCounter_; private set => changedEventSuspendedCounter_ = value; }
         
         [NonSerialized]
-        protected StateFlagsCollection bd = new StateFlagsCollection(typeof(EiCogChangedEventBase));
+        protected StateFlagsCollection stateFlags = new StateFlagsCollection(typeof(EiCogChangedEventBase));
         [NonSerialized]
         protected const Int64 SfNextSf = 0x1L;
 
-        public StateFlagsCollection StateFlags { get { return this.bd; } }
+        public StateFlagsCollection StateFlags { get { return this.stateFlags; } }
 
         public event CogChangedEventHandler Changed;
 
