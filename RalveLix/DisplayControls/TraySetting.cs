@@ -159,10 +159,10 @@ namespace RalveLix.DisplayControls
         {
             // Changes whose state flags hit this mask redraw the region graphics before the
             // display refresh below is considered.
-            const long flags     = 128L | 256L | 512L | 1024L | 4096L;
+            const long flags     = TemplateTrayInspect.TrayTool.SfInspectionExtents | TemplateTrayInspect.TrayTool.SfInspectionRegionShape | TemplateTrayInspect.TrayTool.SfPartPresentExtents | TemplateTrayInspect.TrayTool.SfPartPresentRegionShape | TemplateTrayInspect.TrayTool.SfIndependentPartPresentRegions;
             // Changes carrying any of these flags stop after the redraw and never queue an
             // UpdateDisplay.
-            const long skipFlags = 32L | 64L;
+            const long skipFlags = TemplateTrayInspect.TrayTool.SfInspectionInputImage | TemplateTrayInspect.TrayTool.SfPartPresentInputImage;
 
             if (!((m_tool as TemplateTrayInspect.TrayTool) is TemplateTrayInspect.TrayTool))
                 return;

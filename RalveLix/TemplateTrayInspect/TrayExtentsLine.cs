@@ -27,7 +27,7 @@ namespace TemplateTrayInspect
                 line_ = value;
                 // Flag 2 is the count flag that TrayTool checks to sync part-present extents, so
                 // the line change raises 1 to keep the two apart.
-                OnChanged(1L);
+                OnChanged(SfShape);
             }
         }
 
@@ -40,7 +40,7 @@ namespace TemplateTrayInspect
                 count_ = value;
                 // Raises flag 2, which makes TrayTool copy the count onto matching part-present
                 // extents instead of reporting its own change.
-                OnChanged(2L);
+                OnChanged(SfCount);
             }
         }
 

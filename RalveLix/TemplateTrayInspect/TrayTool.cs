@@ -320,7 +320,7 @@ namespace TemplateTrayInspect
             // extents without the tool firing partway through.
             SuspendChangedEvent();
             // whenever the extents count changes, the PartPresent is sync'd
-            if ((e.StateFlags & 2L) != 0 && PartPresentExtents != null && PartPresentExtents.GetType() == InspectionExtents.GetType())
+            if ((e.StateFlags & TrayExtentsBase.SfCount) != 0 && PartPresentExtents != null && PartPresentExtents.GetType() == InspectionExtents.GetType())
             {
                 foreach (PropertyInfo prop in InspectionExtents.GetCountProperties().Select(o => o.Value))
                     prop.SetValue(PartPresentExtents, prop.GetValue(InspectionExtents));
