@@ -58,7 +58,7 @@ namespace RalveLix
 				// Sections read fixed slots: 0 here, 1 for the trays, 2 for pocket inspection, 3 for
 				// part present.
 				// Their order sets the order of panels on screen.
-				CogToolBlock preProcessingToolBlock = JobContainer.ToolBlocks[0];
+				CogToolBlock preProcessingToolBlock = JobContainer.ToolBlocks[TrayToolBlocks.PreProcessing];
 
 				AddToolBlockSettingPanel(preProcessingToolBlock, JobContainer, "Edit PreProcessing", null, false, false, false);
 			
@@ -109,21 +109,21 @@ namespace RalveLix
 
 				InspectionSettingsDisplay.ToolSettingsGroup.Add(new ToolSettingBanner { Title = "TRAY DEFINITIONS" });
 
-                AddCustomToolSettingPanel<TrayTool, TraySettingPanel>(JobContainer.ToolBlocks[1], JobContainer, "Trays", string.Empty, false, true, true, true, true, false);
+                AddCustomToolSettingPanel<TrayTool, TraySettingPanel>(JobContainer.ToolBlocks[TrayToolBlocks.TrayDefinitions], JobContainer, "Trays", string.Empty, false, true, true, true, true, false);
 
                 InspectionSettingsDisplay.ToolSettingsGroup.Add(new ToolSettingBanner { Title = "INSPECTION OF POCKET" });
                 
-                CogToolBlock blankToolBlock = JobContainer.ToolBlocks[2];
+                CogToolBlock pocketInspectionToolBlock = JobContainer.ToolBlocks[TrayToolBlocks.PocketInspection];
 
-                AddToolBlockSettingPanel(blankToolBlock, JobContainer, "Edit Inspect ToolBlock", null, false, false, false);
+                AddToolBlockSettingPanel(pocketInspectionToolBlock, JobContainer, "Edit Inspect ToolBlock", null, false, false, false);
 
-                AddToolsForPocketInspections(blankToolBlock, is3D, "Inspect ");
+                AddToolsForPocketInspections(pocketInspectionToolBlock, is3D, "Inspect ");
 
                 AddScriptSettingPanel(jobConfig.InspectScripts, "Scripting", "Inspect ");
 
                 InspectionSettingsDisplay.ToolSettingsGroup.Add(new ToolSettingBanner { Title = "CHECK FOR PART PRESENT" });
 
-                CogToolBlock partPresentToolBlock = JobContainer.ToolBlocks[3];
+                CogToolBlock partPresentToolBlock = JobContainer.ToolBlocks[TrayToolBlocks.PartPresentCheck];
 
                 AddToolBlockSettingPanel(partPresentToolBlock, JobContainer, "Edit Part Present ToolBlock", null, false, false, false);
 
