@@ -265,12 +265,12 @@ namespace RalveLix.DisplayControls
             pnlPartPresentShape.Visible         = tool.IndependentPartPresentRegions;
             pnlPPSizes.Visible                  = tool.IndependentPartPresentRegions;
 
-            var iRiS = tool.InspectionRegionShape;
-            if (iRiS != null)
-                SetupPocketSizeControls(ref iRiS);           // Setup the particular shape controls
-            var pRiS = tool.PartPresentRegionShape;
-            if (pRiS != null)
-                SetupPPSizeControls(ref pRiS);
+            var inspectionShape = tool.InspectionRegionShape;
+            if (inspectionShape != null)
+                SetupPocketSizeControls(ref inspectionShape);           // Setup the particular shape controls
+            var partPresentShape = tool.PartPresentRegionShape;
+            if (partPresentShape != null)
+                SetupPPSizeControls(ref partPresentShape);
 
             // Setup options controls
             if (JobConfiguration != null)
@@ -326,16 +326,16 @@ namespace RalveLix.DisplayControls
                 cmbCreateMode.SelectedIndex = listExtensions.Select(o => o.ItemType).ToList()
                     .IndexOf(tool.InspectionExtents?.GetType());
 
-                var iEiE = tool.InspectionExtents;
-                if (iEiE != null)
+                var inspectionExtents = tool.InspectionExtents;
+                if (inspectionExtents != null)
                 {
-                    SetupPocketCountsControls(ref iEiE);  // Setup the particular extents controls
-                    SetupPocketOptionalControls(ref iEiE); // Setup optional controls
+                    SetupPocketCountsControls(ref inspectionExtents);  // Setup the particular extents controls
+                    SetupPocketOptionalControls(ref inspectionExtents); // Setup optional controls
                 }
 
-                var pEiE = tool.PartPresentExtents;
-                if (pEiE != null)
-                    SetupPPOptionalControls(ref pEiE);
+                var partPresentExtents = tool.PartPresentExtents;
+                if (partPresentExtents != null)
+                    SetupPPOptionalControls(ref partPresentExtents);
 
                 pnlPPOptions.Enabled = tool.IndependentPartPresentRegions;
                 pnlPPOptions.Visible = tool.IndependentPartPresentRegions;
