@@ -164,7 +164,7 @@ namespace RalveLix.DisplayControls
             // UpdateDisplay.
             const long skipFlags = TemplateTrayInspect.TrayTool.SfInspectionInputImage | TemplateTrayInspect.TrayTool.SfPartPresentInputImage;
 
-            if (!((m_tool as TemplateTrayInspect.TrayTool) is TemplateTrayInspect.TrayTool))
+            if (!(m_tool is TemplateTrayInspect.TrayTool))
                 return;
 
             // No redraw or panel refresh happens while the camera is online.
@@ -959,7 +959,7 @@ namespace RalveLix.DisplayControls
 
         private void Boundary_Changed(object sender, CogChangedEventArgs e)
         {
-            if (!((m_tool as TemplateTrayInspect.TrayTool) is TemplateTrayInspect.TrayTool))
+            if (!(m_tool is TemplateTrayInspect.TrayTool))
                 return;
 
             if (!HaveJobAndImage)

@@ -208,7 +208,7 @@ namespace RalveLix.ToolSettingsContent
       }
 
       var camera = (CameraConfig)JobContainer.Camera;
-      var result = RalveLix.EiService.mainForm.GetResultDisplay((ICameraConfig)camera).DisplayedResult;      // for part serial
+      var result = RalveLix.EiService.mainForm.GetResultDisplay(camera).DisplayedResult;      // for part serial
       var serial = string.Empty;
       // The serial prefixes the name only when it is a valid file name; otherwise only the
       // timestamp is used.
