@@ -43,7 +43,7 @@ namespace RalveLix.ConfigurationUtil
             this.nudCamPortApp.Name = "nudCamPortApp";
             this.nudCamPortApp.Size = new System.Drawing.Size(43, 21);
             this.nudCamPortApp.TabIndex = 12;
-            this.nudCamPortApp.ValueChanged += new System.EventHandler(this.nudGenEI10CamPort1App_ValueChanged);
+            this.nudCamPortApp.ValueChanged += new System.EventHandler(this.nudCamPortApp_ValueChanged);
             // 
             // lblCamPort
             // 

@@ -48,7 +48,7 @@ namespace RalveLix.ConfigurationUtil
                 // rejects a Value above Maximum. With 2 desired instances and 3 configured, the
                 // box shows 2.
                 var currentConfigInstances = ApplicationInfo.Ei11.Configuration.NetworkInterfaces.First(x => x.IP == this._networkInterfaceInfo.IP).InstanceNumber;
-                this.nudCamPortApp.Maximum = (decimal)ApplicationInfo.Ei11.Configuration.DesiredInstances;
+                this.nudCamPortApp.Maximum = ApplicationInfo.Ei11.Configuration.DesiredInstances;
                 this.nudCamPortApp.Value = this.nudCamPortApp.Maximum > currentConfigInstances ? currentConfigInstances : this.nudCamPortApp.Maximum;
             }
 
@@ -66,7 +66,7 @@ namespace RalveLix.ConfigurationUtil
 
         public NetworkInterfaceInfo NetworkInterfaceInfo => this._networkInterfaceInfo;
 
-        private void nudGenEI10CamPort1App_ValueChanged(object sender, EventArgs e)
+        private void nudCamPortApp_ValueChanged(object sender, EventArgs e)
         {
             // Also fires when LoadData changes Value, so a capped value is written back here.
             _networkInterfaceInfo.InstanceNumber = (int)this.nudCamPortApp.Value;
