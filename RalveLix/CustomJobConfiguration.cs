@@ -73,8 +73,8 @@ namespace RalveLix
             {
                 RunToolBlock(ref jobResult, JobContainer.ToolBlocks[0], true, true, null, VisionProToolProperties.FilterConnectionMode.ON, true);
                 // Only Accept counts as a pass, and any other tool result fails the job.
-                bool r = (jobResult.ToolBlockResults[JobContainer.ToolBlocks[0]]) == Cognex.VisionPro.CogToolResultConstants.Accept;
-                jobResult.ToolResults.Add(new ToolResult("Custom", null, r, -1));
+                bool passed = (jobResult.ToolBlockResults[JobContainer.ToolBlocks[0]]) == Cognex.VisionPro.CogToolResultConstants.Accept;
+                jobResult.ToolResults.Add(new ToolResult("Custom", null, passed, -1));
             }
         }
         #endregion Run sequence

@@ -32,7 +32,7 @@ namespace RalveLix
         {
             try
             {
-                ToolSettingPanel toolProperties = new ToolSettingPanel(JobContainer, "Custom ToolBlock", false, true);
+                ToolSettingPanel toolSettingPanel = new ToolSettingPanel(JobContainer, "Custom ToolBlock", false, true);
 
                 ToolBlockSetting toolBlockSetting = new ToolBlockSetting(JobContainer.ToolBlocks[0], null, JobContainer)
                 {
@@ -41,9 +41,9 @@ namespace RalveLix
                 toolBlockSetting.ToolBlockCreated += new EventHandler(PreSetting_ToolBlockCreated);
                 toolBlockSetting.ToolBlockDeleted += new EventHandler(PreSetting_ToolBlockDeleted);
                 toolBlockSetting.ToolBlockEdited += new EventHandler(PreSetting_ToolBlockEdited);
-                toolProperties.Add(toolBlockSetting, true);
+                toolSettingPanel.Add(toolBlockSetting, true);
 
-                InspectionSettingsDisplay.ToolSettingsGroup.Add(toolProperties);
+                InspectionSettingsDisplay.ToolSettingsGroup.Add(toolSettingPanel);
             }
             catch (Exception ex)
             {
