@@ -27,7 +27,7 @@ namespace RalveLix.Server
         static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         #endregion
 
-        #region Pocess Start/Close handling
+        #region Process Start/Close handling
         delegate Boolean ConsoleEventDelegate(int eventType);
 
         /// <summary>
@@ -145,7 +145,6 @@ namespace RalveLix.Server
                         if (_instanceState[instance] == InstanceState.Closed || _instanceState[instance] == InstanceState.NotStarted)
                         {
                             //we have processes and the user !
-                            var processes = Process.GetProcesses().ToList();
 
                             var eis = Process.GetProcessesByName("RalveLix").ToList();
 
