@@ -288,7 +288,6 @@ namespace Cognex.PLCDirect
 
                 if (tag.PLCTag is Item item)
                 {
-                    item = (Item)tag.PLCTag;
                     item.Error += Item_Error;
                     tag.PLC = client;
 
