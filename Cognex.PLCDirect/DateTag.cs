@@ -8,7 +8,7 @@ namespace Cognex.PLCDirect
         public override void ClearValue(string defaultString, int defaultInt)
         {
             // The integer default is taken as ticks, so 0 gives DateTime.MinValue.
-            this.Value = new DateTime((long)defaultInt);
+            this.Value = new DateTime(defaultInt);
         }
     }
 }

@@ -116,7 +116,7 @@ namespace Cognex.PLCDirect
                         else if (this.Value is int)
                         {
                             int nValue = (int)Convert.ChangeType(this.Value, typeof(int));
-                            nValue = (int)(nValue | ((int)(1 << bit)));
+                            nValue = nValue | (1 << bit);
                             this.Value = (T)Convert.ChangeType(nValue, typeof(T));
                         }
                         else if (this.Value is uint)
@@ -156,7 +156,7 @@ namespace Cognex.PLCDirect
                         else if (this.Value is int)
                         {
                             int nValue = (int)Convert.ChangeType(this.Value, typeof(int));
-                            nValue = (int)(nValue & ~(int)(1 << bit));
+                            nValue = nValue & ~(1 << bit);
                             this.Value = (T)Convert.ChangeType(nValue, typeof(T));
                         }
                         else if (this.Value is uint)
