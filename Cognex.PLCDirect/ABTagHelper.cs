@@ -58,29 +58,28 @@ namespace Cognex.PLCDirect
             Dictionary<string, Type> result = new Dictionary<string, Type>();
             if (m_supportedTypes == null)
             {
-                Dictionary<Model, Type[]> featureSetMap = new Dictionary<Model, Type[]>()
+                m_supportedTypes = new Dictionary<Model, Type[]>()
                 {
                     { Model.Logix5000, new[] { typeof(BoolTag), typeof(IntTag), typeof(DIntTag), typeof(RealTag), typeof(StringTag), typeof(CharArrayTag), typeof(IntArrayTag), typeof(RealArrayTag) } },
                     { Model.ControlLogix, new[] { typeof(BoolTag), typeof(IntTag), typeof(DIntTag), typeof(RealTag), typeof(StringTag), typeof(CharArrayTag), typeof(IntArrayTag), typeof(RealArrayTag) } },
                 };
-                m_supportedTypes = featureSetMap; 
             }
 
             if (Enum.TryParse(model, out Model m) && m_supportedTypes.ContainsKey(m))
             {
                 if (input != null)
                 {
-                    foreach (var kvp in input.Values)
+                    foreach (var tagType in input.Values)
                     {
-                        if (m_supportedTypes[m].Contains(kvp))
+                        if (m_supportedTypes[m].Contains(tagType))
                         {
                             // Trim off "Tag" now that nobody cares anymore
-                            string tn = kvp.Name;
+                            string tn = tagType.Name;
                             if (tn.EndsWith("Tag"))
                             {
                                 tn = tn.Substring(0, tn.Length - "Tag".Length);
                             }
-                            result.Add(tn, kvp);
+                            result.Add(tn, tagType);
                         }
                     } 
                 }
