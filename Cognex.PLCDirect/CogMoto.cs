@@ -268,7 +268,7 @@ namespace Cognex.PLCDirect
             {
                 return;
             }
-            Byte[] bytesIn = new byte[32];
+            Byte[] bytesIn = new byte[MotoEthernetPacket.HeaderSize];
             EndPoint epFrom = ep;
             try
             {
