@@ -601,11 +601,11 @@ namespace Cognex.PLCDirect
                 // notification handler, we have to create a new binary reader.
                 var localBinaryReader = new AdsBinaryReader(stream);
 
-                int ReadBytes;
+                int readBytes;
                 // The data goes into a fresh stream, so the notification stream's contents and
                 // position stay untouched.
                 AdsErrorCode readResult = _adsConnection.TryRead(ioItem.IndexGroup.Value, ioItem.IndexOffset.Value,
-                    stream, out ReadBytes);
+                    stream, out readBytes);
                 if (readResult == AdsErrorCode.NoError)
                 {
                     return ioItem.ReadValueFromBinaryReader(localBinaryReader);
