@@ -515,17 +515,17 @@ namespace Cognex.PLCDirect
                     }
                     else
                     {
-                        BeckhoffIOItem motoBeckhoffItem = PLCTag as BeckhoffIOItem;
-                        if (motoBeckhoffItem != null)
+                        BeckhoffIOItem beckhoffItem = PLCTag as BeckhoffIOItem;
+                        if (beckhoffItem != null)
                         {
-                            SetValue(motoBeckhoffItem.GetValue(this), -1);
+                            SetValue(beckhoffItem.GetValue(this), -1);
                         }
                         else
                         {
-                            SLMPIOItem motoSLMPItem = PLCTag as SLMPIOItem;
-                            if (motoSLMPItem != null)
+                            SLMPIOItem slmpItem = PLCTag as SLMPIOItem;
+                            if (slmpItem != null)
                             {
-                                SetValue(motoSLMPItem.GetValue(this), -1);
+                                SetValue(slmpItem.GetValue(this), -1);
                             }
                         }
                     }
