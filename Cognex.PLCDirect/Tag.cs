@@ -353,7 +353,7 @@ namespace Cognex.PLCDirect
                                         ds.Read();
                                         if (ds.Quality == Quality.OK)
                                         {
-                                            //we have to read-modify the regargeted holding register indicated by the tag
+                                            //we have to read-modify the targeted holding register indicated by the tag
                                             short plcValues = (short)((object[])ds.Values)[0];
 
                                             //targeted holding register bit position ex. bit# = 1, hrValue= 0b0000 0000 0000 0010
