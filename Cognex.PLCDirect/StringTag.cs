@@ -22,8 +22,8 @@ namespace Cognex.PLCDirect
                     // this gives [10,2,'A','B',0,...].
                     char[] rwcString = new char[nAllocation + 2];
                     rwcString[0] = (char)nAllocation;
-                    rwcString[1] = (char)Math.Min(Value.Length, (int)nAllocation);
-                    Value.CopyTo(0, rwcString, 2, Math.Min(Value.Length, (int)nAllocation));
+                    rwcString[1] = (char)Math.Min(Value.Length, nAllocation);
+                    Value.CopyTo(0, rwcString, 2, Math.Min(Value.Length, nAllocation));
                     return rwcString;
 
                 case PLCType.ABLogix:

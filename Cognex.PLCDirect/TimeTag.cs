@@ -8,7 +8,7 @@ namespace Cognex.PLCDirect
         public override void ClearValue(string defaultString, int defaultInt)
         {
             // The integer default is taken as ticks; 10000 gives one millisecond.
-            this.Value = new TimeSpan((long)defaultInt);
+            this.Value = new TimeSpan(defaultInt);
         }
     }
 }
