@@ -17,7 +17,7 @@ namespace Cognex.PLCDirect
         /// <summary>
         /// Always starts at header size; DataSize grows or shrinks it to header plus payload.
         /// </summary>
-        protected byte[] m_data = new byte[32];
+        protected byte[] m_data = new byte[HeaderSize];
 
         /// <summary>
         /// Translates a network format 16-bit unsigned value to the natural value of the machine unsigned 16-bit value
