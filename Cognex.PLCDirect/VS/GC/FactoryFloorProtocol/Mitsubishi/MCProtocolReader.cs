@@ -195,7 +195,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
         ///  gets the number of pages needed to read the polling list
         /// </summary>
         /// <returns> number of pages </returns>
-        private int GetReadDataPageCout()
+        private int GetReadDataPageCount()
         {
             // Counts words: Boolean and Int16 take one, Int32 takes two, other types add nothing.
             int cnt = 0;
@@ -507,9 +507,9 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
             McProtocolBase.GetDeviceCode(addressOnly, out deviceType, out address);
 
             // Item1 is bytes per element and Item2 is words per element; Item3 is not used here.
-            var byteConvertwordPerElementWordStorereturn = GetDataTypeInByte(arrayDataType);
-            int byteLenPerElement = byteConvertwordPerElementWordStorereturn.Item1;
-            int wordPerElement = byteConvertwordPerElementWordStorereturn.Item2;
+            var dataTypeSizes = GetDataTypeInByte(arrayDataType);
+            int byteLenPerElement = dataTypeSizes.Item1;
+            int wordPerElement = dataTypeSizes.Item2;
 
             int byteLen = byteLenPerElement * elementCount;// num of byte;
             byte[] retBytes = new byte[byteLenPerElement * elementCount];
@@ -852,8 +852,8 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
             // ignores the new arguments.
             if (!_pollingDataList.Any(x => x.Name == variableName))
             {
-                var byteConvertwordPerElementWordStorereturn = GetDataTypeInByte(objType);
-                int byteLenPerElement = byteConvertwordPerElementWordStorereturn.Item1;
+                var dataTypeSizes = GetDataTypeInByte(objType);
+                int byteLenPerElement = dataTypeSizes.Item1;
                 // Pre-sizing Bytes sets how many bytes the poll keeps and compares; zero elements
                 // give an empty buffer with no notifications.
                 int byteLen = byteLenPerElement * elementCount;
@@ -865,7 +865,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
                     Address = addr,
                     AddressStr = addressOnly,
                     Offset = offset,
-                    Size = byteConvertwordPerElementWordStorereturn.Item2,
+                    Size = dataTypeSizes.Item2,
                     Type = objType,
                     Bytes = new byte[byteLen],
                     UserData = callbackItem
