@@ -23,7 +23,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi
         /// Serializes connect, disconnect and command exchange so one request and its reply are
         /// never interleaved with another.
         /// </summary>
-        object _snycObject = new object();
+        object _syncObject = new object();
         /// <summary>
         /// Constructor
         /// </summary>
@@ -75,7 +75,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi
         /// </summary>
         protected override void DoConnect()
         {
-            lock (_snycObject)
+            lock (_syncObject)
             {
                 // Any previous socket, dropped or failed too, is closed so only one is held.
                 if (_client != null)
@@ -121,7 +121,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi
         /// </summary>
         protected override void DoDisconnect()
         {
-            lock (_snycObject)
+            lock (_syncObject)
             {
                 var client = _client;
                 if (client != null)
@@ -141,7 +141,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi
         /// <returns>Results of command exescution</returns>
         protected override byte[] Execute(byte[] iCommand)
         {
-            lock (_snycObject)
+            lock (_syncObject)
             {
 
 
