@@ -165,7 +165,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol
             catch (Exception)
             {
             }
-            NoticeServerStageChange(SLMPServiceState.Run);
+            NoticeServerStateChange(SLMPServiceState.Run);
             while (!_stopThread)
             {
                 try
@@ -206,14 +206,14 @@ namespace Cognex.VS.GC.FactoryFloorProtocol
                 {
                     // An error in a pass is reported as Exception, and the loop keeps running
                     // until StopThread is set.
-                    NoticeServerStageChange(SLMPServiceState.Exception);
+                    NoticeServerStateChange(SLMPServiceState.Exception);
                 }
 
             }
 
             if (ServiceStateChanged != null)
             {
-                NoticeServerStageChange(SLMPServiceState.Stop);
+                NoticeServerStateChange(SLMPServiceState.Stop);
             }
 
 
@@ -224,7 +224,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol
         /// Call immedicate the stage update event
         /// </summary>
         /// <param name="state"> SLMP server state</param>
-        protected void NoticeServerStageChange(SLMPServiceState state)
+        protected void NoticeServerStateChange(SLMPServiceState state)
         {
             // DeviceState is -1 in every state raised from here.
             ServiceStateChanged?.Invoke(this, new StateChangedEventArgs(new StateInfo(state)));
