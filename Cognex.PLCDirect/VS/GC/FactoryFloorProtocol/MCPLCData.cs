@@ -30,9 +30,9 @@ namespace Cognex.VS.GC.FactoryFloorProtocol
         /// </summary>
         public MCPLCData(string addressStr, DeviceSize numberOfWord = DeviceSize.WORD)
         {
-            McProtocolBase.GetDeviceCode(addressStr, out PlcDeviceType deviceType, out int _address);
+            McProtocolBase.GetDeviceCode(addressStr, out PlcDeviceType deviceType, out int address);
             DeviceType = deviceType;
-            Address = _address;
+            Address = address;
             DevicMemorySize = numberOfWord;
         }
 

@@ -19,9 +19,9 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi
 
         public PLCData(string addressStr, DeviceSize numberOfWord = DeviceSize.WORD, int value = 0)
         {
-            McProtocolBase.GetDeviceCode(addressStr, out PlcDeviceType deviceType, out int _address);
+            McProtocolBase.GetDeviceCode(addressStr, out PlcDeviceType deviceType, out int address);
             DeviceType = deviceType;
-            Address = _address;
+            Address = address;
             Size = numberOfWord;
             Value = value;
         }
