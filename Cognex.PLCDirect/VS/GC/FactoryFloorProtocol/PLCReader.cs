@@ -16,7 +16,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol
         public event ConnectionStateChangedEventHandler ConnectionStateChanged;
 
         /// <summary>
-        /// when notification event (Tri ger by notification interval)
+        /// when notification event (Trigger by notification interval)
         /// </summary>
         public event NotificationEventHandler Notification;
 
@@ -221,7 +221,7 @@ namespace Cognex.VS.GC.FactoryFloorProtocol
         }
 
         /// <summary>
-        /// Call immedicate the stage update event
+        /// Call immediately the state update event
         /// </summary>
         /// <param name="state"> SLMP server state</param>
         protected void NoticeServerStateChange(SLMPServiceState state)

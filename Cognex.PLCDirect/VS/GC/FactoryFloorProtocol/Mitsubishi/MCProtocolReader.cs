@@ -400,12 +400,12 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
         }
 
         /// <summary>
-        /// creates a PLCPLCData object class using the address and data type, the PLCData object is used to 
+        /// creates a MCPLCData object class using the address and data type, the PLCData object is used to 
         ///   in the processing of the polling list
         /// </summary>
         /// <param name="addressWithOffset">PLC address and optional Boolean Offset</param>
         /// <param name="dataType">System.Type</param>
-        /// <returns>PLCPLCData</returns>
+        /// <returns>MCPLCData</returns>
         public override IPLCSymbol ReadSymbolInfo(string addressWithOffset, Type dataType)
         {
             // Addresses may carry a ".n" bit offset, which is stored on the result but not used
@@ -488,13 +488,13 @@ namespace Cognex.VS.GC.FactoryFloorProtocol.Mitsubishi {
         }
 
         /// <summary>
-        /// creates a PLCPLCData object class using the address and data type, the PLCData object is used to 
+        /// creates a MCPLCData object class using the address and data type, the PLCData object is used to 
         ///   in the processing of the polling list
         /// </summary>
         /// <param name="addressWithOffset">PLC address and optional Boolean Offset</param>
         /// <param name="arrayDataType">System.Type</param>
         /// <param name="elementCount">number of array elements</param>
-        /// <returns>PLCPLCData</returns>
+        /// <returns>MCPLCData</returns>
         public override IPLCSymbol ReadArraySymbolInfo(string addressWithOffset, Type arrayDataType, int elementCount)
         {
             string addressOnly = addressWithOffset;
