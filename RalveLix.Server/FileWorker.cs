@@ -20,7 +20,7 @@ namespace RalveLix.Server
 		public DateTime LastSubmittedDate;
 	}
 	/// <summary>
-	/// config_ files for the files watchers.
+	/// Config files for the file watchers.
 	/// </summary>
 	public class FileWorkerConfig : ConfigBase
 	{
@@ -150,7 +150,7 @@ namespace RalveLix.Server
 						cam = ConfigBase.LoadFromFile<CameraConfiguration>(srcfile.FullName, out fileCreated);
 					}
 
-					//for each of those, find the folder under $\Cognex\DataStorageobkd4J\Cameras\CameraName
+					//for each of those, find the folder under $\Cognex\DataStorage\Cameras\CameraName
 					var cameraDir = new DirectoryInfo(Path.Combine(GlobalConstants.Common.DataStorageDir, cam.CameraName, "Images"));
 					if (cameraDir.Exists)
 					{
@@ -197,7 +197,7 @@ namespace RalveLix.Server
 									else
 									{
 										Log.InfoFormat("Found date folder [{0}] that needs to be processed", datedir.Name);
-										//for each of those, find the folder under $\Cognex\DataStorageobkd4J\Cameras\CameraName\JobName\[YYYY_MM_DD]\TIMESTAMP\$ ( e.g..  _results, _DV, _thumbnails....
+										//for each of those, find the folder under $\Cognex\DataStorage\Cameras\CameraName\JobName\[YYYY_MM_DD]\TIMESTAMP\$ ( e.g..  _results, _DV, _thumbnails....
 										foreach (var hourlydir in datedir.GetDirectories())
 										{
 

@@ -347,7 +347,7 @@ namespace RalveLix.Server
 			Log.Debug(Format($"received UnCacheFile notification"));
 		}
 		/// <summary>
-		/// ensures this instance of worker02 is still running
+		/// ensures this instance of the worker is still running
 		/// </summary>
 		public bool Running
 		{
