@@ -46,10 +46,10 @@ namespace RalveLix
 
         public override bool OkToGoOnline(out string message)
         {
-            bool okToRunAlgorithm = base.OkToGoOnline(out message);
+            bool okToGoOnline = base.OkToGoOnline(out message);
 
             // Workspace check is skipped when the base check fails, so the base message is kept.
-            if (!okToRunAlgorithm) return okToRunAlgorithm;
+            if (!okToGoOnline) return okToGoOnline;
 
             return this.JobContainer.CheckViDiWorkspacesLoaded(out message);
         }
