@@ -268,7 +268,7 @@ namespace RalveLix.ToolSettingsContent
         {
             // Only changes carrying this state bit trigger the re-layout. All other changes are
             // ignored here.
-            if ((e.StateFlags & 64L) == 64L)
+            if ((e.StateFlags & ViDiTool.SfWorkspace) == ViDiTool.SfWorkspace)
             {
                 // Collapse and re-expand the panel to refresh its layout:
                 Panel.Expand(false);
