@@ -1008,9 +1008,9 @@ namespace RalveLix
                                 // with GPU 1 give "S/R/1/S/G/1".
                                 if (CheckWorkspaceForHDMToolPaths() && SelectedComputeDevices.Count > 0)
                                 {
-                                    MethodInfo m_saveWorkspaceInteface = typeof(ViDi2.Runtime.IWorkspace).GetMethod("Save");
-                                    MethodInfo m_loadWorkspaceFile3Arg = null;
-                                    MethodInfo m_loadWorkspaceStream3Arg = null;
+                                    MethodInfo saveWorkspaceMethod = typeof(ViDi2.Runtime.IWorkspace).GetMethod("Save");
+                                    MethodInfo loadWorkspaceFile3Arg = null;
+                                    MethodInfo loadWorkspaceStream3Arg = null;
 
                                     foreach (var mi in typeof(ViDi2.Runtime.IWorkspaceList).GetMethods().Where(x => x.Name == "Add"))
                                     {
@@ -1019,35 +1019,35 @@ namespace RalveLix
                                         {
                                             if (pars.All(x => x.ParameterType == typeof(string)))
                                             {
-                                                m_loadWorkspaceFile3Arg = mi;
+                                                loadWorkspaceFile3Arg = mi;
                                             }
                                         }
 
                                         if (pars.Length == 3 && pars[0].ParameterType == typeof(string) && pars[1].ParameterType == typeof(System.IO.Stream) && pars[2].ParameterType == typeof(string))
                                         {
-                                            m_loadWorkspaceStream3Arg = mi;
+                                            loadWorkspaceStream3Arg = mi;
                                         }
                                     }
 
                                     int selectedGPU = SelectedComputeDevices[0];
                                     string loadedOnGpus = string.Join("/", HDMToolPaths.Select(x => $"{x}/{selectedGPU}"));
 
-                                    if (m_loadWorkspaceStream3Arg != null)
+                                    if (loadWorkspaceStream3Arg != null)
                                     {
                                         // The stream was already read by the first Add, so it is
                                         // rewound before loading it again.
                                         s.Seek(0, SeekOrigin.Begin);
                                         Log.Info($"Re-loading ViDi Workspace from stream to enable HDM tools: [{workspaceName}]...");
                                         localControl.Workspaces.Remove(uniqueName);
-                                        Workspace = (ViDi2.IWorkspace)m_loadWorkspaceStream3Arg.Invoke(localControl.Workspaces, new object[] { uniqueName, s, loadedOnGpus });
+                                        Workspace = (ViDi2.IWorkspace)loadWorkspaceStream3Arg.Invoke(localControl.Workspaces, new object[] { uniqueName, s, loadedOnGpus });
                                     }
-                                    else if (m_loadWorkspaceFile3Arg != null && m_saveWorkspaceInteface != null)
+                                    else if (loadWorkspaceFile3Arg != null && saveWorkspaceMethod != null)
                                     {
                                         Log.Info($"Re-loading ViDi Workspace from file to enable HDM tools: [{workspaceName}]...");
                                         string tempPath = Utils.GetTempFilePathWithExtension(".vrws");
-                                        m_saveWorkspaceInteface.Invoke(Workspace, new object[] { tempPath });
+                                        saveWorkspaceMethod.Invoke(Workspace, new object[] { tempPath });
                                         localControl.Workspaces.Remove(uniqueName);
-                                        Workspace = (ViDi2.IWorkspace)m_loadWorkspaceFile3Arg.Invoke(localControl.Workspaces, new object[] { uniqueName, tempPath, loadedOnGpus });
+                                        Workspace = (ViDi2.IWorkspace)loadWorkspaceFile3Arg.Invoke(localControl.Workspaces, new object[] { uniqueName, tempPath, loadedOnGpus });
                                         System.IO.File.Delete(tempPath);
                                     }
                                 }
