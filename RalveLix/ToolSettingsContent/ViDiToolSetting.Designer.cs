@@ -230,7 +230,7 @@ namespace RalveLix.ToolSettingsContent
             this.cmbGPU.Name = "cmbGPU";
             this.cmbGPU.Size = new System.Drawing.Size(122, 21);
             this.cmbGPU.TabIndex = 21;
-            this.cmbGPU.SelectionChangeCommitted += new System.EventHandler(this.nudGPU_ValueChanged);
+            this.cmbGPU.SelectionChangeCommitted += new System.EventHandler(this.cmbGPU_SelectionChangeCommitted);
             // 
             // lblGPU
             // 

@@ -17,7 +17,7 @@ using ViDi2;
 namespace RalveLix.ToolSettingsContent
 {
     /// <summary>
-    /// This class is the ToolSettings control for the TemplateVi_Di Tool.
+    /// This class is the ToolSettings control for the TemplateViDi Tool.
     /// </summary>
     public partial class ViDiToolSetting : ImageToolSetting
     {
@@ -312,10 +312,10 @@ namespace RalveLix.ToolSettingsContent
 
                         // The job tracks the file by its name without the directory. The same
                         // short name is stored in WorkspaceFileName.
-                        string envNewFileName = Path.GetFileName(filename);
+                        string newFileName = Path.GetFileName(filename);
 
                         // Add tracking for the new file
-                        var newFileInfo = m_job.AddOrUpdateFilePath(envNewFileName, filename);
+                        var newFileInfo = m_job.AddOrUpdateFilePath(newFileName, filename);
 
                         using (MemoryStream ms = new MemoryStream())
                         {
@@ -330,7 +330,7 @@ namespace RalveLix.ToolSettingsContent
 
                                 // This is set only after the workspace has been loaded from the
                                 // stream.
-                                vt.WorkspaceFileName = envNewFileName;
+                                vt.WorkspaceFileName = newFileName;
                             }
                         }
                     });
@@ -338,7 +338,7 @@ namespace RalveLix.ToolSettingsContent
             }
         }
 
-        private void nudGPU_ValueChanged(object sender, EventArgs e)
+        private void cmbGPU_SelectionChangeCommitted(object sender, EventArgs e)
         {
             if (sender == cmbGPU)
             {
