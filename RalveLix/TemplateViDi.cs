@@ -156,12 +156,12 @@ namespace RalveLix
                         // All we want is to be able to evaluate a single result Pass / Fail and show that somewhere. 
                         // Therefore below LinQ query would pick a region for this purpose, based on which threshold is lower by applying as a filter.
 
-                        var lessThanEqualOperator = regionThresholds.Where(x => this.Score >= x.Value).Select(x => x.Key);
+                        var keysAtOrBelowScore = regionThresholds.Where(x => this.Score >= x.Value).Select(x => x.Key);
                         string regionKey = null;
 
-                        if (lessThanEqualOperator.Count() > 0)
+                        if (keysAtOrBelowScore.Count() > 0)
                         {
-                            regionKey = lessThanEqualOperator.First();
+                            regionKey = keysAtOrBelowScore.First();
                         }
 
                         // When the score is below every region threshold, the first key is used
