@@ -23,7 +23,7 @@ namespace RalveLix
             get
             {
                 // Returns the default of T when no item has that name.
-                return this.Where(t => t.ToolName == (String)key).FirstOrDefault();
+                return this.Where(t => t.ToolName == key).FirstOrDefault();
             }
             set
             {
@@ -32,7 +32,7 @@ namespace RalveLix
                     Add(value);
                 else
                 {
-                    int index = this.IndexOf(this.Where(t => t.ToolName == (string)key).FirstOrDefault());
+                    int index = this.IndexOf(this.Where(t => t.ToolName == key).FirstOrDefault());
                     this[index] = value;
                 }
             }
