@@ -31,8 +31,8 @@ namespace RalveLix
                             FeatureType = FeatureType.Descriptive,
                             Name = "Class",
                             Description = "Found class",
-                            Type = QwxFeatureType.String,
-                            Status = Passed ? QwxStatus.Good : QwxStatus.Bad,
+                            Type = FeatureValueType.String,
+                            Status = Passed ? FeatureStatus.Good : FeatureStatus.Bad,
                             PossibleClasses = (Tool as CogClassifyTool)?.VisionInteropTool.Pattern.Classes.Select(x=>x.Class).ToList(),
                             ValueText = FoundClass
                     },
@@ -41,8 +41,8 @@ namespace RalveLix
                         FeatureType = FeatureType.Measurement,
                         Name = "Score",
                         Description = "Found class score",
-                        Type = QwxFeatureType.String,
-                        Status = Passed ? QwxStatus.Good : QwxStatus.Bad,
+                        Type = FeatureValueType.String,
+                        Status = Passed ? FeatureStatus.Good : FeatureStatus.Bad,
                         Value = FoundScore,
                         MinRange = 0,
                         MaxRange = 1

@@ -160,12 +160,12 @@ namespace RalveLix.Database
         Text
     }
 
-    public enum QwxFeatureType
+    public enum FeatureValueType
     {
         String
     }
 
-    public enum QwxStatus
+    public enum FeatureStatus
     {
         Good,
         Bad
@@ -179,8 +179,8 @@ namespace RalveLix.Database
         public FeatureType FeatureType { get; set; }
         public string Name { get; set; }
         public string Description { get; set; }
-        public QwxFeatureType Type { get; set; }
-        public QwxStatus Status { get; set; }
+        public FeatureValueType Type { get; set; }
+        public FeatureStatus Status { get; set; }
         /// <summary>
         /// The classes a Descriptive feature can take.
         /// </summary>
